@@ -1,0 +1,77 @@
+namespace Evdevio.Models
+{
+    public class BarbiereImpostazioni
+    {
+        public int ID { get; set; }
+        public string Descrizione { get; set; }
+        public string Indirizzo { get; set; }
+        public string CAP { get; set; }
+        public string Comune { get; set; }
+        public string LogoIniziale { get; set; }
+        public int NMinutiFasciaOraria { get; set; }
+        public int NCrediti { get; set; }
+        public int NCreditiUtilizzati { get; set; }
+        public int NMinutiPreavviso { get; set; }
+        public bool InviaMailNuovaPrenotazione { get; set; }
+        public bool InviaMailDisdetta { get; set; }
+        public bool VisualizzaListino { get; set; }
+        public bool AutoVerifica { get; set; }
+        public string TipoVerifica { get; set; }
+        public string GUID { get; set; }
+        public bool NONVisualizzareInElenco { get; set; }
+        public decimal latitudine { get; set; }
+        public decimal longitudine { get; set; }
+        public bool NotificaNuovaPrenotazione { get; set; }
+        public bool NotificaDisdetta { get; set; }
+        public bool InviaMailReportGiornaliero { get; set; }
+        public bool InviaMailReportSettimanale { get; set; }
+        public bool NotificaReportGiornaliero { get; set; }
+        public bool NotificaReportSettimanale { get; set; }
+        public bool InviaMailReportMensile { get; set; }
+        public bool NotificaReportMensile { get; set; }
+        public bool PortaUnAmico { get; set; }
+        public int PortaUnAmicoNSMS { get; set; }
+        public string PortaUnAmicoTesto { get; set; }
+        public string PortaUnAmicoFrequenza { get; set; }
+        public string PayPalID { get; set; }
+        public string MittenteSMS { get; set; }
+        public bool BuonCompleanno { get; set; }
+        public string BuonCompleannoTesto { get; set; }
+        public bool SceltaPostazione { get; set; }
+        public string Instagram { get; set; }
+        public string Facebook { get; set; }
+        public string Tipo { get; set; }
+        public bool Rating { get; set; }
+        public bool RatingIgiene { get; set; }
+        public bool RatingRispettoAppuntamenti { get; set; }
+        public bool RatingDisponibilitaCortesia { get; set; }
+        public bool RatingAttenzioneEsigenzeCliente { get; set; }
+        public string NCellulare { get; set; }
+        public string PinImpostazioni { get; set; }
+        public bool PagamentoObbligatorio { get; set; }
+        public string ReferralCode { get; set; }
+        public string CodiceFiscale { get; set; }
+        public string CodicePaese { get; set; }
+        public string Denominazione { get; set; }
+        public string Cognome { get; set; }
+        public string Nome { get; set; }
+        public string RegimeFiscale { get; set; }
+        public string NumeroRea { get; set; }
+        public string CapitaleSociale { get; set; }
+        public string SocioUnico { get; set; }
+        public string StatoLiquidazione { get; set; }
+        public string UfficioRea { get; set; }
+        public string Provincia { get; set; }
+        public string PartitaIVA { get; set; }
+        public decimal SpeseTrasporto { get; set; }
+        public decimal NoSpeseTrasportoSuperato { get; set; }
+        public bool PayPal { get; set; }
+        public bool CartaDiCredito { get; set; }
+        public bool Bonifico { get; set; }
+        public bool Contrassegno { get; set; }
+        public string IBAN { get; set; }
+        public int AliquotaIVASpeseTrasporto { get; set; }
+        public bool NotificaRegistrazioneCliente { get; set; }
+        public bool RitiroInNegozio { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using Xamarin.Forms;
+
+namespace Evdevio
+{
+    public class ExpandButtonTriggerAction : TriggerAction<Button>
+    {
+        protected async override void Invoke(Button button)
+        {
+            await button.ScaleTo(0.95, 50, Easing.CubicOut);
+            await button.ScaleTo(1, 50, Easing.CubicIn);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Evdevio.Models
+{
+    public class ShimmerFake
+    {
+        public int MyProperty { get; set; }
+    }
+}

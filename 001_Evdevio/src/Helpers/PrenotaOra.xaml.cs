@@ -1,0 +1,12 @@
+using Evdevio.ViewModels;
+using Prism.Navigation;
+using Syncfusion.XForms.Calendar;
+using Xamarin.Forms;
+using Evdevio.Models;
+
+namespace Evdevio.Views
+{
+    public partial class PrenotaOra : ContentPage
+    {
+    }
+}

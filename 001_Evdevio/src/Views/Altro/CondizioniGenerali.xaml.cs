@@ -1,0 +1,18 @@
+using Xamarin.Forms;
+
+namespace Evdevio.Views
+{
+    /// <summary>
+    /// Pagina Condizioni Generali
+    /// </summary>
+    public partial class CondizioniGenerali : ContentPage
+    {
+        /// <summary>
+        /// Class constructor
+        /// </summary>
+        public CondizioniGenerali()
+        {
+            InitializeComponent();
+        }
+    }
+}

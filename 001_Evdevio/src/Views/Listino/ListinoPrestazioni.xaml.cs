@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace Evdevio.Views
+{
+    public partial class ListinoPrestazioni : ContentPage
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
+using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Xamarin.Forms.Xaml;
+
+namespace Evdevio.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PrenotaSceltaPostazione : ContentPage
+    {
+        public PrenotaSceltaPostazione()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Evdevio.Components;
+using Evdevio.Models;
+using Evdevio.Services;
+using FFImageLoading.Transformations;
+using Newtonsoft.Json.Linq;
+using Prism.Services;
+using Syncfusion.SfCalendar.XForms;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Evdevio.Views {
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class ArticoloSuggerito : ContentPage {
+	}
+}

@@ -1,0 +1,13 @@
+using Xamarin.Forms.Xaml;
+
+namespace Evdevio.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class FineOrdine
+    {
+        public FineOrdine()
+        {
+            InitializeComponent();
+        }
+    }
+}

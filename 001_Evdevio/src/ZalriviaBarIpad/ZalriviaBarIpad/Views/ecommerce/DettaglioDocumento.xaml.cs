@@ -1,0 +1,16 @@
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Evdevio.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DettaglioDocumento : ContentPage
+    {
+
+        public DettaglioDocumento()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace Evdevio.Views {
+    public partial class Privacy : ContentPage {
+        public Privacy() {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Evdevio.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PrenotaOra : ContentPage
+    {
+        public PrenotaOra()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Xml.Serialization;
+using Android.App;
+using Android.Content;
+using Plugin.LocalNotifications;
+using Application = Android.App.Application;
+using Evdevio.DependencyService;
+using AlarmType = Android.App.AlarmType;
+
+namespace Evdevio.Droid.DependencyService
+{
+    public class LocalNotificationService : ILocalNotificationService
+    {
+        public static int NotificationIconId { get; set; }
+
+        public void ShowLocalNotification(string title, string body, DateTime DataOraNotifica)
+        {
+            var intent = CreateIntent();
+            var localNotification = new LocalNotification();
+            localNotification.Title = title;
+            localNotification.Body = body;
+            localNotification.IconId = 2131231205;
+            string serializedNotification = SerializeNotification(localNotification);
+            intent.PutExtra("LocalNotification", serializedNotification);
+
+            var pendingIntent = PendingIntent.GetBroadcast(Application.Context, 0, intent, PendingIntentFlags.UpdateCurrent);
+            long triggerTimeInMilliseconds = NotifyTimeInMilliseconds(DataOraNotifica);
+            var alarmManager = GetAlarmManager();
+            alarmManager.SetExact(AlarmType.Rtc, triggerTimeInMilliseconds, pendingIntent);
+        }
+
+        private Intent CreateIntent()
+        {
+            return new Intent(Application.Context, typeof(ScheduledAlarmHandler))
+                .SetAction("LocalNotifierIntent");
+        }
+
+        private string SerializeNotification(LocalNotification notification)
+        {
+            var xmlSerializer = new XmlSerializer(notification.GetType());
+            using (var stringWriter = new StringWriter())
+            {
+                xmlSerializer.Serialize(stringWriter, notification);
+                return stringWriter.ToString();
+            }
+        }
+
+        private long NotifyTimeInMilliseconds(DateTime notifyTime)
+        {
+            var utcTime = TimeZoneInfo.ConvertTimeToUtc(notifyTime);
+            var epochDifference = (new DateTime(1970, 1, 1) - DateTime.MinValue).TotalSeconds;
+            var utcAlarmTimeInMillis = utcTime.AddSeconds(-epochDifference).Ticks / TimeSpan.TicksPerMillisecond;
+            return utcAlarmTimeInMillis;
+        }
+
+        private AlarmManager GetAlarmManager()
+        {
+            var alarmManager = Application.Context.GetSystemService(Context.AlarmService) as AlarmManager;
+            return alarmManager;
+        }
+    }
+}

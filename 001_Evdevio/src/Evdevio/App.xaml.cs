@@ -345,6 +345,11 @@ namespace Evdevio
 
         }
 
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterForNavigation<FirstPage>();
+        }
+
         protected override void OnStart()
         {
             Microsoft.AppCenter.AppCenter.Start("android=YOUR_ANDROID_APPCENTER_SECRET;" +

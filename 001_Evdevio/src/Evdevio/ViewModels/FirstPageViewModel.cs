@@ -194,6 +194,11 @@ namespace Evdevio.ViewModels
             ThumbColore = (Color)Xamarin.Forms.Application.Current.Resources["ColoreVM"];
         }
 
+        public string GetPersonalizedMessage()
+        {
+            return string.IsNullOrEmpty(Settings.NomeBarbiere) ? AppResources.Benvenuto : AppResources.Benvenuto + " " + Settings.NomeBarbiere;
+        }
+
         public void GoElencoBarbieri()
         {
             Microsoft.AppCenter.Analytics.Analytics.TrackEvent("FirstPage | GoElencoBarbieri");

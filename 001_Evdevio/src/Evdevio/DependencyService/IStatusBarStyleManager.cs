@@ -1,0 +1,8 @@
+namespace Evdevio.DependencyService
+{
+    public interface IStatusBarStyleManager
+    {
+        void SetColoredStatusBar(string hexColor);
+        void SetWhiteStatusBar();
+    }
+}

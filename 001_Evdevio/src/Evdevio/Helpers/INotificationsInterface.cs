@@ -1,0 +1,7 @@
+namespace Evdevio.Helpers
+{
+    public interface INotificationsInterface
+    {
+        bool registeredForNotifications();
+    }
+}

@@ -1,0 +1,71 @@
+// Stand-in for Xamarin.CommunityToolkit (Behaviors, Markup): EventToCommandBehavior and the Bind extensions.
+using System;
+using System.Globalization;
+using System.Reflection;
+using System.Windows.Input;
+using Xamarin.Forms;
+
+namespace Xamarin.CommunityToolkit.Behaviors
+{
+    public class EventToCommandBehavior : Behavior<VisualElement>
+    {
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(EventToCommandBehavior));
+        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(EventToCommandBehavior));
+        public string EventName { get; set; }
+        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
+        VisualElement view;
+
+        protected override void OnAttachedTo(VisualElement bindable)
+        {
+            view = bindable;
+            BindingContext = bindable.BindingContext;
+            bindable.BindingContextChanged += (s, e) => BindingContext = view.BindingContext;
+            var evento = bindable.GetType().GetRuntimeEvent(EventName);
+            var handler = typeof(EventToCommandBehavior).GetTypeInfo().GetDeclaredMethod(nameof(OnEvent));
+            evento.AddEventHandler(bindable, handler.CreateDelegate(evento.EventHandlerType, this));
+        }
+
+        void OnEvent(object sender, object eventArgs)
+        {
+            if (Command?.CanExecute(CommandParameter) == true)
+                Command.Execute(CommandParameter);
+        }
+    }
+}
+
+namespace Xamarin.CommunityToolkit.Markup
+{
+    public static class BindableObjectExtensions
+    {
+        public static TBindable Bind<TBindable>(this TBindable bindable, BindableProperty targetProperty, string path = ".", BindingMode mode = BindingMode.Default,
+            IValueConverter converter = null, object converterParameter = null, string stringFormat = null, object source = null) where TBindable : BindableObject
+        {
+            bindable.SetBinding(targetProperty, new Binding(path, mode, converter, converterParameter, stringFormat, source));
+            return bindable;
+        }
+
+        public static TBindable Bind<TBindable, TSource, TDest>(this TBindable bindable, BindableProperty targetProperty, string path = ".", BindingMode mode = BindingMode.Default,
+            Func<TSource, TDest> convert = null, Func<TDest, TSource> convertBack = null, object converterParameter = null, string stringFormat = null, object source = null)
+            where TBindable : BindableObject
+            => bindable.Bind(targetProperty, path, mode, new FuncConverter<TSource, TDest>(convert, convertBack), converterParameter, stringFormat, source);
+    }
+
+    public class FuncConverter<TSource, TDest> : IValueConverter
+    {
+        readonly Func<TSource, TDest> convert;
+        readonly Func<TDest, TSource> convertBack;
+
+        public FuncConverter(Func<TSource, TDest> convert, Func<TDest, TSource> convertBack = null)
+        {
+            this.convert = convert;
+            this.convertBack = convertBack;
+        }
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            => convert == null ? value : (object)convert((TSource)Xamarin.Forms.Xaml.ValueConverter.Convert(value, typeof(TSource), null));
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            => convertBack == null ? value : (object)convertBack((TDest)value);
+    }
+}

@@ -1,0 +1,261 @@
+// Stand-in for Xamarin.Forms: the element tree, resources and the base of every view (no layout, no drawing).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+using Xamarin.Forms.Internals;
+
+namespace Xamarin.Forms
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ContentPropertyAttribute : Attribute
+    {
+        public ContentPropertyAttribute(string name) => Name = name;
+        public string Name { get; }
+    }
+
+    public abstract class Element : BindableObject
+    {
+        public static readonly BindableProperty AutomationIdProperty = BindableProperty.Create(nameof(AutomationId), typeof(string), typeof(Element));
+        Element parent;
+        internal readonly List<Element> LogicalChildren = new List<Element>();
+        internal INameScope NameScope;
+        ResourceDictionary resources;
+
+        public string AutomationId { get => (string)GetValue(AutomationIdProperty); set => SetValue(AutomationIdProperty, value); }
+        public string StyleId { get; set; }
+
+        public Element Parent
+        {
+            get => parent;
+            set
+            {
+                if (parent == value)
+                    return;
+                parent?.LogicalChildren.Remove(this);
+                parent = value;
+                if (parent != null)
+                {
+                    parent.LogicalChildren.Add(this);
+                    SetInheritedBindingContext(this, parent.BindingContext);
+                    RefreshBindings();
+                    ApplyDynamicResources();
+                }
+                OnParentSet();
+            }
+        }
+
+        protected virtual void OnParentSet() { }
+
+        public ResourceDictionary Resources
+        {
+            get => resources ?? (resources = new ResourceDictionary());
+            set => resources = value;
+        }
+
+        internal bool HasResources => resources != null;
+
+        protected override void OnBindingContextChanged()
+        {
+            foreach (var child in LogicalChildren.ToList())
+                SetInheritedBindingContext(child, BindingContext);
+            base.OnBindingContextChanged();
+        }
+
+        public object FindByName(string name)
+        {
+            for (var e = this; e != null; e = e.Parent)
+                if (e.NameScope != null)
+                    return e.NameScope.FindByName(name);
+            return null;
+        }
+
+        internal static bool TryFindResource(Element element, string key, out object value)
+        {
+            for (var e = element; e != null; e = e.Parent)
+                if (e.HasResources && e.Resources.TryGetValue(key, out value))
+                    return true;
+            value = null;
+            return Application.Current != null && Application.Current.Resources.TryGetValue(key, out value);
+        }
+
+        internal void AddChild(Element child)
+        {
+            if (child != null)
+                child.Parent = this;
+        }
+    }
+
+    public static class ElementExtensions
+    {
+        public static T FindByName<T>(this Element element, string name) => (T)element.FindByName(name);
+    }
+
+    public class ResourceDictionary : IDictionary<string, object>
+    {
+        readonly Dictionary<string, object> own = new Dictionary<string, object>();
+
+        public ICollection<ResourceDictionary> MergedDictionaries { get; } = new List<ResourceDictionary>();
+
+        public object this[string key]
+        {
+            get => TryGetValue(key, out var v) ? v : throw new KeyNotFoundException("Resource not found: " + key);
+            set => own[key] = value;
+        }
+
+        public void Add(string key, object value) => own[key] = value;
+
+        public void Add(Style style) => own[style.TargetType.FullName] = style;
+
+        public void Add(ResourceDictionary merged) => MergedDictionaries.Add(merged);
+
+        public bool TryGetValue(string key, out object value)
+        {
+            if (own.TryGetValue(key, out value))
+                return true;
+            foreach (var m in MergedDictionaries.Reverse())
+                if (m.TryGetValue(key, out value))
+                    return true;
+            return false;
+        }
+
+        public bool ContainsKey(string key) => TryGetValue(key, out _);
+        public bool Remove(string key) => own.Remove(key);
+        public ICollection<string> Keys => own.Keys;
+        public ICollection<object> Values => own.Values;
+        public int Count => own.Count;
+        public bool IsReadOnly => false;
+        public void Add(KeyValuePair<string, object> item) => own.Add(item.Key, item.Value);
+        public void Clear() => own.Clear();
+        public bool Contains(KeyValuePair<string, object> item) => own.ContainsKey(item.Key);
+        public void CopyTo(KeyValuePair<string, object>[] array, int arrayIndex) => ((IDictionary<string, object>)own).CopyTo(array, arrayIndex);
+        public bool Remove(KeyValuePair<string, object> item) => own.Remove(item.Key);
+        public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => own.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => own.GetEnumerator();
+    }
+
+    // A list of child elements whose items get the owner as their parent.
+    public class ElementCollection<T> : ObservableCollection<T> where T : Element
+    {
+        readonly Element owner;
+
+        public ElementCollection(Element owner) => this.owner = owner;
+
+        protected override void InsertItem(int index, T item)
+        {
+            base.InsertItem(index, item);
+            owner.AddChild(item);
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            this[index].Parent = null;
+            base.RemoveItem(index);
+        }
+    }
+
+    public class Style
+    {
+        public Style(Type targetType) => TargetType = targetType;
+
+        public Type TargetType { get; }
+        public Style BasedOn { get; set; }
+        public IList<Setter> Setters { get; } = new List<Setter>();
+        public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
+
+        internal void Apply(BindableObject target)
+        {
+            BasedOn?.Apply(target);
+            foreach (var setter in Setters)
+                setter.Apply(target);
+            foreach (var trigger in Triggers)
+                trigger.Attach(target);
+        }
+    }
+
+    [ContentProperty("Value")]
+    public class Setter
+    {
+        public BindableProperty Property { get; set; }
+        public object Value { get; set; }
+        public string TargetName { get; set; }
+
+        internal void Apply(BindableObject target)
+        {
+            if (Value is BindingBase binding)
+                target.SetBinding(Property, binding);
+            else if (Value is DynamicResource dynamic)
+                target.SetDynamicResource(Property, dynamic.Key);
+            else
+                target.SetValue(Property, Value);
+        }
+    }
+
+    sealed class DynamicResource
+    {
+        public DynamicResource(string key) => Key = key;
+        public string Key { get; }
+    }
+
+    public abstract class TriggerBase : BindableObject
+    {
+        protected TriggerBase(Type targetType) => TargetType = targetType;
+        public Type TargetType { get; }
+        public IList<Setter> Setters { get; } = new List<Setter>();
+        internal virtual void Attach(BindableObject target) { }
+    }
+
+    public abstract class Behavior : BindableObject
+    {
+        internal abstract void AttachTo(BindableObject bindable);
+        internal abstract void DetachFrom(BindableObject bindable);
+    }
+
+    public abstract class Behavior<T> : Behavior where T : BindableObject
+    {
+        internal override void AttachTo(BindableObject bindable) => OnAttachedTo((T)bindable);
+        internal override void DetachFrom(BindableObject bindable) => OnDetachingFrom((T)bindable);
+        protected virtual void OnAttachedTo(T bindable) { }
+        protected virtual void OnDetachingFrom(T bindable) { }
+    }
+
+    // The behaviors of one element: attached when added.
+    public sealed class BehaviorCollection : ObservableCollection<Behavior>
+    {
+        readonly BindableObject owner;
+
+        internal BehaviorCollection(BindableObject owner) => this.owner = owner;
+
+        protected override void InsertItem(int index, Behavior item)
+        {
+            base.InsertItem(index, item);
+            item.AttachTo(owner);
+        }
+    }
+}
+
+namespace Xamarin.Forms.Internals
+{
+    public interface INameScope
+    {
+        object FindByName(string name);
+        void RegisterName(string name, object scopedElement);
+    }
+
+    public class NameScope : INameScope
+    {
+        readonly Dictionary<string, object> names = new Dictionary<string, object>();
+
+        public object FindByName(string name) => names.TryGetValue(name, out var o) ? o : null;
+
+        public void RegisterName(string name, object scopedElement) => names[name] = scopedElement;
+
+        public static void SetNameScope(BindableObject bindable, INameScope value)
+        {
+            if (bindable is Element e)
+                e.NameScope = value;
+        }
+    }
+}

@@ -156,6 +156,7 @@ namespace Xamarin.Forms
         }
     }
 
+    [ContentProperty("Setters")]
     public class Style
     {
         public Style(Type targetType) => TargetType = targetType;
@@ -199,6 +200,7 @@ namespace Xamarin.Forms
         public string Key { get; }
     }
 
+    [ContentProperty("Setters")]
     public abstract class TriggerBase : BindableObject
     {
         protected TriggerBase(Type targetType) => TargetType = targetType;

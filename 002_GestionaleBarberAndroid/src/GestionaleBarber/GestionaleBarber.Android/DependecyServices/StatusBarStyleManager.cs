@@ -6,6 +6,7 @@ using Android.OS;
 using Plugin.CurrentActivity;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Evdevio.Droid.DependecyServices.StatusBarStyleManager))]
 namespace Evdevio.Droid.DependecyServices
 {
     public class StatusBarStyleManager : IStatusBarStyleManager

@@ -8,6 +8,7 @@ using Application = Android.App.Application;
 using Evdevio.DependencyService;
 using AlarmType = Android.App.AlarmType;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Evdevio.Droid.DependencyService.LocalNotificationService))]
 namespace Evdevio.Droid.DependencyService
 {
     public class LocalNotificationService : ILocalNotificationService

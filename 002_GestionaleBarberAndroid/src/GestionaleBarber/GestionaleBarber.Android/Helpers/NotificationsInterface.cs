@@ -3,6 +3,7 @@ using Android.App;
 using Evdevio.Helpers;
 using AndroidApp = Android.App.Application;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Evdevio.Droid.DependencyService.NotificationsInterface))]
 namespace Evdevio.Droid.DependencyService
 {
     public class NotificationsInterface : INotificationsInterface

@@ -1,0 +1,15 @@
+#!/usr/bin/env bash
+# Starts Azurite and the replacement server on this machine, then the example that plays the phone (stdin/stdout).
+set -euo pipefail
+cd "$(dirname "$0")/.."
+[ -d stubs/node_modules ] || npm ci --prefix stubs --silent --no-audit --no-fund
+dotnet build Evdevio.sln -nologo -v q >&2
+data=$(mktemp -d)
+npx --prefix stubs azurite-blob --blobHost 127.0.0.1 --blobPort 10000 --location "$data/azurite" \
+    --skipApiVersionCheck --loose --disableTelemetry --silent &
+azurite=$!
+dotnet stubs/Server/bin/Debug/net10.0/Server.dll --urls http://127.0.0.1:5271 &
+server=$!
+trap 'kill $azurite $server 2>/dev/null' EXIT
+sleep 3
+dotnet example/bin/Debug/net10.0/Example.dll http://127.0.0.1:5271 http://127.0.0.1:10000/devstoreaccount1 "$data/phone"

@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Evdevio.Droid;
+using StandIn;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Evdevio.Tests
+{
+    // A stand-in phone for one test: its own storage, the lines its screen shows, the user's answers.
+    public sealed class Telefono
+    {
+        public readonly List<string> Schermo = new List<string>();
+        public readonly Queue<string> Risposte = new Queue<string>();
+        public MainActivity Activity { get; private set; }
+
+        public Telefono(string cartella = null)
+        {
+            Cartella = cartella ?? Path.Combine(Path.GetTempPath(), "evdevio-test-" + Guid.NewGuid().ToString("N"));
+        }
+
+        public string Cartella { get; }
+
+        public Telefono Avvia()
+        {
+            Phone.DataFolder = Cartella;
+            Phone.Screen = (riga, chiede) =>
+            {
+                Schermo.Add(riga);
+                return chiede && Risposte.Count > 0 ? Risposte.Dequeue() : null;
+            };
+            Activity = new MainActivity();
+            Activity.Create();
+            Phone.RunUntilIdle();
+            return this;
+        }
+
+        public Page Pagina => Application.Current.CurrentPage;
+
+        public T ViewModel<T>() => Assert.IsType<T>(Pagina.BindingContext);
+
+        public void Attendi() => Phone.RunUntilIdle();
+    }
+}

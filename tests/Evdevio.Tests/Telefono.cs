@@ -27,6 +27,7 @@ namespace Evdevio.Tests
         public Telefono Avvia()
         {
             Phone.DataFolder = Cartella;
+            Evdevio.Helpers.Settings.IndirizzoServer = Server.Indirizzo;
             Phone.Screen = (riga, chiede) =>
             {
                 Schermo.Add(riga);

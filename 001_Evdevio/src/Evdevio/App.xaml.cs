@@ -348,6 +348,8 @@ namespace Evdevio
         protected override void RegisterTypes(IContainerRegistry containerRegistry)
         {
             containerRegistry.RegisterForNavigation<FirstPage>();
+            containerRegistry.RegisterForNavigation<CondizioniGenerali>();
+            containerRegistry.RegisterForNavigation<Privacy>();
         }
 
         protected override void OnStart()

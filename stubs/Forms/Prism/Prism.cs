@@ -361,7 +361,7 @@ namespace Prism.Navigation
                     var segmentParameters = new NavigationParameters(query);
                     foreach (var pair in parameters ?? new NavigationParameters())
                         segmentParameters.Add(pair.Key, pair.Value);
-                    var next = (Page)container.Resolve(typeof(object), pageName);
+                    var next = container.Resolve(typeof(object), pageName) as Page ?? throw new InvalidOperationException("No page registered for navigation as " + pageName);
                     if (ViewModelLocator.GetAutowireViewModel(next) == null)
                         ViewModelLocator.SetAutowireViewModel(next, true);
                     if (next is TabbedPage tabs && segmentParameters.ContainsKey("selectedTab"))

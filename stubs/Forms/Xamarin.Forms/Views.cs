@@ -374,7 +374,10 @@ namespace Xamarin.Forms
     public sealed class UriImageSource : ImageSource { public Uri Uri { get; set; } public override string ToString() => Uri.ToString(); }
     public sealed class StreamImageSource : ImageSource { public Func<Stream> Stream { get; set; } public override string ToString() => "stream"; }
 
-    public abstract class WebViewSource : BindableObject { }
+    public abstract class WebViewSource : BindableObject
+    {
+        public static implicit operator WebViewSource(string url) => new UrlWebViewSource { Url = url };
+    }
     public class UrlWebViewSource : WebViewSource { public string Url { get; set; } public override string ToString() => Url; }
 
     public class HtmlWebViewSource : WebViewSource
@@ -386,7 +389,9 @@ namespace Xamarin.Forms
 
     public class WebView : View
     {
-        public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(WebViewSource), typeof(WebView));
+        // The page "loads" and the view says it navigated, as a real WebView does once the page is there.
+        public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(WebViewSource), typeof(WebView),
+            propertyChanged: (b, o, n) => StandIn.Phone.Post(() => ((WebView)b).Navigated?.Invoke(b, new WebNavigatedEventArgs(n?.ToString()))));
         public WebViewSource Source { get => (WebViewSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
         public event EventHandler<WebNavigatedEventArgs> Navigated;
     }

@@ -46,17 +46,41 @@ namespace Evdevio.Helpers
 
         public static Task<string> LeggiBacheca() => SecureStorage.GetAsync("Bacheca");
 
-        public static Task ScriviTipoAccount(string tipo) => SecureStorage.SetAsync("TipoAccount", tipo);
+        public static Task ScriviTipoAccount(string tipo)
+        {
+            App.TipoAccount = tipo;
+            return SecureStorage.SetAsync("TipoAccount", tipo);
+        }
 
-        public static Task ScriviID_Cliente(int id) => SecureStorage.SetAsync("ID_Cliente", id.ToString());
+        public static Task ScriviID_Cliente(int id)
+        {
+            App.ID_Cliente = id;
+            return SecureStorage.SetAsync("ID_Cliente", id.ToString());
+        }
 
-        public static Task ScriviID_ClienteNeutro(int id) => SecureStorage.SetAsync("ID_ClienteNeutro", id.ToString());
+        public static Task ScriviID_ClienteNeutro(int id)
+        {
+            App.ID_ClienteNeutro = id;
+            return SecureStorage.SetAsync("ID_ClienteNeutro", id.ToString());
+        }
 
-        public static Task ScriviID_Barbiere(int id) => SecureStorage.SetAsync("ID_Barbiere", id.ToString());
+        public static Task ScriviID_Barbiere(int id)
+        {
+            App.ID_Barbiere = id;
+            return SecureStorage.SetAsync("ID_Barbiere", id.ToString());
+        }
 
-        public static Task ScriviGUID_Barbiere(string guid) => SecureStorage.SetAsync("GUID_Barbiere", guid);
+        public static Task ScriviGUID_Barbiere(string guid)
+        {
+            App.GUID_Barbiere = guid;
+            return SecureStorage.SetAsync("GUID_Barbiere", guid);
+        }
 
-        public static Task ScriviGUID_ClienteNeutro(string guid) => SecureStorage.SetAsync("GUID_ClienteNeutro", guid);
+        public static Task ScriviGUID_ClienteNeutro(string guid)
+        {
+            App.GUID_ClienteNeutro = guid;
+            return SecureStorage.SetAsync("GUID_ClienteNeutro", guid);
+        }
 
         public static Task ScriviNCellulare(string nCellulare) => SecureStorage.SetAsync("NCellulare", nCellulare);
 

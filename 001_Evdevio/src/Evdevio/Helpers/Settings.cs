@@ -20,9 +20,9 @@ namespace Evdevio.Helpers
 
         public static string Indirizzo(string url)
         {
-            var uri = new System.Uri(url);
-            var indirizzo = uri.Host.Contains("storage") ? IndirizzoStorage : IndirizzoServer;
-            return string.IsNullOrEmpty(indirizzo) ? url : indirizzo.TrimEnd('/') + uri.PathAndQuery;
+            var inizioPercorso = url.IndexOf('/', url.IndexOf("://") + 3);
+            var indirizzo = url.Substring(0, inizioPercorso).Contains("storage") ? IndirizzoStorage : IndirizzoServer;
+            return string.IsNullOrEmpty(indirizzo) ? url : indirizzo.TrimEnd('/') + url.Substring(inizioPercorso);
         }
 
         public static string DataUltimoAppRating

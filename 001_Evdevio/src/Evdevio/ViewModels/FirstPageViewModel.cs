@@ -262,7 +262,7 @@ namespace Evdevio.ViewModels
             if (NCellulare == null)
             {
                 await Application.Current.MainPage.DisplayAlert(AppResources.AlertRecuperaPassword, AppResources.AlertMsgCellularePresente, AppResources.AlertOK);
-                ShakeCommandP.Execute(null);
+                ShakeCommandP?.Execute(null);
                 daContinuare = false;
             }
             else
@@ -459,7 +459,7 @@ namespace Evdevio.ViewModels
             if (string.IsNullOrEmpty(Password))
             {
                 await Application.Current.MainPage.DisplayAlert(AppResources.AlertLoginClienteWithTouch, AppResources.AlertPassword, AppResources.AlertOK);
-                ShakeCommandP.Execute(null);
+                ShakeCommandP?.Execute(null);
                 daContinuare = false;
             }
             else
@@ -467,13 +467,13 @@ namespace Evdevio.ViewModels
                 if (Password.Length != 6)
                 {
                     await Application.Current.MainPage.DisplayAlert(AppResources.AlertLoginClienteWithTouch, AppResources.AlertPasswordNCifre, AppResources.AlertOK);
-                    ShakeCommandP.Execute(null);
+                    ShakeCommandP?.Execute(null);
                     daContinuare = false;
                 }
                 if (!Password.All(char.IsDigit))
                 {
                     await Application.Current.MainPage.DisplayAlert(AppResources.AlertLoginClienteWithTouch, AppResources.AlertPasswordSoloNumeri, AppResources.AlertOK);
-                    ShakeCommandP.Execute(null);
+                    ShakeCommandP?.Execute(null);
                     daContinuare = false;
                 }
             }
@@ -695,7 +695,7 @@ namespace Evdevio.ViewModels
             if (string.IsNullOrEmpty(Cognome))
             {
                 await Application.Current.MainPage.DisplayAlert(AppResources.Registrazione, AppResources.DescrizioneNecessaria, AppResources.AlertOK);
-                ShakeCommandCognome.Execute(null);
+                ShakeCommandCognome?.Execute(null);
                 daContinuare = false;
             }
             else
@@ -705,7 +705,7 @@ namespace Evdevio.ViewModels
             if (string.IsNullOrEmpty(Nome))
             {
                 await Application.Current.MainPage.DisplayAlert(AppResources.Registrazione, AppResources.DescrizioneNecessaria, AppResources.AlertOK);
-                ShakeCommandNome.Execute(null);
+                ShakeCommandNome?.Execute(null);
                 daContinuare = false;
             }
             else
@@ -720,7 +720,7 @@ namespace Evdevio.ViewModels
             if (Descrizione == null)
             {
                 await Application.Current.MainPage.DisplayAlert(AppResources.Registrazione, AppResources.DescrizioneNecessaria, AppResources.AlertOK);
-                ShakeCommandD.Execute(null);
+                ShakeCommandD?.Execute(null);
                 daContinuare = false;
             }
             else
@@ -729,7 +729,7 @@ namespace Evdevio.ViewModels
                 if (Descrizione.Length == 0)
                 {
                     await Application.Current.MainPage.DisplayAlert(AppResources.Registrazione, AppResources.DescrizioneNecessaria, AppResources.AlertOK);
-                    ShakeCommandD.Execute(null);
+                    ShakeCommandD?.Execute(null);
                     daContinuare = false;
                 }
             }

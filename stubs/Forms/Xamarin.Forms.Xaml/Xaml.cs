@@ -267,15 +267,7 @@ namespace Xamarin.Forms.Xaml
             property.SetValue(instance, ValueConverter.Convert(value, property.PropertyType, name));
         }
 
-        static void SetBindable(BindableObject bindable, BindableProperty property, object value)
-        {
-            if (value is BindingBase binding)
-                bindable.SetBinding(property, binding);
-            else if (value is DynamicResource dynamic)
-                bindable.SetDynamicResource(property, dynamic.Key);
-            else
-                bindable.SetValue(property, value);
-        }
+        static void SetBindable(BindableObject bindable, BindableProperty property, object value) => Setter.Apply(bindable, property, value);
 
         static BindableProperty FindField(Type type, string name)
             => type.GetField(name + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)?.GetValue(null) as BindableProperty;

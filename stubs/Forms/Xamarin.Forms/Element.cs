@@ -183,14 +183,17 @@ namespace Xamarin.Forms
         public object Value { get; set; }
         public string TargetName { get; set; }
 
-        internal void Apply(BindableObject target)
+        internal void Apply(BindableObject target) => Apply(target, Property, Value);
+
+        // A value, a binding or a dynamic resource, as XAML and styles give them.
+        internal static void Apply(BindableObject target, BindableProperty property, object value)
         {
-            if (Value is BindingBase binding)
-                target.SetBinding(Property, binding);
-            else if (Value is DynamicResource dynamic)
-                target.SetDynamicResource(Property, dynamic.Key);
+            if (value is BindingBase binding)
+                target.SetBinding(property, binding);
+            else if (value is DynamicResource dynamic)
+                target.SetDynamicResource(property, dynamic.Key);
             else
-                target.SetValue(Property, Value);
+                target.SetValue(property, value);
         }
     }
 

@@ -350,6 +350,7 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<FirstPage>();
             containerRegistry.RegisterForNavigation<CondizioniGenerali>();
             containerRegistry.RegisterForNavigation<Privacy>();
+            containerRegistry.RegisterForNavigation<MainPage>();
         }
 
         protected override void OnStart()
@@ -458,7 +459,7 @@ namespace Evdevio
 
                         var content = new StringContent(JsonConvert.SerializeObject(myContent), Encoding.UTF8, "application/json");
 
-                        HttpResponseMessage response = await client.PostAsync(string.Format(baseUrl), content);
+                        HttpResponseMessage response = await client.PostAsync(Settings.Indirizzo(string.Format(baseUrl)), content);
                         risultato = await response.Content.ReadAsStringAsync(); //ATTENZIONE, varia in base al codice di risposta!!!
                     }
                 }

@@ -69,3 +69,25 @@ namespace Xamarin.CommunityToolkit.Markup
             => convertBack == null ? value : (object)convertBack((TDest)value);
     }
 }
+
+namespace Xamarin.CommunityToolkit.Effects
+{
+    // Tints an icon: the stand-in keeps the colour on the view.
+    public static class IconTintColorEffect
+    {
+        public static readonly BindableProperty TintColorProperty = BindableProperty.CreateAttached("TintColor", typeof(Color), typeof(IconTintColorEffect), Color.Default);
+
+        public static void SetTintColor(BindableObject view, Color value) => view.SetValue(TintColorProperty, value);
+    }
+}
+
+namespace Xamarin.CommunityToolkit.UI.Views
+{
+    // The app imports the namespace and uses none of its views.
+    public static class Views { }
+}
+
+namespace Xamarin.CommunityToolkit.UI.Views.Options
+{
+    public static class Options { }
+}

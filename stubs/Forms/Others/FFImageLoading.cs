@@ -15,3 +15,19 @@ namespace FFImageLoading.Svg.Forms
 {
     public class SvgCachedImage : FFImageLoading.Forms.CachedImage { }
 }
+
+namespace FFImageLoading.Cache
+{
+    public enum CacheType { Memory, Disk, All }
+}
+
+namespace FFImageLoading
+{
+    // The image cache: the stand-in keeps none, so there is nothing to invalidate.
+    public class ImageService
+    {
+        public static ImageService Instance { get; } = new ImageService();
+
+        public System.Threading.Tasks.Task InvalidateCacheAsync(Cache.CacheType cacheType) => System.Threading.Tasks.Task.CompletedTask;
+    }
+}

@@ -37,3 +37,11 @@ namespace Syncfusion.XForms.Border
         public Thickness CornerRadius { get => (Thickness)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
     }
 }
+
+namespace Syncfusion.SfCalendar.XForms
+{
+    public class SfCalendar : View
+    {
+        public SfCalendar() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
+    }
+}

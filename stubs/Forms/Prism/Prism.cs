@@ -110,6 +110,12 @@ namespace Prism.Ioc
     }
 }
 
+namespace Prism.Events
+{
+    // The app imports the namespace and uses none of its types.
+    public interface IEventAggregator { }
+}
+
 namespace Prism.Mvvm
 {
     public abstract class BindableBase : INotifyPropertyChanged

@@ -224,3 +224,44 @@ namespace Xamarin.Forms
         public object ProvideValue(IServiceProvider serviceProvider) => Android ?? Default;
     }
 }
+
+namespace Xamarin.Forms
+{
+    public class ContentPresenter : ContentView { }
+
+    // {TemplateBinding}: a binding to the templated parent's property.
+    public sealed class TemplateBindingExtension : Xaml.IMarkupExtension<BindingBase>
+    {
+        public string Path { get; set; }
+
+        public BindingBase ProvideValue(IServiceProvider serviceProvider)
+            => new Binding(Path, source: new RelativeBindingSource(RelativeBindingSourceMode.TemplatedParent));
+
+        object Xaml.IMarkupExtension.ProvideValue(IServiceProvider serviceProvider) => ProvideValue(serviceProvider);
+    }
+}
+
+namespace Xamarin.Forms
+{
+    public enum ConstraintType { RelativeToParent, RelativeToView, Constant }
+
+    public sealed class Constraint
+    {
+        internal Constraint() { }
+    }
+
+    public static class RelativeLayout
+    {
+        public static readonly BindableProperty HeightConstraintProperty = BindableProperty.CreateAttached("HeightConstraint", typeof(Constraint), typeof(RelativeLayout));
+    }
+
+    // {ConstraintExpression}: a size relative to the parent (nothing is laid out here).
+    public sealed class ConstraintExpression : Xaml.IMarkupExtension<Constraint>
+    {
+        public ConstraintType Type { get; set; }
+        public string Property { get; set; }
+        public double Factor { get; set; }
+        public Constraint ProvideValue(IServiceProvider serviceProvider) => new Constraint();
+        object Xaml.IMarkupExtension.ProvideValue(IServiceProvider serviceProvider) => ProvideValue(serviceProvider);
+    }
+}

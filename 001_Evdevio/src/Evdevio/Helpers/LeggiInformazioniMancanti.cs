@@ -40,7 +40,7 @@ namespace Evdevio.Helpers
                         };
                         var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                        var response = await client.PostAsync(string.Format(baseURL), content);
+                        var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                         risultato = await response.Content.ReadAsStringAsync();
                     }
@@ -161,7 +161,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -272,7 +272,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -364,7 +364,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -480,7 +480,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -559,7 +559,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -634,7 +634,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -716,7 +716,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -796,7 +796,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -886,7 +886,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -977,7 +977,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -1020,7 +1020,7 @@ namespace Evdevio.Helpers
                 };
                         var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                        var response = await client.PostAsync(string.Format(baseURL), content);
+                        var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                         risultato = await response.Content.ReadAsStringAsync();
                     }
@@ -1102,7 +1102,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -1170,7 +1170,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     var risultato = await response.Content.ReadAsStringAsync();
                     Boolean.TryParse(risultato, out Posso);
@@ -1214,7 +1214,7 @@ namespace Evdevio.Helpers
                     };
                         var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                        var response = await client.PostAsync(string.Format(baseURL), content);
+                        var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                         Int32.TryParse(await response.Content.ReadAsStringAsync(), out nMinutiFasciaOraria);
                     }
@@ -1307,7 +1307,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -1397,7 +1397,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -1485,7 +1485,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -1527,7 +1527,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     var risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -1607,7 +1607,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -1677,7 +1677,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -1736,7 +1736,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -1813,7 +1813,7 @@ namespace Evdevio.Helpers
                         };
                         var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                        var response = await client.PostAsync(string.Format(baseURL), content);
+                        var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                         risultato = await response.Content.ReadAsStringAsync();
                     }
@@ -1893,7 +1893,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -1954,7 +1954,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -2013,7 +2013,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -2093,7 +2093,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -2183,7 +2183,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -2268,7 +2268,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -2336,7 +2336,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -2413,7 +2413,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }
@@ -2494,7 +2494,7 @@ namespace Evdevio.Helpers
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(string.Format(baseURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }

@@ -8,11 +8,6 @@ namespace Evdevio.Views
 {
     public partial class MainPage : ContentPage
     {
-        public MainPage()
-        {
-            InitializeComponent();
-        }
-
         private static Frame LoadButtonTemplate()
         {
             var border = new Frame()

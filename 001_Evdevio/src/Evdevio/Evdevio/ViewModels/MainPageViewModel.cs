@@ -530,7 +530,7 @@ namespace Evdevio.ViewModels
                 };
                 var json = JsonConvert.SerializeObject(post);
                 var stringContent = new StringContent(json, Encoding.UTF8, "application/json");
-                var response = await client.PostAsync(string.Format(azureFunctionUrl), stringContent);
+                var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                 risultato = await response.Content.ReadAsStringAsync();
             }
             catch (Exception ex)
@@ -979,7 +979,7 @@ namespace Evdevio.ViewModels
                 };
                 var json = JsonConvert.SerializeObject(post);
                 var stringContent = new StringContent(json, Encoding.UTF8, "application/json");
-                var response = await client.PostAsync(string.Format(azureFunctionUrl), stringContent);
+                var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                 risultato = await response.Content.ReadAsStringAsync();
             }
             catch (Exception ex)
@@ -1041,7 +1041,7 @@ namespace Evdevio.ViewModels
                 };
                 var json = JsonConvert.SerializeObject(post);
                 var stringContent = new StringContent(json, Encoding.UTF8, "application/json");
-                var response = await client.PostAsync(string.Format(azureFunctionUrl), stringContent);
+                var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                 var risultato = await response.Content.ReadAsStringAsync();
                 bool.TryParse(risultato, out Posso);
             }
@@ -1169,7 +1169,7 @@ namespace Evdevio.ViewModels
                 };
                 var json = JsonConvert.SerializeObject(post);
                 var stringContent = new StringContent(json, Encoding.UTF8, "application/json");
-                var response = await client.PostAsync(string.Format(azureFunctionUrl), stringContent);
+                var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                 risultato = await response.Content.ReadAsStringAsync();
             }
             catch (Exception ex)
@@ -1276,7 +1276,7 @@ namespace Evdevio.ViewModels
                 };
                 var json = JsonConvert.SerializeObject(post);
                 var stringContent = new StringContent(json, Encoding.UTF8, "application/json");
-                var response = await client.PostAsync(string.Format(azureFunctionUrl), stringContent);
+                var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                 risultato = await response.Content.ReadAsStringAsync();
             }
             catch (Exception ex)
@@ -1342,7 +1342,7 @@ namespace Evdevio.ViewModels
                     };
                     var json = JsonConvert.SerializeObject(post);
                     var stringContent = new StringContent(json, Encoding.UTF8, "application/json");
-                    var response = await client.PostAsync(string.Format(azureFunctionUrl), stringContent);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                     risultato = await response.Content.ReadAsStringAsync();
                 }
                 catch (Exception ex)
@@ -1524,7 +1524,7 @@ namespace Evdevio.ViewModels
                     //Carichiamo la foto del profilo se la trova
                     if (AzureStorage.CheckBlob(App.GUID_ClienteNeutro + "-Foto.jpg"))
                     {
-                        FotoProfilo = "https://storage.example/barbershop/" + App.GUID_ClienteNeutro + "-Foto.jpg";
+                        FotoProfilo = Settings.Indirizzo("https://storage.example/barbershop/" + App.GUID_ClienteNeutro + "-Foto.jpg");
                         IsVisibleFotoProfilo = true;
                     }
                     else
@@ -1599,7 +1599,7 @@ namespace Evdevio.ViewModels
                         var isBlobExist = await container.GetBlobClient(nomefoto).ExistsAsync();
                         if (isBlobExist)
                         {
-                            App.SfondiAppPersonalizzata.Add("https://storage.example/barbershop/" + nomefoto);
+                            App.SfondiAppPersonalizzata.Add(Settings.Indirizzo("https://storage.example/barbershop/" + nomefoto));
                         }
 
                     }
@@ -1663,7 +1663,7 @@ namespace Evdevio.ViewModels
             await ChiediSAS("R");
             if (AzureStorage.CheckBlob(App.GUID_Barbiere + "-Sfondo.jpg"))
             {
-                risultato = "https://storage.example/barbershop/" + App.GUID_Barbiere + "-Sfondo.jpg";
+                risultato = Settings.Indirizzo("https://storage.example/barbershop/" + App.GUID_Barbiere + "-Sfondo.jpg");
             }
             return risultato;
         }
@@ -1685,7 +1685,7 @@ namespace Evdevio.ViewModels
                     };
                     var json = JsonConvert.SerializeObject(post);
                     var stringContent = new StringContent(json, Encoding.UTF8, "application/json");
-                    var response = await client.PostAsync(string.Format(azureFunctionUrl), stringContent);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                     var risultato = await response.Content.ReadAsStringAsync();
                 }
                 catch (Exception ex)
@@ -1789,7 +1789,7 @@ namespace Evdevio.ViewModels
                 };
                 var json = JsonConvert.SerializeObject(post);
                 var stringContent = new StringContent(json, Encoding.UTF8, "application/json");
-                var response = await client.PostAsync(string.Format(azureFunctionUrl), stringContent);
+                var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                 risultato = await response.Content.ReadAsStringAsync();
             }
             catch (Exception ex)
@@ -1904,7 +1904,7 @@ namespace Evdevio.ViewModels
                 };
                 var json = JsonConvert.SerializeObject(post);
                 var stringContent = new StringContent(json, Encoding.UTF8, "application/json");
-                var response = await client.PostAsync(string.Format(azureFunctionUrl), stringContent);
+                var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                 risultato = await response.Content.ReadAsStringAsync();
             }
             catch (Exception ex)
@@ -2082,7 +2082,7 @@ namespace Evdevio.ViewModels
                 };
                 var json = JsonConvert.SerializeObject(post);
                 var stringContent = new StringContent(json, Encoding.UTF8, "application/json");
-                var response = await client.PostAsync(string.Format(azureFunctionUrl), stringContent);
+                var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                 risultato = await response.Content.ReadAsStringAsync();
             }
             catch (Exception ex)
@@ -2212,7 +2212,7 @@ namespace Evdevio.ViewModels
                 }
                 var json = JsonConvert.SerializeObject(post);
                 var stringContent = new StringContent(json, Encoding.UTF8, "application/json");
-                var response = await client.PostAsync(string.Format(azureFunctionUrl), stringContent);
+                var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                 risultato = await response.Content.ReadAsStringAsync();
             }
             catch (Exception ex)

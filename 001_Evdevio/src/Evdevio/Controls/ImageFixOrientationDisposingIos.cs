@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace Evdevio.Controls
+{
+    public class ImageFixOrientationDisposingIos : Image
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Evdevio.DependencyService
+{
+    public interface IRatingService
+    {
+        void ShowRatingPrompt();
+    }
+}

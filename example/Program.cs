@@ -1,7 +1,7 @@
 // The example: plays the phone and its user on a console. It starts MainActivity, then reads one command a line
 // (page, set, tap, back, push, token, quit); after each it waits until the app is idle and prints what changed.
 // Usage: dotnet run --project example -- [server-url] [storage-url] [data-folder]
-//        (or EVDEVIO_SERVER, EVDEVIO_STORAGE, EVDEVIO_DATA)
+//        (or EVDEVIO_SERVER, EVDEVIO_STORAGE, EVDEVIO_DATA; EVDEVIO_NOTIFICATIONS=off: the device does not let the app notify)
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,6 +18,7 @@ using Xamarin.Forms;
 string Arg(int i, string env, string fallback) => args.Length > i ? args[i] : Environment.GetEnvironmentVariable(env) ?? fallback;
 
 Phone.DataFolder = Arg(2, "EVDEVIO_DATA", Path.Combine(Path.GetTempPath(), "evdevio-example"));
+Phone.NotificationsEnabled = Environment.GetEnvironmentVariable("EVDEVIO_NOTIFICATIONS") != "off";
 Phone.Screen = (line, asks) =>
 {
     Console.WriteLine(line);

@@ -203,7 +203,7 @@ namespace Evdevio
             }
 
 
-            App.MicroFontSize = Preferences.Get("MicroFontSize", 10);
+            App.MicroFontSize = Preferences.Get("LabelFontSize", 10);
 
             List<Task> datiTask = new List<Task>();
 
@@ -327,7 +327,7 @@ namespace Evdevio
                             break;
                         case "NotificaPush":
                             //Vai a profilo o messaggio
-                            int id_notifica = Convert.ToInt32(p.Data["id_prestazione"]);
+                            int id_notifica = Convert.ToInt32(p.Data["id_notifica"]);
                             if (id_notifica > 0)
                             {
                                 var parameters = new NavigationParameters();
@@ -351,6 +351,8 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<CondizioniGenerali>();
             containerRegistry.RegisterForNavigation<Privacy>();
             containerRegistry.RegisterForNavigation<MainPage>();
+            containerRegistry.RegisterForNavigation<PopUpAttivaNotifiche>();
+            containerRegistry.RegisterForNavigation<Welcome>();
         }
 
         protected override void OnStart()
@@ -488,7 +490,7 @@ namespace Evdevio
                         {
                             { "risultato", "Operazione riuscita" }
                         };
-                        Analytics.TrackEvent("App.xaml.cs | AddDeviceUser | KO", properties);
+                        Analytics.TrackEvent("App.xaml.cs | AddDeviceUser | OK", properties);
                     }
                     else
                     {

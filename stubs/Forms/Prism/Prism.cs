@@ -210,6 +210,29 @@ namespace Prism.Commands
     }
 }
 
+namespace Prism.Navigation.Xaml
+{
+    // {prism:NavigateTo Name=...}: a command that navigates from the page that holds it.
+    public class NavigateToExtension : Xamarin.Forms.Xaml.IMarkupExtension, ICommand
+    {
+        public string Name { get; set; }
+        public Page SourcePage { get; set; }
+        Element target;
+
+        public event EventHandler CanExecuteChanged;
+        public bool CanExecute(object parameter) => true;
+
+        public void Execute(object parameter)
+            => PageNavigationService.For(SourcePage ?? PageNavigationService.PageOf(target)).NavigateAsync(Name);
+
+        public object ProvideValue(IServiceProvider serviceProvider)
+        {
+            target = (serviceProvider?.GetService(typeof(Xamarin.Forms.Xaml.IProvideValueTarget)) as Xamarin.Forms.Xaml.IProvideValueTarget)?.TargetObject as Element;
+            return this;
+        }
+    }
+}
+
 namespace Prism.Services
 {
     public interface IPageDialogService
@@ -308,7 +331,7 @@ namespace Prism.Navigation
         void OnNavigatingTo(INavigationParameters parameters);
     }
 
-    public interface INavigationAware : INavigatedAware, INavigatingAware { }
+    public interface INavigationAware : INavigatedAware { }
 
     public interface IInitialize
     {

@@ -340,3 +340,12 @@ namespace Xamarin.Forms
         }
     }
 }
+
+namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
+{
+    // iOS safe area: kept on the page, without effect on the stand-in Android phone.
+    public static class Page
+    {
+        public static readonly BindableProperty UseSafeAreaProperty = BindableProperty.CreateAttached("UseSafeArea", typeof(bool), typeof(Page), false);
+    }
+}

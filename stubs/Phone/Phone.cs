@@ -33,9 +33,13 @@ namespace StandIn
 
         public static bool IsMainThread => context != null && Thread.CurrentThread == context.Thread;
 
+        // The app's process starts: stand-ins that keep state for the process start anew.
+        public static event Action Starting;
+
         // Makes the calling thread the phone's main thread (what Forms.Init does at the activity's start).
         public static void Start()
         {
+            Starting?.Invoke();
             Directory.CreateDirectory(DataFolder);
             context = new PhoneContext(Thread.CurrentThread);
             SynchronizationContext.SetSynchronizationContext(context);

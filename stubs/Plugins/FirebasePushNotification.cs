@@ -43,7 +43,10 @@ namespace Plugin.FirebasePushNotification
 
     public static class CrossFirebasePushNotification
     {
-        static readonly PhonePushNotification current = new PhonePushNotification();
+        static PhonePushNotification current = new PhonePushNotification();
+
+        // The app's process starts anew with the phone: no handler of an earlier run is left.
+        static CrossFirebasePushNotification() => Phone.Starting += () => current = new PhonePushNotification();
 
         public static IFirebasePushNotification Current => current;
 

@@ -5,8 +5,6 @@ using Evdevio.Helpers;
 using Evdevio.Resources;
 using Evdevio.ViewModels;
 using Evdevio.Views;
-using Prism;
-using Prism.Ioc;
 using Xamarin.Forms;
 using Xunit;
 
@@ -16,9 +14,9 @@ namespace Evdevio.Tests
     {
         static readonly Random caso = new Random();
 
-        static string NuovoCellulare() => "3" + caso.Next(100000000, 999999999);
+        internal static string NuovoCellulare() => "3" + caso.Next(100000000, 999999999);
 
-        static string Registra(Telefono telefono, string cellulare)
+        internal static string Registra(Telefono telefono, string cellulare)
         {
             var vm = telefono.ViewModel<FirstPageViewModel>();
             vm.Nome = "Mario";
@@ -33,7 +31,7 @@ namespace Evdevio.Tests
             telefono.Activity.OnBackPressed();
             vm.RegistraCommand.Execute();
             telefono.Attendi();
-            return Regex.Match(Server.UltimoMessaggio("+39" + cellulare) ?? "", @"(\d{6})$").Groups[1].Value;
+            return Regex.Match(telefono.Server.UltimoMessaggio("+39" + cellulare) ?? "", @"(\d{6})$").Groups[1].Value;
         }
 
         [Fact]
@@ -87,14 +85,13 @@ namespace Evdevio.Tests
             var telefono = new Telefono().Avvia();
             var cellulare = NuovoCellulare();
             var pin = Registra(telefono, cellulare);
-            ((IContainerRegistry)((PrismApplicationBase)Application.Current).Container).RegisterForNavigation<ContentPage>("MainPage");
             var vm = telefono.ViewModel<FirstPageViewModel>();
 
             vm.Password = pin;
             vm.LoginCommand.Execute();
             telefono.Attendi();
 
-            Assert.Equal(typeof(ContentPage), telefono.Pagina.GetType());
+            Assert.IsType<MainPage>(telefono.Pagina);
             Assert.Equal(cellulare, ScriviLeggiDatiLocali.LeggiNCellulare().Result);
             Assert.Equal(pin, ScriviLeggiDatiLocali.LeggiPassword().Result);
             Assert.Equal(App.ID_BarbiereAppPersonalizzata, App.ID_Barbiere);
@@ -139,7 +136,7 @@ namespace Evdevio.Tests
             var cellulare = NuovoCellulare();
             var pin = Registra(telefono, cellulare);
             var vm = telefono.ViewModel<FirstPageViewModel>();
-            int Messaggi() => Server.Outbox.Count(l => l.Contains("+39" + cellulare));
+            int Messaggi() => telefono.Server.Outbox.Count(l => l.Contains("+39" + cellulare));
             var prima = Messaggi();
 
             for (var i = 0; i < 3; i++)
@@ -147,7 +144,7 @@ namespace Evdevio.Tests
                 vm.RecuperaPasswordCommand.Execute();
                 telefono.Attendi();
             }
-            Assert.EndsWith(pin, Server.UltimoMessaggio("+39" + cellulare));
+            Assert.EndsWith(pin, telefono.Server.UltimoMessaggio("+39" + cellulare));
             Assert.Equal(prima + 3, Messaggi());
             Assert.Contains("alert: " + AppResources.RecuperoPasswordCliente + " | " + AppResources.AlertMsgRecuperoPswConSms + " | " + AppResources.AlertOK, telefono.Schermo);
 
@@ -155,7 +152,7 @@ namespace Evdevio.Tests
             vm.RecuperaPasswordCommand.Execute();
             telefono.Attendi();
 
-            Server.UltimoMessaggio("+39" + cellulare);
+            telefono.Server.UltimoMessaggio("+39" + cellulare);
             Assert.Equal(prima + 3, Messaggi());
             Assert.Contains(telefono.Schermo, l => l.StartsWith("alert: " + AppResources.AlertRecuperaPassword + " | " + AppResources.AlertRichiesteMassimeRaggiunte));
             Assert.Contains(telefono.Schermo, l => l.StartsWith("email: assistenza@supporto.example | " + AppResources.RecuperoPasswordCliente));

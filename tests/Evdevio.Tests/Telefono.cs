@@ -17,10 +17,13 @@ namespace Evdevio.Tests
         public readonly Queue<string> Risposte = new Queue<string>();
         public MainActivity Activity { get; private set; }
 
-        public Telefono(string cartella = null)
+        public Telefono(string cartella = null, Server server = null)
         {
             Cartella = cartella ?? Path.Combine(Path.GetTempPath(), "evdevio-test-" + Guid.NewGuid().ToString("N"));
+            Server = server ?? Server.Predefinito;
         }
+
+        public Server Server { get; }
 
         public string Cartella { get; }
 
@@ -28,6 +31,7 @@ namespace Evdevio.Tests
         {
             Phone.DataFolder = Cartella;
             Evdevio.Helpers.Settings.IndirizzoServer = Server.Indirizzo;
+            Evdevio.Helpers.Settings.IndirizzoStorage = Server.Storage;
             Phone.Screen = (riga, chiede) =>
             {
                 Schermo.Add(riga);
@@ -44,5 +48,12 @@ namespace Evdevio.Tests
         public T ViewModel<T>() => Assert.IsType<T>(Pagina.BindingContext);
 
         public void Attendi() => Phone.RunUntilIdle();
+
+        // The result of an async call of the app, whose continuations run on the phone's main thread.
+        public T Attendi<T>(System.Threading.Tasks.Task<T> lavoro)
+        {
+            Phone.RunUntilIdle();
+            return lavoro.Result;
+        }
     }
 }

@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Evdevio.Tests
 {
+    [Collection("Telefono")]
     public class AccountTests
     {
         static readonly Random caso = new Random();

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Evdevio.Tests
 {
+    [Collection("Telefono")]
     public class AvvioTests
     {
         [Fact]

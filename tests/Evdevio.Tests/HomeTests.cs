@@ -12,6 +12,7 @@ using Xunit;
 
 namespace Evdevio.Tests
 {
+    [Collection("Telefono")]
     public class HomeTests
     {
         // A new client who registers and logs in with the PIN of the SMS: the app opens its home.

@@ -41,7 +41,7 @@ namespace Evdevio.Tests
                     if (blob == null)
                     {
                         var porta = PortaLibera();
-                        Avvia("npx", $"--prefix \"{radice}/stubs\" azurite-blob --blobHost 127.0.0.1 --blobPort {porta} --location \"{Path.Combine(Path.GetTempPath(), "evdevio-azurite-" + porta)}\" --skipApiVersionCheck --loose --disableTelemetry --silent", null);
+                        Avvia($"{radice}/stubs/node_modules/.bin/azurite-blob", $"--blobHost 127.0.0.1 --blobPort {porta} --location \"{Path.Combine(Path.GetTempPath(), "evdevio-azurite-" + porta)}\" --skipApiVersionCheck --loose --disableTelemetry --silent", null);
                         for (var i = 0; i < 600 && !Risponde(porta); i++)
                             Thread.Sleep(100);
                         blob = $"http://127.0.0.1:{porta}/devstoreaccount1";
@@ -87,12 +87,24 @@ namespace Evdevio.Tests
                 return client.PostAsync(Indirizzo + "/api/" + funzione, new StringContent(json, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
         }
 
+        static readonly List<Process> processi = new List<Process>();
+
         static void Avvia(string programma, string argomenti, Action<string> riga)
         {
-            var processo = Process.Start(new ProcessStartInfo(programma, argomenti) { RedirectStandardOutput = true, UseShellExecute = false });
+            var processo = Process.Start(new ProcessStartInfo(programma, argomenti) { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false });
             processo.OutputDataReceived += (s, e) => { if (e.Data != null) riga?.Invoke(e.Data); };
             processo.BeginOutputReadLine();
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { processo.Kill(true); } catch (InvalidOperationException) { } };
+            processo.BeginErrorReadLine();
+            lock (processi)
+                processi.Add(processo);
+        }
+
+        // At the end of the tests: nothing they started is left running.
+        public static void Ferma()
+        {
+            lock (processi)
+                foreach (var processo in processi)
+                    processo.Kill(true);
         }
 
         static int PortaLibera()

@@ -10,6 +10,12 @@ using Xunit;
 
 namespace Evdevio.Tests
 {
+    [CollectionDefinition("Telefono")]
+    public sealed class ServiziDeiTest : ICollectionFixture<ServiziDeiTest>, IDisposable
+    {
+        public void Dispose() => Server.Ferma();
+    }
+
     // A stand-in phone for one test: its own storage, the lines its screen shows, the user's answers.
     public sealed class Telefono
     {

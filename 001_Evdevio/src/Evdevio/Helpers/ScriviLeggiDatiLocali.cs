@@ -86,7 +86,11 @@ namespace Evdevio.Helpers
 
         public static Task ScriviPassword(string password) => SecureStorage.SetAsync("Password", password);
 
-        public static Task ScriviPayPalID(string payPalId) => SecureStorage.SetAsync("PayPalID", payPalId);
+        public static Task ScriviPayPalID(string payPalId)
+        {
+            Settings.PayPalID = payPalId;
+            return Task.CompletedTask;
+        }
 
         public static Task ScriviBacheca(string html) => SecureStorage.SetAsync("Bacheca", html);
 

@@ -71,8 +71,6 @@ namespace Prism.Unity
         public void RegisterInstance<T>(T instance) => container.RegisterInstance(instance);
         public void Register<TFrom, TTo>() where TTo : TFrom => container.RegisterType<TFrom, TTo>();
         public void Register(Type from, Type to, string name) => container.RegisterType(from, to, name);
-        public void RegisterSingleton<TFrom, TTo>() where TTo : TFrom => container.RegisterSingleton<TFrom, TTo>();
-        public bool IsRegistered(Type type, string name) => container.IsRegistered(type, name);
 
         public object Resolve(Type type, params (Type Type, object Instance)[] parameters)
             => container.Resolve(type, parameters.Select(p => (ResolverOverride)new DependencyOverride(p.Type, p.Instance)).ToArray());
@@ -94,8 +92,6 @@ namespace Prism.Ioc
         void RegisterInstance<T>(T instance);
         void Register<TFrom, TTo>() where TTo : TFrom;
         void Register(Type from, Type to, string name);
-        void RegisterSingleton<TFrom, TTo>() where TTo : TFrom;
-        bool IsRegistered(Type type, string name);
     }
 
     public interface IContainerExtension : IContainerProvider, IContainerRegistry { }
@@ -178,24 +174,17 @@ namespace Prism.Commands
         void ICommand.Execute(object parameter) => Execute(parameter);
         protected abstract bool CanExecute(object parameter);
         protected abstract void Execute(object parameter);
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public class DelegateCommand : DelegateCommandBase
     {
         readonly Action execute;
-        readonly Func<bool> canExecute;
 
-        public DelegateCommand(Action executeMethod, Func<bool> canExecuteMethod = null)
-        {
-            execute = executeMethod;
-            canExecute = canExecuteMethod;
-        }
+        public DelegateCommand(Action executeMethod) => execute = executeMethod;
 
         public void Execute() => execute();
-        public bool CanExecute() => canExecute?.Invoke() ?? true;
         protected override void Execute(object parameter) => Execute();
-        protected override bool CanExecute(object parameter) => CanExecute();
+        protected override bool CanExecute(object parameter) => true;
     }
 
     public class DelegateCommand<T> : DelegateCommandBase
@@ -238,7 +227,6 @@ namespace Prism.Services
     public interface IPageDialogService
     {
         Task DisplayAlertAsync(string title, string message, string cancelButton);
-        Task<bool> DisplayAlertAsync(string title, string message, string acceptButton, string cancelButton);
     }
 
     sealed class PageDialogService : IPageDialogService
@@ -246,8 +234,6 @@ namespace Prism.Services
         public Task DisplayAlertAsync(string title, string message, string cancelButton)
             => Application.Current.MainPage.DisplayAlert(title, message, cancelButton);
 
-        public Task<bool> DisplayAlertAsync(string title, string message, string acceptButton, string cancelButton)
-            => Application.Current.MainPage.DisplayAlert(title, message, acceptButton, cancelButton);
     }
 }
 
@@ -326,11 +312,6 @@ namespace Prism.Navigation
         void OnNavigatedTo(INavigationParameters parameters);
     }
 
-    public interface INavigatingAware
-    {
-        void OnNavigatingTo(INavigationParameters parameters);
-    }
-
     public interface INavigationAware : INavigatedAware { }
 
     public interface IInitialize
@@ -395,8 +376,6 @@ namespace Prism.Navigation
                         ViewModelLocator.SetAutowireViewModel(next, true);
                     if (next is TabbedPage tabs && segmentParameters.ContainsKey("selectedTab"))
                         tabs.CurrentPage = tabs.Children.FirstOrDefault(c => c.GetType().Name == (string)segmentParameters["selectedTab"]) ?? tabs.CurrentPage;
-                    foreach (var target in Targets(next))
-                        (target as INavigatingAware)?.OnNavigatingTo(segmentParameters);
                     foreach (var target in Targets(next))
                         (target as IInitialize)?.Initialize(segmentParameters);
                     foreach (var target in Targets(next))

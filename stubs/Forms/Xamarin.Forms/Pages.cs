@@ -37,16 +37,6 @@ namespace Xamarin.Forms
         public Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
             => Task.FromResult(Phone.Ask("alert: " + title + " | " + message + " | " + accept + " | " + cancel) == accept);
 
-        public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons)
-            => Task.FromResult(Phone.Ask("sheet: " + string.Join(" | ", new[] { title }.Concat(buttons).Concat(new[] { destruction, cancel }).Where(s => s != null))));
-
-        public Task<string> DisplayPromptAsync(string title, string message, string accept = "OK", string cancel = "Cancel", string placeholder = null,
-            int maxLength = -1, Keyboard keyboard = null, string initialValue = "")
-        {
-            var answer = Phone.Ask("prompt: " + title + " | " + message);
-            return Task.FromResult(answer == cancel ? null : answer);
-        }
-
         protected virtual void OnAppearing() { }
         protected virtual void OnDisappearing() { }
         protected virtual bool OnBackButtonPressed() => false;
@@ -85,10 +75,8 @@ namespace Xamarin.Forms
         public NavigationPage(Page root) => PushPage(root);
 
         public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
-        public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
 
         public Page CurrentPage => stack.LastOrDefault();
-        public Page RootPage => stack.FirstOrDefault();
         public IReadOnlyList<Page> NavigationStack => stack;
         public IReadOnlyList<Page> ModalStack => Application.Current.Navigation.ModalStack;
 

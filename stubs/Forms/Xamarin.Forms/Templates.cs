@@ -140,7 +140,7 @@ namespace Xamarin.Forms
     public class LinearItemsLayout : ItemsLayout
     {
         public LinearItemsLayout(ItemsLayoutOrientation orientation) : base(orientation) { }
-        public static readonly IItemsLayout Vertical = new LinearItemsLayout(ItemsLayoutOrientation.Vertical), Horizontal = new LinearItemsLayout(ItemsLayoutOrientation.Horizontal);
+        public static readonly IItemsLayout Horizontal = new LinearItemsLayout(ItemsLayoutOrientation.Horizontal);
         public double ItemSpacing { get; set; }
     }
 
@@ -160,7 +160,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.CreateAttached("ItemTemplate", typeof(DataTemplate), typeof(BindableLayout),
             propertyChanged: (b, o, n) => Rebuild(b, null, null));
 
-        public static void SetItemsSource(BindableObject b, IEnumerable value) => b.SetValue(ItemsSourceProperty, value);
         public static void SetItemTemplate(BindableObject b, DataTemplate value) => b.SetValue(ItemTemplateProperty, value);
 
         static void Rebuild(BindableObject bindable, INotifyCollectionChanged old, INotifyCollectionChanged now)

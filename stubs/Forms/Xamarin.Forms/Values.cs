@@ -113,13 +113,10 @@ namespace Xamarin.Forms
     {
         public static Keyboard Default { get; } = new Keyboard();
         public static Keyboard Numeric { get; } = new Keyboard();
-        public static Keyboard Telephone { get; } = new Keyboard();
-        public static Keyboard Email { get; } = new Keyboard();
-        public static Keyboard Text { get; } = new Keyboard();
     }
 
     public class Easing
     {
-        public static readonly Easing Linear = new Easing(), CubicIn = new Easing(), CubicOut = new Easing(), SinInOut = new Easing(), SpringOut = new Easing();
+        public static readonly Easing CubicIn = new Easing(), CubicOut = new Easing(), SinInOut = new Easing();
     }
 }

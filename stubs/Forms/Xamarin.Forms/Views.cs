@@ -238,16 +238,6 @@ namespace Xamarin.Forms
         public Color BorderColor { get => (Color)GetValue(BorderColorProperty); set => SetValue(BorderColorProperty, value); }
         public int CornerRadius { get => (int)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
         public event EventHandler Clicked;
-
-        // What a tap on the button does.
-        public void SendClicked()
-        {
-            if (!IsEnabled)
-                return;
-            Clicked?.Invoke(this, EventArgs.Empty);
-            if (Command != null && Command.CanExecute(CommandParameter))
-                Command.Execute(CommandParameter);
-        }
     }
 
     public class ImageButton : Button
@@ -364,10 +354,9 @@ namespace Xamarin.Forms
     public abstract class ImageSource : Element
     {
         public static ImageSource FromStream(Func<Stream> stream) => new StreamImageSource { Stream = stream };
-        public static ImageSource FromUri(Uri uri) => new UriImageSource { Uri = uri };
-        public static ImageSource FromFile(string file) => new FileImageSource { File = file };
         public static implicit operator ImageSource(string source)
-            => source == null ? null : Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file" ? FromUri(uri) : FromFile(source);
+            => source == null ? null : Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file"
+                ? new UriImageSource { Uri = uri } : (ImageSource)new FileImageSource { File = source };
     }
 
     public sealed class FileImageSource : ImageSource { public string File { get; set; } public override string ToString() => File; }
@@ -414,12 +403,6 @@ namespace Xamarin.Forms
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public int NumberOfTapsRequired { get; set; } = 1;
         public event EventHandler Tapped;
-
-        public void SendTapped(View sender)
-        {
-            Command?.Execute(CommandParameter);
-            Tapped?.Invoke(sender, EventArgs.Empty);
-        }
     }
 
     public class SwipeGestureRecognizer : GestureRecognizer
@@ -441,11 +424,5 @@ namespace Xamarin.Forms
         public event EventHandler CanExecuteChanged;
         public bool CanExecute(object parameter) => canExecute?.Invoke(parameter) ?? true;
         public void Execute(object parameter) => execute(parameter);
-        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-    }
-
-    public class Command<T> : Command
-    {
-        public Command(Action<T> execute) : base(o => execute((T)o)) { }
     }
 }

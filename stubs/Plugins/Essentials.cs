@@ -95,16 +95,6 @@ namespace Xamarin.Essentials
             return Task.CompletedTask;
         }
 
-        public static bool Remove(string key)
-        {
-            lock (file)
-            {
-                var removed = file.Values.Remove(key);
-                file.Save();
-                return removed;
-            }
-        }
-
         public static void RemoveAll()
         {
             lock (file)

@@ -31,8 +31,6 @@ namespace StandIn
 
         public static bool NotificationsEnabled { get; set; } = true;
 
-        public static bool IsMainThread => context != null && Thread.CurrentThread == context.Thread;
-
         // The app's process starts: stand-ins that keep state for the process start anew.
         public static event Action Starting;
 

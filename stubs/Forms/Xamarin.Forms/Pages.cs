@@ -172,10 +172,6 @@ namespace Xamarin.Forms
 
         public INavigation Navigation => navigation;
 
-        public OSAppTheme RequestedTheme => OSAppTheme.Light;
-
-        public IDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
-
         // The page the user sees: the top modal page, or the main page (its current page inside navigation and tabs).
         public Page CurrentPage
         {
@@ -198,13 +194,10 @@ namespace Xamarin.Forms
         public static Func<Page, bool> GoBack;
 
         protected virtual void OnStart() { }
-        protected virtual void OnSleep() { }
         protected virtual void OnResume() { }
         protected virtual void OnAppLinkRequestReceived(Uri uri) { }
 
         public void SendStart() => OnStart();
-        public void SendSleep() => OnSleep();
-        public void SendResume() => OnResume();
         public void SendOnAppLinkRequestReceived(Uri uri) => OnAppLinkRequestReceived(uri);
 
         // The device's back button: false when the app has nothing to go back to (the activity then closes).

@@ -98,17 +98,12 @@ namespace Xamarin.Forms
 
     public class CollectionView : ItemsView
     {
-        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(CollectionView), null, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((CollectionView)b).SelectionChanged?.Invoke(b, EventArgs.Empty));
         public static readonly BindableProperty SelectionChangedCommandProperty = BindableProperty.Create(nameof(SelectionChangedCommand), typeof(ICommand), typeof(CollectionView));
         public static readonly BindableProperty SelectionModeProperty = BindableProperty.Create(nameof(SelectionMode), typeof(SelectionMode), typeof(CollectionView));
-        public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public ICommand SelectionChangedCommand { get => (ICommand)GetValue(SelectionChangedCommandProperty); set => SetValue(SelectionChangedCommandProperty, value); }
         public SelectionMode SelectionMode { get => (SelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
         public IItemsLayout ItemsLayout { get; set; }
         public object Footer { get; set; }
-        public object Header { get; set; }
-        public event EventHandler SelectionChanged;
     }
 
     public class CarouselView : ItemsView
@@ -147,10 +142,7 @@ namespace Xamarin.Forms
     public class GridItemsLayout : ItemsLayout
     {
         public GridItemsLayout(ItemsLayoutOrientation orientation) : base(orientation) { }
-        public GridItemsLayout(int span, ItemsLayoutOrientation orientation) : base(orientation) => Span = span;
-        public int Span { get; set; } = 1;
         public double VerticalItemSpacing { get; set; }
-        public double HorizontalItemSpacing { get; set; }
     }
 
     public static class BindableLayout

@@ -99,7 +99,6 @@ namespace Xamarin.Forms
     public enum SwipeDirection { Right = 1, Left = 2, Up = 4, Down = 8 }
     public enum ReturnType { Default, Done, Go, Next, Search, Send }
     public enum EditorAutoSizeOption { Disabled, TextChanges }
-    public enum OSAppTheme { Unspecified, Light, Dark }
     public enum FlexDirection { Column, ColumnReverse, Row, RowReverse }
     public enum FlexWrap { NoWrap, Wrap, Reverse }
     public enum FlexJustify { Start = 1, Center, End, SpaceBetween, SpaceAround, SpaceEvenly }

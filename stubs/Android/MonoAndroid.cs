@@ -74,9 +74,16 @@ namespace Android.Content
 
 namespace Android.Content.Res
 {
+    // The ids of the platform's own views, given on the first request.
     public class Resources
     {
-        public int GetIdentifier(string name, string defType, string defPackage) => 0;
+        static readonly System.Collections.Generic.Dictionary<string, int> ids = new System.Collections.Generic.Dictionary<string, int>();
+
+        public int GetIdentifier(string name, string defType, string defPackage)
+        {
+            lock (ids)
+                return ids.TryGetValue(name, out var id) ? id : ids[name] = 0x01020100 + ids.Count;
+        }
     }
 }
 
@@ -90,9 +97,21 @@ namespace Android.Views
 
     public class View : Java.Lang.Object
     {
+        protected readonly System.Collections.Generic.List<View> Children = new System.Collections.Generic.List<View>();
+        public int Id { get; set; }
         public StatusBarVisibility SystemUiVisibility { get; set; }
-        public void SetBackgroundColor(Android.Graphics.Color color) { }
-        public View FindViewById(int id) => null;
+        public Android.Graphics.Color? BackgroundColor { get; private set; }
+        public void SetBackgroundColor(Android.Graphics.Color color) => BackgroundColor = color;
+
+        public View FindViewById(int id)
+        {
+            if (Id == id)
+                return this;
+            foreach (var child in Children)
+                if (child.FindViewById(id) is View view)
+                    return view;
+            return null;
+        }
     }
 
     // The activity's window: it keeps the status bar's colour and flags.
@@ -116,13 +135,23 @@ namespace Android.Widget
 
     public class ImageView : Android.Views.View
     {
-        public void SetImageResource(int resId) { }
+        public int ImageResource { get; private set; }
+        public void SetImageResource(int resId) => ImageResource = resId;
     }
 
+    // The platform's search box: its plate and its magnifier icon, found by their ids.
     public class SearchView : Android.Views.View
     {
+        public SearchView()
+        {
+            var resources = new Android.Content.Res.Resources();
+            Children.Add(new Android.Views.View { Id = resources.GetIdentifier("android:id/search_plate", null, null) });
+            Children.Add(new ImageView { Id = resources.GetIdentifier("android:id/search_mag_icon", null, null) });
+        }
+
         public bool Iconified { get; set; }
-        public void SetIconifiedByDefault(bool iconified) { }
+        public bool IconifiedByDefault { get; private set; } = true;
+        public void SetIconifiedByDefault(bool iconified) => IconifiedByDefault = iconified;
     }
 }
 

@@ -7,6 +7,8 @@ using System.Collections.Specialized;
 using System.Linq;
 using Xamarin.Forms.Internals;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Android")]
+
 namespace Xamarin.Forms
 {
     [AttributeUsage(AttributeTargets.Class)]

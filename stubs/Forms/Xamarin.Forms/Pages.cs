@@ -47,6 +47,7 @@ namespace Xamarin.Forms
         {
             OnAppearing();
             Appearing?.Invoke(this, EventArgs.Empty);
+            Application.Current?.SendPageAppearing(this);
         }
 
         public void SendDisappearing()
@@ -172,6 +173,11 @@ namespace Xamarin.Forms
 
         public INavigation Navigation => navigation;
 
+        // The platform shows each page that appears (Xamarin.Forms.Platform.Android creates its renderers).
+        public event EventHandler<Page> PageAppearing;
+
+        internal void SendPageAppearing(Page page) => PageAppearing?.Invoke(this, page);
+
         // The page the user sees: the top modal page, or the main page (its current page inside navigation and tabs).
         public Page CurrentPage
         {
@@ -290,6 +296,15 @@ namespace Xamarin.Forms
     {
         public DependencyAttribute(Type implementorType) => Implementor = implementorType;
         public Type Implementor { get; }
+    }
+
+    // [assembly: ExportRenderer(typeof(View), typeof(Renderer))]: the platform draws that view with that renderer.
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : Attribute
+    {
+        public ExportRendererAttribute(Type handler, Type target) { HandlerType = handler; TargetType = target; }
+        public Type HandlerType { get; }
+        public Type TargetType { get; }
     }
 
     public static class DependencyService

@@ -6,6 +6,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Label = Xamarin.Forms.Label;
 
+[assembly: ExportRenderer(typeof(Evdevio.CustomControls.CustomLabel), typeof(CustomLabelRender))]
+
 namespace Evdevio.Droid.CustomControls
 {
     class CustomLabelRender : LabelRenderer

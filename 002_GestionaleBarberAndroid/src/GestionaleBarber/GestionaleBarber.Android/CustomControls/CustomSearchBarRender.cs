@@ -6,6 +6,8 @@ using Evdevio.Droid.CustomControls;
 using Xamarin.Forms.Platform.Android;
 using View = Android.Views.View;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Evdevio.CustomControls.SearchBarWithoutBorders), typeof(SearchBarWithoutBordersRender))]
+
 namespace Evdevio.Droid.CustomControls
 {
     class SearchBarWithoutBordersRender : SearchBarRenderer

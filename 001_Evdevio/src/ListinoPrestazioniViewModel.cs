@@ -474,7 +474,7 @@ namespace Evdevio.ViewModels
                     Data.Add("id_cliente", App.ID_Cliente.ToString());
 
                     var content = new StringContent(JsonConvert.SerializeObject(Data), Encoding.UTF8, "application/json");
-                    var response = await client.PostAsync(String.Format(url), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(String.Format(url)), content);
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
@@ -567,12 +567,12 @@ namespace Evdevio.ViewModels
 
         public void Show(string title = "un attimo...")
         {
-            DependencyService.Get<ILoaderInterface>().Show("un attimo...");
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Show("un attimo...");
         }
 
         public void Hide()
         {
-            DependencyService.Get<ILoaderInterface>().Hide();
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Hide();
         }
 
         #endregion

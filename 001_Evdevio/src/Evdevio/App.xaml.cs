@@ -353,6 +353,8 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<MainPage>();
             containerRegistry.RegisterForNavigation<PopUpAttivaNotifiche>();
             containerRegistry.RegisterForNavigation<Welcome>();
+            containerRegistry.RegisterForNavigation<ListinoPrestazioni>();
+            containerRegistry.RegisterForNavigation<DettaglioPrestazione>();
         }
 
         protected override void OnStart()

@@ -38,6 +38,12 @@ namespace Syncfusion.XForms.Border
     }
 }
 
+namespace Syncfusion.SfCarousel.XForms
+{
+    // The app imports the namespace and uses none of its controls.
+    public static class SfCarousel { }
+}
+
 namespace Syncfusion.SfCalendar.XForms
 {
     public class SfCalendar : View

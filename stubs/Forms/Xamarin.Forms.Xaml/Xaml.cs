@@ -35,7 +35,8 @@ namespace Xamarin.Forms.Xaml
 
     public enum XamlCompilationOptions { Skip = 1, Compile = 2 }
 
-    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false)]
+    // AllowMultiple: several pieces of one partial page carry it.
+    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false, AllowMultiple = true)]
     public sealed class XamlCompilationAttribute : Attribute
     {
         public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { }
@@ -317,6 +318,9 @@ namespace Xamarin.Forms.Xaml
             if (instance is ResourceDictionary dictionary)
             {
                 var key = child.Attribute(XName.Get("Key", X2009))?.Value;
+                // As XamlC does for the platform it compiles for, an <OnPlatform> resource is its value (code reads it as a string).
+                if (value != null && value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(OnPlatform<>))
+                    value = ValueConverter.Convert(value, value.GetType().GetGenericArguments()[0], key);
                 if (key != null)
                     dictionary.Add(key, value);
                 else if (value is Style style)

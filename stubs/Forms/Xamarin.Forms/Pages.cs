@@ -328,5 +328,9 @@ namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
     public static class Page
     {
         public static readonly BindableProperty UseSafeAreaProperty = BindableProperty.CreateAttached("UseSafeArea", typeof(bool), typeof(Page), false);
+        public static void SetUseSafeArea(BindableObject page, bool value) => page.SetValue(UseSafeAreaProperty, value);
     }
+
+    // The app names it in a using alias and calls none of its members.
+    public static class SearchBar { }
 }

@@ -151,6 +151,17 @@ namespace Xamarin.Forms
     public sealed class RowDefinitionCollection : List<RowDefinition> { }
     public sealed class ColumnDefinitionCollection : List<ColumnDefinition> { }
 
+    // Grid's "100, Auto, *" texts in code, read as the XAML loader reads them.
+    public class RowDefinitionCollectionTypeConverter
+    {
+        public object ConvertFromInvariantString(string value) => Xaml.ValueConverter.Convert(value, typeof(RowDefinitionCollection), null);
+    }
+
+    public class ColumnDefinitionCollectionTypeConverter
+    {
+        public object ConvertFromInvariantString(string value) => Xaml.ValueConverter.Convert(value, typeof(ColumnDefinitionCollection), null);
+    }
+
     public class Grid : Layout<View>
     {
         public static readonly BindableProperty RowProperty = BindableProperty.CreateAttached("Row", typeof(int), typeof(Grid));
@@ -354,6 +365,7 @@ namespace Xamarin.Forms
     public abstract class ImageSource : Element
     {
         public static ImageSource FromStream(Func<Stream> stream) => new StreamImageSource { Stream = stream };
+        public static implicit operator ImageSource(Uri uri) => uri == null ? null : new UriImageSource { Uri = uri };
         public static implicit operator ImageSource(string source)
             => source == null ? null : Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file"
                 ? new UriImageSource { Uri = uri } : (ImageSource)new FileImageSource { File = source };

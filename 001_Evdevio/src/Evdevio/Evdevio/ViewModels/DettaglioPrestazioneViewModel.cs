@@ -122,7 +122,7 @@ namespace Evdevio.ViewModels
                     nomefoto = _id_Prestazione.ToString() + "-Foto-" + i.ToString("00") + ".jpg";
                     if (await container.GetBlobClient(nomefoto).ExistsAsync())
                     {
-                        temp.PhotoImageSource = new Uri("https://storage.example/barbershop/" + nomefoto); 
+                        temp.PhotoImageSource = new Uri(Settings.Indirizzo("https://storage.example/barbershop/" + nomefoto)); 
                         ListaFoto.Add(temp);
                     }
                 }
@@ -149,11 +149,11 @@ namespace Evdevio.ViewModels
 
         public void Show(string title = "un attimo...")
         {
-            DependencyService.Get<ILoaderInterface>().Show("un attimo...");
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Show("un attimo...");
         }
         public void Hide()
         {
-            DependencyService.Get<ILoaderInterface>().Hide();
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Hide();
         }
 
     }

@@ -1,4 +1,3 @@
-using Evdevio.Core;
 using Evdevio.ViewModels;
 using Xamarin.Forms;
 

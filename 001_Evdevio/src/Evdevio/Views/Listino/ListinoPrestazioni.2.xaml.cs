@@ -13,21 +13,6 @@ namespace Evdevio.Views
     [XamlFilePath("Views\\Listino\\ListinoPrestazioni.xaml")]
     public partial class ListinoPrestazioni : ContentPage
     {
-        public ListinoPrestazioni()
-        {
-            InitializeComponent();
-        }
-
-        #region xaml
-
-        void InitializeComponent()
-        {
-            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(ListinoPrestazioni));
-
-
-        }
-        #endregion
-
         public DataTemplate OrdinamentoTemplate => new DataTemplate(CreaElementoOrdinamento);
 
         View CreaElementoOrdinamento()

@@ -95,7 +95,7 @@ namespace Evdevio.Views
                 Orientation = StackOrientation.Horizontal
             };
             listaOrdinamenti.SetBinding(BindableLayout.ItemsSourceProperty, "ListaOrdinamenti");
-            BindableLayout.SetItemTemplate(listaOrdinamenti, new DataTemplate(CreaVistaOrdinamento));
+            BindableLayout.SetItemTemplate(listaOrdinamenti, new DataTemplate(CreaElementoOrdinamento));
             scrollOrdinamenti.Content = listaOrdinamenti;
             grigliaContenuto.Children.Add(scrollOrdinamenti);
 
@@ -113,7 +113,7 @@ namespace Evdevio.Views
             {
                 Margin = new Thickness(20, 20, 0, 0),
                 SelectionMode = SelectionMode.None,
-                ItemTemplate = new DataTemplate(CreaVistaPrestazione)
+                ItemTemplate = CreatePrestazioneTemplate()
             };
             Grid.SetRow(listaPrestazioni, 2);
             listaPrestazioni.SetBinding(ItemsView.ItemsSourceProperty, "ListaDaVisualizzare");

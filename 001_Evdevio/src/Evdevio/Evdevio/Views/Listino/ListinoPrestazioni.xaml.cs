@@ -18,28 +18,6 @@ namespace Evdevio.Views
             InitializeComponent();
         }        
 
-        void Switch_Toggled(System.Object sender, Xamarin.Forms.ToggledEventArgs e)
-        {
-            var switchControl = sender as Switch;
-            var listinoPrestazioni = this.BindingContext as ListinoPrestazioniViewModel;
-
-            if (!BarberHelper.ApplicationIsOnExecution())
-                return;
-
-            if (switchControl.IsToggled == true)
-            {
-                var prestazioni = switchControl.Parent.BindingContext as Evdevio.Models.Prestazione;
-                prestazioni.Favorite = 1;
-                listinoPrestazioni.PreferitiCommand.Execute(prestazioni);
-            }
-            else
-            {
-                var prestazioni = switchControl.Parent.BindingContext as Evdevio.Models.Prestazione;
-                prestazioni.Favorite = 0;
-                listinoPrestazioni.PreferitiCommand.Execute(prestazioni);
-            }
-        }
-
         DataTemplate CreatePrestazioneTemplate()
         {
             return new DataTemplate(() =>

@@ -127,7 +127,8 @@ namespace Xamarin.Forms
     public class ItemsLayout : IItemsLayout
     {
         public ItemsLayout(ItemsLayoutOrientation orientation) => Orientation = orientation;
-        public ItemsLayoutOrientation Orientation { get; }
+        // Settable: XAML gives it as an attribute (<LinearItemsLayout Orientation="Horizontal">).
+        public ItemsLayoutOrientation Orientation { get; set; }
         public SnapPointsType SnapPointsType { get; set; }
         public SnapPointsAlignment SnapPointsAlignment { get; set; }
     }
@@ -135,6 +136,7 @@ namespace Xamarin.Forms
     public class LinearItemsLayout : ItemsLayout
     {
         public LinearItemsLayout(ItemsLayoutOrientation orientation) : base(orientation) { }
+        public LinearItemsLayout() : base(ItemsLayoutOrientation.Vertical) { }
         public static readonly IItemsLayout Horizontal = new LinearItemsLayout(ItemsLayoutOrientation.Horizontal);
         public double ItemSpacing { get; set; }
     }

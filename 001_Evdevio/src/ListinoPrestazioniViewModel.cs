@@ -509,13 +509,13 @@ namespace Evdevio.ViewModels
                         ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderBy(item => item.NProg).ThenBy(item => item.Descrizione));
                         break;
 
-                    case "Più Recente":
-                    case "Most Recent":
+                    case "Più recente":
+                    case "Most recent":
                         ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderBy(item => item.DataUltimaPrenotazione).ThenBy(item => item.Descrizione));
                         break;
 
-                    case "Più Usato":
-                    case "Most Used":
+                    case "Più usato":
+                    case "Most used":
                         ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderBy(item => item.Numero).ThenBy(item => item.Descrizione));
                         break;
 

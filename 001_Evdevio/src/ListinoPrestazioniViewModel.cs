@@ -474,7 +474,7 @@ namespace Evdevio.ViewModels
                     Data.Add("id_cliente", App.ID_Cliente.ToString());
 
                     var content = new StringContent(JsonConvert.SerializeObject(Data), Encoding.UTF8, "application/json");
-                    var response = await client.PostAsync(String.Format(url), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(String.Format(url)), content);
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
@@ -509,13 +509,13 @@ namespace Evdevio.ViewModels
                         ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderBy(item => item.NProg).ThenBy(item => item.Descrizione));
                         break;
 
-                    case "Più Recente":
-                    case "Most Recent":
+                    case "Più recente":
+                    case "Most recent":
                         ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderBy(item => item.DataUltimaPrenotazione).ThenBy(item => item.Descrizione));
                         break;
 
-                    case "Più Usato":
-                    case "Most Used":
+                    case "Più usato":
+                    case "Most used":
                         ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderBy(item => item.Numero).ThenBy(item => item.Descrizione));
                         break;
 
@@ -567,12 +567,12 @@ namespace Evdevio.ViewModels
 
         public void Show(string title = "un attimo...")
         {
-            DependencyService.Get<ILoaderInterface>().Show("un attimo...");
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Show("un attimo...");
         }
 
         public void Hide()
         {
-            DependencyService.Get<ILoaderInterface>().Hide();
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Hide();
         }
 
         #endregion

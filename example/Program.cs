@@ -51,7 +51,7 @@ while ((command = Console.ReadLine()) != null)
                 continue;
             case "set":
                 var property = viewModel.GetType().GetProperty(words[1]);
-                property.SetValue(viewModel, Xamarin.Forms.Xaml.ValueConverter.Convert(words.Length > 2 ? words[2] : "", property.PropertyType, words[1]));
+                property.SetValue(viewModel, Xamarin.Forms.Xaml.ValueConverter.Convert(words.Length > 2 ? Parameter(words[2]) : "", property.PropertyType, words[1]));
                 break;
             case "tap":
                 var target = ((ICommand)viewModel.GetType().GetProperty(words[1]).GetValue(viewModel));
@@ -141,4 +141,4 @@ static string Scalars(object item)
 
 static bool IsScalar(Type type)
     => type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime)
-       || type == typeof(DateTimeOffset) || type == typeof(TimeSpan) || Nullable.GetUnderlyingType(type) != null;
+       || type == typeof(DateTimeOffset) || type == typeof(TimeSpan) || Nullable.GetUnderlyingType(type) != null || typeof(ImageSource).IsAssignableFrom(type);

@@ -353,6 +353,11 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<MainPage>();
             containerRegistry.RegisterForNavigation<PopUpAttivaNotifiche>();
             containerRegistry.RegisterForNavigation<Welcome>();
+            containerRegistry.RegisterForNavigation<Bacheca>();
+            containerRegistry.RegisterForNavigation<Galleria>();
+            containerRegistry.RegisterForNavigation<ChangeLanguage>();
+            containerRegistry.RegisterForNavigation<FeedBack>();
+            containerRegistry.RegisterForNavigation<About>();
         }
 
         protected override void OnStart()

@@ -81,6 +81,12 @@ namespace Xamarin.CommunityToolkit.Effects
     }
 }
 
+namespace Xamarin.CommunityToolkit.Extensions
+{
+    // The app imports the namespace and uses none of its extensions.
+    public static class Extensions { }
+}
+
 namespace Xamarin.CommunityToolkit.UI.Views
 {
     // The app imports the namespace and uses none of its views.

@@ -9,11 +9,23 @@ namespace FFImageLoading.Config
 namespace FFImageLoading.Forms
 {
     public class CachedImage : Image { }
+
+    // Turns an image's text ("resource://...", a file, a URL) into its source.
+    public class ImageSourceConverter
+    {
+        public object ConvertFromInvariantString(string value) => (ImageSource)value;
+    }
 }
 
 namespace FFImageLoading.Svg.Forms
 {
     public class SvgCachedImage : FFImageLoading.Forms.CachedImage { }
+}
+
+namespace FFImageLoading.Work
+{
+    // Where an image comes from (the app only names the type).
+    public enum ImageSource { }
 }
 
 namespace FFImageLoading.Cache

@@ -45,3 +45,40 @@ namespace Syncfusion.SfCalendar.XForms
         public SfCalendar() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
     }
 }
+
+namespace Syncfusion.SfCarousel.XForms
+{
+    // The carousel: one view per item from its template.
+    public class SfCarousel : ItemsView
+    {
+        public SfCarousel() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
+    }
+}
+
+namespace Syncfusion.XForms.Buttons
+{
+    // The segments: SelectionChanged when the selected index changes.
+    public class SfSegmentedControl : View
+    {
+        public SfSegmentedControl() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
+
+        public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(SfSegmentedControl), -1, BindingMode.TwoWay,
+            propertyChanged: (b, o, n) => ((SfSegmentedControl)b).SelectionChanged?.Invoke(b, System.EventArgs.Empty));
+        public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
+        public System.Collections.IEnumerable ItemsSource { get; set; }
+        public SelectionIndicatorSettings SelectionIndicatorSettings { get; set; }
+        public Color BorderColor { get; set; }
+        public double CornerRadius { get; set; }
+        public Color FontColor { get; set; }
+        public double SegmentHeight { get; set; }
+        public Color SelectionTextColor { get; set; }
+        public int VisibleSegmentsCount { get; set; }
+        public Color Color { get; set; }
+        public event System.EventHandler SelectionChanged;
+    }
+
+    public class SelectionIndicatorSettings
+    {
+        public Color Color { get; set; }
+    }
+}

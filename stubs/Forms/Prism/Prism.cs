@@ -165,6 +165,12 @@ namespace Prism.Mvvm
     }
 }
 
+namespace Prism.Behaviors
+{
+    // Runs a command when the view raises the named event (as the Community Toolkit's behavior does).
+    public class EventToCommandBehavior : Xamarin.CommunityToolkit.Behaviors.EventToCommandBehavior { }
+}
+
 namespace Prism.Commands
 {
     public abstract class DelegateCommandBase : ICommand

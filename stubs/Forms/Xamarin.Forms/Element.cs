@@ -212,6 +212,69 @@ namespace Xamarin.Forms
         internal virtual void Attach(BindableObject target) { }
     }
 
+    // Applies its setters while the binding's value equals Value, and puts the old values back when it no longer does.
+    [ContentProperty("Setters")]
+    public sealed class DataTrigger : TriggerBase
+    {
+        public DataTrigger(Type targetType) : base(targetType) { }
+        public BindingBase Binding { get; set; }
+        public object Value { get; set; }
+
+        internal override void Attach(BindableObject target)
+        {
+            var saved = new Dictionary<BindableProperty, object>();
+            var watched = BindableProperty.CreateAttached("Binding", typeof(object), typeof(DataTrigger), propertyChanged: (b, o, n) =>
+            {
+                if (n != null && saved.Count == 0 && Equals(Xaml.ValueConverter.Convert(Value, n.GetType(), null), n))
+                    foreach (var setter in Setters)
+                    {
+                        saved[setter.Property] = b.GetValue(setter.Property);
+                        setter.Apply(b);
+                    }
+                else if (n == null || !Equals(Xaml.ValueConverter.Convert(Value, n.GetType(), null), n))
+                {
+                    foreach (var pair in saved)
+                        b.SetValue(pair.Key, pair.Value);
+                    saved.Clear();
+                }
+            });
+            target.SetBinding(watched, Binding);
+        }
+    }
+
+    // Runs its actions when the element raises the event.
+    [ContentProperty("Actions")]
+    public sealed class EventTrigger : TriggerBase
+    {
+        public EventTrigger() : base(typeof(BindableObject)) { }
+        public string Event { get; set; }
+        public IList<TriggerAction> Actions { get; } = new List<TriggerAction>();
+
+        internal override void Attach(BindableObject target)
+        {
+            var evento = target.GetType().GetEvent(Event) ?? throw new InvalidOperationException("No event " + Event + " on " + target.GetType().Name);
+            var handler = GetType().GetMethod(nameof(Raise), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            evento.AddEventHandler(target, Delegate.CreateDelegate(evento.EventHandlerType, this, handler));
+        }
+
+        void Raise(object sender, EventArgs e)
+        {
+            foreach (var action in Actions)
+                action.Invoke(sender);
+        }
+    }
+
+    public abstract class TriggerAction
+    {
+        internal abstract void Invoke(object sender);
+    }
+
+    public abstract class TriggerAction<T> : TriggerAction where T : BindableObject
+    {
+        internal override void Invoke(object sender) => Invoke((T)sender);
+        protected abstract void Invoke(T sender);
+    }
+
     public abstract class Behavior : BindableObject
     {
         internal abstract void AttachTo(BindableObject bindable);

@@ -37,11 +37,25 @@ namespace Xamarin.Forms
         public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
         public IList<Behavior> Behaviors { get; }
-        public IList<TriggerBase> Triggers { get; } = new TriggerCollection();
+        public IList<TriggerBase> Triggers => triggers ?? (triggers = new TriggerCollection(this));
         public double Height => HeightRequest;
         public double Width => WidthRequest;
 
-        sealed class TriggerCollection : ObservableCollection<TriggerBase> { }
+        TriggerCollection triggers;
+
+        // The triggers of one element: attached when added.
+        sealed class TriggerCollection : ObservableCollection<TriggerBase>
+        {
+            readonly BindableObject owner;
+
+            public TriggerCollection(BindableObject owner) => this.owner = owner;
+
+            protected override void InsertItem(int index, TriggerBase item)
+            {
+                base.InsertItem(index, item);
+                item.Attach(owner);
+            }
+        }
     }
 
     public static class ViewExtensions
@@ -325,6 +339,9 @@ namespace Xamarin.Forms
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
+        public BindingBase ItemDisplayBinding { get; set; }
+        public TextAlignment HorizontalTextAlignment { get; set; }
+        public TextAlignment VerticalTextAlignment { get; set; }
     }
 
     public class ActivityIndicator : View
@@ -357,6 +374,7 @@ namespace Xamarin.Forms
         public static implicit operator ImageSource(string source)
             => source == null ? null : Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file"
                 ? new UriImageSource { Uri = uri } : (ImageSource)new FileImageSource { File = source };
+        public static implicit operator ImageSource(Uri uri) => uri == null ? null : new UriImageSource { Uri = uri };
     }
 
     public sealed class FileImageSource : ImageSource { public string File { get; set; } public override string ToString() => File; }

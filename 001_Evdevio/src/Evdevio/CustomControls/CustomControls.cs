@@ -20,4 +20,8 @@ namespace Evdevio.CustomControls
     public class EntryWithoutBorders : Entry
     {
     }
+
+    public class PickerWithoutBorders : Picker
+    {
+    }
 }

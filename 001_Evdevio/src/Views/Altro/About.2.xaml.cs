@@ -33,7 +33,7 @@ namespace Evdevio.Views
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.Center,
                     HorizontalTextAlignment = TextAlignment.End,
-                    FontFamily = (string)FindStaticResource("HelveticaNeue"),
+                    FontFamily = (OnPlatform<string>)FindStaticResource("HelveticaNeue"),
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                     TextColor = (Color)FindStaticResource("GrigioChiarissimo")
                 };
@@ -46,7 +46,7 @@ namespace Evdevio.Views
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.Center,
                     HorizontalTextAlignment = TextAlignment.Center,
-                    FontFamily = (string)FindStaticResource("HelveticaNeue"),
+                    FontFamily = (OnPlatform<string>)FindStaticResource("HelveticaNeue"),
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                     TextColor = (Color)FindStaticResource("GrigioChiarissimo")
                 };

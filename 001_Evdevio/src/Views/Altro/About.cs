@@ -106,7 +106,7 @@ namespace Evdevio.Views
                 Margin = new Thickness(0, 10, 10, 10),
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.End,
-                FontFamily = (string)Application.Current.Resources["HelveticaNeue"],
+                FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"],
                 FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                 TextColor = (Color)Application.Current.Resources["Giallo"]
             };
@@ -137,7 +137,7 @@ namespace Evdevio.Views
                 VerticalScrollBarVisibility = ScrollBarVisibility.Never
             };
             peopleView.SetBinding(ItemsView.ItemsSourceProperty, "PersoneInAzienda");
-            peopleView.ItemTemplate = new DataTemplate(LoadDataTemplate);
+            peopleView.ItemTemplate = CreatePersonaTemplate();
             contentGrid.Children.Add(peopleView);
 
             var creditsStack = new StackLayout
@@ -153,7 +153,7 @@ namespace Evdevio.Views
             {
                 HorizontalTextAlignment = TextAlignment.End,
                 FontAttributes = FontAttributes.Bold,
-                FontFamily = (string)Application.Current.Resources["HelveticaNeue"],
+                FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"],
                 FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                 TextColor = (Color)Application.Current.Resources["Giallo"]
             };
@@ -169,7 +169,7 @@ namespace Evdevio.Views
                 VerticalScrollBarVisibility = ScrollBarVisibility.Never
             };
             creditsView.SetBinding(ItemsView.ItemsSourceProperty, "CreditsToDisplay");
-            creditsView.ItemTemplate = new DataTemplate(LoadDataTemplate1);
+            creditsView.ItemTemplate = CreateCreditTemplate();
             creditsStack.Children.Add(creditsView);
 
             contentGrid.Children.Add(creditsStack);
@@ -205,7 +205,7 @@ namespace Evdevio.Views
             {
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalTextAlignment = TextAlignment.End,
-                FontFamily = (string)Application.Current.Resources["TitleFontFamily"],
+                FontFamily = (OnPlatform<string>)Application.Current.Resources["TitleFontFamily"],
                 FontSize = 40d,
                 TextColor = (Color)Application.Current.Resources["ColoreTesto"]
             };
@@ -216,7 +216,7 @@ namespace Evdevio.Views
             {
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalTextAlignment = TextAlignment.Start,
-                FontFamily = (string)Application.Current.Resources["TitleFontFamily"],
+                FontFamily = (OnPlatform<string>)Application.Current.Resources["TitleFontFamily"],
                 FontSize = 20d,
                 TextColor = (Color)Application.Current.Resources["ColoreTesto"]
             };

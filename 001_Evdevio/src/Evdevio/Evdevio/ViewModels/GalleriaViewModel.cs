@@ -62,7 +62,7 @@ namespace Evdevio.ViewModels
                     nomefoto = App.GUID_Barbiere + "-Foto-" + i.ToString("00")+ ".jpg";
                         if (await container.GetBlobClient(nomefoto).ExistsAsync())
                     {
-                        temp.PhotoImageSource = new Uri("https://storage.example/barbershop/" + nomefoto);
+                        temp.PhotoImageSource = new Uri(Settings.Indirizzo("https://storage.example/barbershop/" + nomefoto));
                         ListaFoto.Add(temp);
                     }
                 }
@@ -91,11 +91,11 @@ namespace Evdevio.ViewModels
 
         public void Show(string title = "un attimo...")
         {
-            DependencyService.Get<ILoaderInterface>().Show("un attimo...");
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Show("un attimo...");
         }
         public void Hide()
         {
-            DependencyService.Get<ILoaderInterface>().Hide();
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Hide();
         }
     }
 }

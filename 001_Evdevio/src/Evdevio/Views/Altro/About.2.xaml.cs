@@ -1,5 +1,5 @@
 using Evdevio.Models;
-using Evdevio.ViewModels.Altro;
+using Evdevio.ViewModels;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -39,7 +39,7 @@ namespace Evdevio.Views
                 {
                     Margin = new Thickness(0, 0, 0, 0),
                     HorizontalTextAlignment = TextAlignment.Start,
-                    FontFamily = (string)FindResource("HelveticaNeue"),
+                    FontFamily = (OnPlatform<string>)FindResource("HelveticaNeue"),
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                     TextColor = (Color)FindResource("GrigioChiarissimo")
                 };
@@ -50,7 +50,7 @@ namespace Evdevio.Views
                 {
                     Margin = new Thickness(10, 0, 2, 0),
                     HorizontalTextAlignment = TextAlignment.Start,
-                    FontFamily = (string)FindResource("HelveticaNeue"),
+                    FontFamily = (OnPlatform<string>)FindResource("HelveticaNeue"),
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                     TextColor = (Color)FindResource("GrigioChiarissimo")
                 };

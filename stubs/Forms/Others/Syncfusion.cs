@@ -57,13 +57,12 @@ namespace Syncfusion.SfCarousel.XForms
 
 namespace Syncfusion.XForms.Buttons
 {
-    // The segments: SelectionChanged when the selected index changes.
+    // The segments: SelectionChanged once the selected index has changed (and reached its binding's source).
     public class SfSegmentedControl : View
     {
         public SfSegmentedControl() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
 
-        public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(SfSegmentedControl), -1, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((SfSegmentedControl)b).SelectionChanged?.Invoke(b, System.EventArgs.Empty));
+        public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(SfSegmentedControl), -1, BindingMode.TwoWay);
         public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
         public System.Collections.IEnumerable ItemsSource { get; set; }
         public SelectionIndicatorSettings SelectionIndicatorSettings { get; set; }
@@ -75,6 +74,13 @@ namespace Syncfusion.XForms.Buttons
         public int VisibleSegmentsCount { get; set; }
         public Color Color { get; set; }
         public event System.EventHandler SelectionChanged;
+
+        protected override void OnPropertyChanged(string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (propertyName == nameof(SelectedIndex))
+                SelectionChanged?.Invoke(this, System.EventArgs.Empty);
+        }
     }
 
     public class SelectionIndicatorSettings

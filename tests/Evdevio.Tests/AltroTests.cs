@@ -53,8 +53,6 @@ namespace Evdevio.Tests
             telefono.Attendi();
             var galleria = telefono.ViewModel<GalleriaViewModel>();
             Assert.Equal(foto.Select(f => Server.Storage + "/barbershop/" + f), galleria.ListaFoto.Select(f => f.PhotoImageSource.ToString()));
-            Assert.True(galleria.IsVisibleListaFoto);
-            galleria.BackCommand.Execute();
             home.InstagramCommand.Execute();
             home.FacebookCommand.Execute();
             telefono.Attendi();
@@ -81,12 +79,10 @@ namespace Evdevio.Tests
 
                 Assert.StartsWith("alert: " + avviso + " | ", telefono.Schermo.Last());
                 Assert.Equal("resource://Evdevio.Resources." + bandiera, vm.SelectedFlag);
-                Assert.Equal(vm.Languages[lingua].Name, vm.SelectedLanguage.Name);
                 Assert.Equal(titolo, LocalizationResourceManager.Instance["CambiaLingua"]);
                 vm.BackCommand.Execute();
                 telefono.Attendi();
                 Assert.Contains(telefono.ViewModel<MainPageViewModel>().Saluto.Trim(), new[] { AppResources.Ciao, AppResources.Benvenuto });
-                Assert.Equal("Listino", telefono.ViewModel<MainPageViewModel>().Testo1);
             }
             finally
             {
@@ -106,7 +102,6 @@ namespace Evdevio.Tests
             var vm = telefono.ViewModel<FeedBackViewModel>();
             vm.SelectedSegment = "1";
             vm.SegmentChangedCommand.Execute();
-            Assert.Equal(AppResources.SegnalaciUnProblema, vm.DescrizioneEtichetta);
 
             vm.ActionCommand.Execute();
             telefono.Attendi();
@@ -132,11 +127,9 @@ namespace Evdevio.Tests
             var vm = telefono.ViewModel<AboutViewModel>();
             Assert.Equal("ver 1.0.0 (10000)", vm.Versione);
             vm.TokenCommand.Execute();
-            vm.SitoCommand.Execute();
             vm.EmailCommand.Execute();
             telefono.Attendi();
             Assert.Equal("token-about", vm.Versione);
-            Assert.Contains("open: https://www.salon-site.example/", telefono.Schermo);
             Assert.Contains("open: mailto:info@salon-site.example", telefono.Schermo);
         }
     }

@@ -21,6 +21,7 @@ FunzioniAccount.Aggiungi(funzioni);
 FunzioniHome.Aggiungi(funzioni);
 FunzioniBlob.Aggiungi(funzioni);
 FunzioniListino.Aggiungi(funzioni);
+FunzioniAltro.Aggiungi(funzioni);
 
 var app = builder.Build();
 

@@ -355,6 +355,11 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<Welcome>();
             containerRegistry.RegisterForNavigation<ListinoPrestazioni>();
             containerRegistry.RegisterForNavigation<DettaglioPrestazione>();
+            containerRegistry.RegisterForNavigation<Bacheca>();
+            containerRegistry.RegisterForNavigation<Galleria>();
+            containerRegistry.RegisterForNavigation<ChangeLanguage>();
+            containerRegistry.RegisterForNavigation<FeedBack>();
+            containerRegistry.RegisterForNavigation<About>();
         }
 
         protected override void OnStart()

@@ -25,6 +25,12 @@ namespace FFImageLoading.Svg.Forms
     public class SvgCachedImage : FFImageLoading.Forms.CachedImage { }
 }
 
+namespace FFImageLoading.Work
+{
+    // Where an image comes from (the app only names the type).
+    public enum ImageSource { }
+}
+
 namespace FFImageLoading.Cache
 {
     public enum CacheType { Memory, Disk, All }

@@ -38,16 +38,53 @@ namespace Syncfusion.XForms.Border
     }
 }
 
-namespace Syncfusion.SfCarousel.XForms
-{
-    // The app imports the namespace and uses none of its controls.
-    public static class SfCarousel { }
-}
-
 namespace Syncfusion.SfCalendar.XForms
 {
     public class SfCalendar : View
     {
         public SfCalendar() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
+    }
+}
+
+namespace Syncfusion.SfCarousel.XForms
+{
+    // The carousel: one view per item from its template.
+    public class SfCarousel : ItemsView
+    {
+        public SfCarousel() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
+    }
+}
+
+namespace Syncfusion.XForms.Buttons
+{
+    // The segments: SelectionChanged once the selected index has changed (and reached its binding's source).
+    public class SfSegmentedControl : View
+    {
+        public SfSegmentedControl() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
+
+        public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(SfSegmentedControl), -1, BindingMode.TwoWay);
+        public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
+        public System.Collections.IEnumerable ItemsSource { get; set; }
+        public SelectionIndicatorSettings SelectionIndicatorSettings { get; set; }
+        public Color BorderColor { get; set; }
+        public double CornerRadius { get; set; }
+        public Color FontColor { get; set; }
+        public double SegmentHeight { get; set; }
+        public Color SelectionTextColor { get; set; }
+        public int VisibleSegmentsCount { get; set; }
+        public Color Color { get; set; }
+        public event System.EventHandler SelectionChanged;
+
+        protected override void OnPropertyChanged(string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (propertyName == nameof(SelectedIndex))
+                SelectionChanged?.Invoke(this, System.EventArgs.Empty);
+        }
+    }
+
+    public class SelectionIndicatorSettings
+    {
+        public Color Color { get; set; }
     }
 }

@@ -137,7 +137,7 @@ namespace Evdevio.Views
                 VerticalScrollBarVisibility = ScrollBarVisibility.Never
             };
             peopleView.SetBinding(ItemsView.ItemsSourceProperty, "PersoneInAzienda");
-            peopleView.ItemTemplate = new DataTemplate(LoadDataTemplate);
+            peopleView.ItemTemplate = CreatePersonaTemplate();
             contentGrid.Children.Add(peopleView);
 
             var creditsStack = new StackLayout
@@ -169,7 +169,7 @@ namespace Evdevio.Views
                 VerticalScrollBarVisibility = ScrollBarVisibility.Never
             };
             creditsView.SetBinding(ItemsView.ItemsSourceProperty, "CreditsToDisplay");
-            creditsView.ItemTemplate = new DataTemplate(LoadDataTemplate1);
+            creditsView.ItemTemplate = CreateCreditTemplate();
             creditsStack.Children.Add(creditsView);
 
             contentGrid.Children.Add(creditsStack);

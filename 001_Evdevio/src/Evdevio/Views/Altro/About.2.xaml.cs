@@ -1,5 +1,5 @@
 using Evdevio.Models;
-using Evdevio.ViewModels.Altro;
+using Evdevio.ViewModels;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -20,6 +20,7 @@ var funzioni = new Dictionary<string, Funzione>(StringComparer.OrdinalIgnoreCase
 FunzioniAccount.Aggiungi(funzioni);
 FunzioniHome.Aggiungi(funzioni);
 FunzioniBlob.Aggiungi(funzioni);
+FunzioniGestionePrenotazioni.Aggiungi(funzioni);
 
 var app = builder.Build();
 
@@ -40,6 +41,9 @@ app.MapPost("/api/{name}", async (string name, HttpRequest request) =>
         ? Results.Text(testo, "text/plain; charset=utf-8")
         : Results.Text(JsonSerializer.Serialize(risposta, Archivio.OpzioniJson), "application/json; charset=utf-8");
 });
+
+// The shop's chat page that the app's ChatBot opens in a WebView.
+app.MapGet("/chat", (int id_barbiere) => Results.Content(FunzioniGestionePrenotazioni.PaginaChat(archivio, id_barbiere), "text/html; charset=utf-8"));
 
 await app.StartAsync();
 Console.WriteLine($"Server BarberShop in ascolto su {string.Join(", ", app.Urls)} (dati: {percorsoDati}, blob: {FunzioniBlob.Collegamento})");

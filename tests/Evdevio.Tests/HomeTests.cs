@@ -40,7 +40,7 @@ namespace Evdevio.Tests
             Assert.Equal("Barber Shop", vm.Barbiere);
             Assert.Equal(new[] { "Listino", "Mie Prenotazioni", "Profilo", "Social" }, new[] { vm.Testo1, vm.Testo2, vm.Testo3, vm.Testo4 });
             Assert.Equal("Aggiorna", vm.VociMenuDrawer.Last().Descrizione);
-            Assert.Equal(6, vm.VociMenuDrawer.Count);
+            Assert.Equal(7, vm.VociMenuDrawer.Count);
             Assert.False(vm.IsVisibleNextBooking);
             Assert.True(vm.IsVisiblePrenota);
             Assert.False(string.IsNullOrEmpty(vm.MsgMarquee));

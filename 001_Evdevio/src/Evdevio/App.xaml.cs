@@ -353,6 +353,10 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<MainPage>();
             containerRegistry.RegisterForNavigation<PopUpAttivaNotifiche>();
             containerRegistry.RegisterForNavigation<Welcome>();
+            containerRegistry.RegisterForNavigation<GestionePrenotazioni>();
+            containerRegistry.RegisterForNavigation<ChatBot>();
+            containerRegistry.RegisterForNavigation<DettaglioPrenotazione>();
+            containerRegistry.RegisterForNavigation<RatingPrenotazione>();
         }
 
         protected override void OnStart()

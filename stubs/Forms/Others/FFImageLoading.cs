@@ -8,7 +8,16 @@ namespace FFImageLoading.Config
 
 namespace FFImageLoading.Forms
 {
-    public class CachedImage : Image { }
+    public class CachedImage : Image
+    {
+        public bool DownsampleToViewSize { get; set; }
+    }
+
+    // Turns a source text ("resource://...", a URL, a file) into the ImageSource the view holds.
+    public class ImageSourceConverter
+    {
+        public object ConvertFromInvariantString(string value) => (ImageSource)value;
+    }
 }
 
 namespace FFImageLoading.Svg.Forms

@@ -45,3 +45,21 @@ namespace Syncfusion.SfCalendar.XForms
         public SfCalendar() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
     }
 }
+
+namespace Syncfusion.SfRating.XForms
+{
+    public enum Precision
+    {
+        Standard
+    }
+
+    public class SfRating : View
+    {
+        public SfRating() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
+
+        public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(double), typeof(SfRating), 0d, BindingMode.TwoWay);
+        public double Value { get => (double)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
+        public int ItemCount { get; set; }
+        public Precision Precision { get; set; }
+    }
+}

@@ -440,6 +440,7 @@ namespace Evdevio.ViewModels
             if (parameters.ContainsKey("Scheda"))
             {
                 _prenotazione = (PrenotazioneInChiaro)parameters["Scheda"];
+                _id_Prenotazione = _prenotazione.ID;
 
                 await LeggiCalendari();
 

@@ -185,7 +185,7 @@ namespace Evdevio.ViewModels
                     var idDict = new Dictionary<string, string>();
                     idDict.Add("id", ID.ToString());
                     var content = new StringContent(JsonConvert.SerializeObject(idDict), Encoding.UTF8, "application/json");
-                    HttpResponseMessage response = await client.PostAsync(string.Format(uri), content);
+                    HttpResponseMessage response = await client.PostAsync(Helpers.Settings.Indirizzo(string.Format(uri)), content);
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
@@ -252,7 +252,7 @@ namespace Evdevio.ViewModels
                     idDict.Add("finemese", FineGiorno.Month.ToString());
                     idDict.Add("fineanno", FineGiorno.Year.ToString());
                     var content = new StringContent(JsonConvert.SerializeObject(idDict), Encoding.UTF8, "application/json");
-                    HttpResponseMessage response = await client.PostAsync(string.Format(uri), content);
+                    HttpResponseMessage response = await client.PostAsync(Helpers.Settings.Indirizzo(string.Format(uri)), content);
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }

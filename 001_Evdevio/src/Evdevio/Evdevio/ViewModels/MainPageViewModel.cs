@@ -467,7 +467,7 @@ namespace Evdevio.ViewModels
             get => _isVisiblePrenota;
             set => SetProperty(ref _isVisiblePrenota, value);
         }
-        List<PrenotazioneInChiaro> ListaPrenotazioniPrima = new List<PrenotazioneInChiaro>();
+        static List<PrenotazioneInChiaro> ListaPrenotazioniPrima = new List<PrenotazioneInChiaro>();
         #endregion
 
         public MainPageViewModel(INavigationService navigationService) : base(navigationService)

@@ -1,7 +1,6 @@
 using Evdevio.Helpers;
 using Evdevio.Models;
 using Evdevio.Resources;
-using Evdevio.Services.API;
 using Microsoft.AppCenter.Analytics;
 using MonkeyCache.FileStore;
 using Newtonsoft.Json;
@@ -249,7 +248,7 @@ namespace Evdevio.ViewModels
                     };
 
                     var content = new StringContent(JsonConvert.SerializeObject(datiInviare), Encoding.UTF8, "application/json");
-                    var response = await client.PostAsync(string.Format(url), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(url)), content);
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
@@ -353,7 +352,7 @@ namespace Evdevio.ViewModels
                     var content = new StringContent(JsonConvert.SerializeObject(datiInviare), Encoding.UTF8, "application/json");
 
 
-                    var response = await client.PostAsync(string.Format(url), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(url)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
                 }

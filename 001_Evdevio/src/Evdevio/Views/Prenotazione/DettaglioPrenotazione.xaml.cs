@@ -5,6 +5,13 @@ namespace Evdevio.Views
 {
    public partial class DettaglioPrenotazione : ContentPage
    {
+      Switch SwitchNotifica, SwitchCalendario, SwitchPrimaNotificaCalendario, SwitchSecondaNotificaCalendario;
+
+      public DettaglioPrenotazione()
+      {
+         Content = CreaLayoutDettaglio();
+      }
+
       private View CreaLayoutDettaglio()
       {
          //Indietro

@@ -116,7 +116,7 @@ namespace Evdevio.Views
             {
                 BackgroundColor = Color.Transparent,
                 SelectionMode = SelectionMode.None,
-                ItemTemplate = new DataTemplate(CreaTemplatePrenotazione)
+                ItemTemplate = CreaTemplatePrenotazione()
             };
             elenco.SetBinding(ItemsView.ItemsSourceProperty, "ListaDaVisualizzare");
             aggiornamento.Content = elenco;

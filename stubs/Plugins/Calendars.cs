@@ -1,8 +1,10 @@
-// Stand-in for Plugin.Calendars (CClarke.Plugin.Calendars): the stand-in phone has one editable calendar that keeps its events in memory.
+// Stand-in for Plugin.Calendars (CClarke.Plugin.Calendars): the stand-in phone has two editable calendars that keep their events
+// in memory; it prints one line each time an event is added or removed.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Plugin.Calendars.Abstractions;
+using StandIn;
 
 namespace Plugin.Calendars.Abstractions
 {
@@ -55,11 +57,11 @@ namespace Plugin.Calendars
 
         class PhoneCalendars : ICalendars
         {
-            readonly Calendar calendario = new Calendar { Name = "Calendario", CanEditEvents = true };
+            readonly List<Calendar> calendari = new List<Calendar> { new Calendar { Name = "Calendario", CanEditEvents = true }, new Calendar { Name = "Lavoro", CanEditEvents = true } };
             readonly Dictionary<string, CalendarEvent> events = new Dictionary<string, CalendarEvent>();
             int lastId;
 
-            public Task<IList<Calendar>> GetCalendarsAsync() => Task.FromResult<IList<Calendar>>(new List<Calendar> { calendario });
+            public Task<IList<Calendar>> GetCalendarsAsync() => Task.FromResult<IList<Calendar>>(new List<Calendar>(calendari));
 
             public Task<CalendarEvent> GetEventByIdAsync(string externalId)
             {
@@ -75,13 +77,18 @@ namespace Plugin.Calendars
                         calendarEvent.ExternalID = (++lastId).ToString();
                     events[calendarEvent.ExternalID] = calendarEvent;
                 }
+                Phone.Show($"calendar: {calendar.Name} {calendarEvent.Start:yyyy-MM-dd HH:mm} {calendarEvent.Name}");
                 return Task.CompletedTask;
             }
 
             public Task<bool> DeleteEventAsync(Calendar calendar, CalendarEvent calendarEvent)
             {
+                bool tolto;
                 lock (events)
-                    return Task.FromResult(calendarEvent?.ExternalID != null && events.Remove(calendarEvent.ExternalID));
+                    tolto = calendarEvent?.ExternalID != null && events.Remove(calendarEvent.ExternalID);
+                if (tolto)
+                    Phone.Show($"calendar removed: {calendarEvent.ExternalID}");
+                return Task.FromResult(tolto);
             }
         }
     }

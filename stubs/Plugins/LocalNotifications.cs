@@ -1,7 +1,9 @@
-// Stand-in for Plugin.LocalNotifications (Xam.Plugins.Notifier): scheduled notifications stay in a list; nothing is shown.
+// Stand-in for Plugin.LocalNotifications (Xam.Plugins.Notifier): scheduled notifications stay in a list of the stand-in phone,
+// which prints one line each time one is scheduled or cancelled; nothing is shown.
 using System;
 using System.Collections.Generic;
 using Plugin.LocalNotifications.Abstractions;
+using StandIn;
 
 namespace Plugin.LocalNotifications.Abstractions
 {
@@ -49,12 +51,14 @@ namespace Plugin.LocalNotifications
                     Scheduled.RemoveAll(n => n.Id == id);
                     Scheduled.Add(new LocalNotification { Title = title, Body = body, Id = id, NotifyTime = notifyTime });
                 }
+                Phone.Show($"notification: {id} {notifyTime:yyyy-MM-dd HH:mm} {title} | {body}");
             }
 
             public void Cancel(int id)
             {
                 lock (Scheduled)
                     Scheduled.RemoveAll(n => n.Id == id);
+                Phone.Show($"notification cancelled: {id}");
             }
         }
     }

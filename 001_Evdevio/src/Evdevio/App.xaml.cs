@@ -353,6 +353,7 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<MainPage>();
             containerRegistry.RegisterForNavigation<PopUpAttivaNotifiche>();
             containerRegistry.RegisterForNavigation<Welcome>();
+            containerRegistry.RegisterForNavigation<PopUpCalendari>();
         }
 
         protected override void OnStart()

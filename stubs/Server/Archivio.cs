@@ -11,6 +11,7 @@ namespace Server
         public List<ClienteNeutro> ClientiNeutri { get; set; } = new List<ClienteNeutro>();
         public List<Cliente> Clienti { get; set; } = new List<Cliente>();
         public List<Prenotazione> Prenotazioni { get; set; } = new List<Prenotazione>();
+        public List<PrenotazionePacchetto> PrenotazioniPacchetto { get; set; } = new List<PrenotazionePacchetto>();
 
         // Exact C# names both ways (no camelCase); è, à stay readable.
         public static readonly JsonSerializerOptions OpzioniJson = new JsonSerializerOptions
@@ -395,6 +396,14 @@ namespace Server
         public int RatingDisponibilitaCortesia { get; set; }
         public int RatingAttenzioneEsigenzeCliente { get; set; }
         public bool Cancellata { get; set; }
+    }
+
+    // The header of the bookings of one package (each service of it is a Prenotazione with its ID).
+    public class PrenotazionePacchetto
+    {
+        public int ID { get; set; }
+        public int ID_PrestazionePacchetto { get; set; }
+        public DateTime Creata { get; set; }
     }
 
     // Answer shapes that are not the stored classes.

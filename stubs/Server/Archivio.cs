@@ -5,7 +5,7 @@ using System.Text.Json;
 
 namespace Server
 {
-    public class Archivio
+    public partial class Archivio
     {
         public List<Barbiere> Barbieri { get; set; } = new List<Barbiere>();
         public List<ClienteNeutro> ClientiNeutri { get; set; } = new List<ClienteNeutro>();

@@ -33,7 +33,7 @@ namespace Server
         public static int IDCella(int id_postazione, DateTime inizio) =>
             (int)(inizio.Date - Origine).TotalDays * 100000 + id_postazione * 1440 + (int)inizio.TimeOfDay.TotalMinutes;
 
-        static (int Postazione, DateTime Inizio) Cella(int id) =>
+        public static (int Postazione, DateTime Inizio) Cella(int id) =>
             (id % 100000 / 1440, Origine.AddDays(id / 100000).AddMinutes(id % 100000 % 1440));
 
         static DateTime Orizzonte(Barbiere barbiere) => Archivio.Adesso.Date.AddDays(barbiere.GiorniPrenotabili);
@@ -58,7 +58,7 @@ namespace Server
                 .Where(p => (id_postazione == 0 || p.ID == id_postazione) && prestazioni.All(id => FunzioniListino.Postazioni(barbiere, id).Contains(p.ID)))
                 .ToList();
 
-        static bool Libera(Archivio dati, Barbiere barbiere, int id_postazione, DateTime inizio, int durata) =>
+        public static bool Libera(Archivio dati, Barbiere barbiere, int id_postazione, DateTime inizio, int durata) =>
             !dati.Prenotazioni.Any(p => !p.Cancellata && p.ID_Barbiere == barbiere.ID && p.ID_Postazione == id_postazione
                 && p.DataOra < inizio.AddMinutes(durata) && p.DataOraFine > inizio);
 

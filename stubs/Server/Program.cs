@@ -22,6 +22,7 @@ FunzioniHome.Aggiungi(funzioni);
 FunzioniBlob.Aggiungi(funzioni);
 FunzioniPrenotazione.Aggiungi(funzioni);
 FunzioniListino.Aggiungi(funzioni);
+FunzioniPrenotaExtra.Aggiungi(funzioni);
 
 var app = builder.Build();
 

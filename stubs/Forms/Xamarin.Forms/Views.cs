@@ -371,18 +371,50 @@ namespace Xamarin.Forms
 
     public class HtmlWebViewSource : WebViewSource
     {
-        public string Html { get; set; }
+        string html;
+        // As in Xamarin.Forms, new Html makes the WebView that shows it load it again.
+        public string Html { get => html; set { html = value; SourceChanged?.Invoke(this, EventArgs.Empty); } }
         public string BaseUrl { get; set; }
+        internal event EventHandler SourceChanged;
         public override string ToString() => Html;
     }
 
     public class WebView : View
     {
-        // The page "loads" and the view says it navigated, as a real WebView does once the page is there.
+        // The page "loads" and the view says it navigated, as a real WebView does once the page is there; a page that
+        // posts its form at once goes to the form's address first, and from there where that site sends it.
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(WebViewSource), typeof(WebView),
-            propertyChanged: (b, o, n) => StandIn.Phone.Post(() => ((WebView)b).Navigated?.Invoke(b, new WebNavigatedEventArgs(n?.ToString()))));
+            propertyChanged: (b, o, n) =>
+            {
+                var view = (WebView)b;
+                if (o is HtmlWebViewSource vecchia)
+                    vecchia.SourceChanged -= view.Ricarica;
+                if (n is HtmlWebViewSource nuova)
+                    nuova.SourceChanged += view.Ricarica;
+                view.Ricarica(n, EventArgs.Empty);
+            });
         public WebViewSource Source { get => (WebViewSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
         public event EventHandler<WebNavigatedEventArgs> Navigated;
+        public event EventHandler<WebNavigatingEventArgs> Navigating;
+
+        void Ricarica(object source, EventArgs e) => StandIn.Phone.Post(() =>
+        {
+            var pagina = source?.ToString();
+            var form = source is HtmlWebViewSource ? System.Text.RegularExpressions.Regex.Match(pagina ?? "", "<form action=\"([^\"]+)\"") : null;
+            if (form?.Success == true)
+            {
+                Navigating?.Invoke(this, new WebNavigatingEventArgs(form.Groups[1].Value));
+                pagina = StandIn.CheckoutPayPal.Rispondi(form.Groups[1].Value, pagina) ?? form.Groups[1].Value;
+                Navigating?.Invoke(this, new WebNavigatingEventArgs(pagina));
+            }
+            Navigated?.Invoke(this, new WebNavigatedEventArgs(pagina));
+        });
+    }
+
+    public class WebNavigatingEventArgs : EventArgs
+    {
+        public WebNavigatingEventArgs(string url) => Url = url;
+        public string Url { get; }
     }
 
     public class WebNavigatedEventArgs : EventArgs

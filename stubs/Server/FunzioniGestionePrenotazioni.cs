@@ -1,5 +1,6 @@
 // Stand-in for the shop's backend (Azure Functions): the customer's bookings (GestionePrenotazioni, the ChatBot's
-// before/after diff), their cancellation, the rating of a past booking (RatingPrenotazione), and the chat page.
+// before/after diff), their cancellation (which tells the wait-list), the rating of a past booking (RatingPrenotazione),
+// and the shop's chat page.
 namespace Server
 {
     public static class FunzioniGestionePrenotazioni
@@ -9,7 +10,6 @@ namespace Server
             funzioni["ListaPrenotazioni"] = ListaPrenotazioni;
             funzioni["CancellaPrenotazione"] = CancellaPrenotazione;
             funzioni["ScriviRating"] = ScriviRating;
-            funzioni["LeggiRatingBarbiere"] = LeggiRatingBarbiere;
         }
 
         // id_cliente, inizio*/fine* (day, month, year): his bookings of those days, by start.
@@ -48,6 +48,7 @@ namespace Server
                 return "BLOCCATA";
             }
             prenotazione.Cancellata = true;
+            dati.AvvisaSeSiLibera(prenotazione);
             return "OK";
         }
 
@@ -65,17 +66,6 @@ namespace Server
             prenotazione.RatingAttenzioneEsigenzeCliente = r.Intero("ratingbarbiereattenzioneesigenzecliente");
             prenotazione.ConRating = true;
             return "OK";
-        }
-
-        // id = ID_Barbiere: Rating|Igiene|RispettoAppuntamenti|DisponibilitaCortesia|AttenzioneEsigenzeCliente (True/False).
-        static object LeggiRatingBarbiere(Archivio dati, Richiesta r)
-        {
-            var b = dati.TrovaBarbiere(r.Intero("id"));
-            if (b == null)
-            {
-                return "";
-            }
-            return string.Join("|", new[] { b.Rating, b.RatingIgiene, b.RatingRispettoAppuntamenti, b.RatingDisponibilitaCortesia, b.RatingAttenzioneEsigenzeCliente }.Select(Archivio.Si));
         }
 
         // The shop's chat page (an outside service): here a plain page with the shop's name, no chat logic.

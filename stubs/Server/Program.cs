@@ -21,6 +21,9 @@ FunzioniAccount.Aggiungi(funzioni);
 FunzioniHome.Aggiungi(funzioni);
 FunzioniBlob.Aggiungi(funzioni);
 FunzioniGestionePrenotazioni.Aggiungi(funzioni);
+FunzioniPrenotazione.Aggiungi(funzioni);
+FunzioniListino.Aggiungi(funzioni);
+FunzioniPrenotaExtra.Aggiungi(funzioni);
 
 var app = builder.Build();
 

@@ -357,6 +357,7 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<ChatBot>();
             containerRegistry.RegisterForNavigation<DettaglioPrenotazione>();
             containerRegistry.RegisterForNavigation<RatingPrenotazione>();
+            containerRegistry.RegisterForNavigation<PopUpCalendari>();
         }
 
         protected override void OnStart()

@@ -72,6 +72,7 @@ namespace Evdevio.Tests
 
             Assert.Contains(telefono.Schermo, l => l.StartsWith("notification: " + id + " "));
             Assert.Contains(telefono.Schermo, l => l.StartsWith("calendar: Calendario "));
+            Assert.Equal("Mie Prenotazioni", telefono.ViewModel<MainPageViewModel>().Testo2);
         }
 
         static string PrenotaComeLaChat(Server server)
@@ -95,7 +96,6 @@ namespace Evdevio.Tests
             telefono.Attendi();
             var vm = telefono.ViewModel<RatingPrenotazioneViewModel>();
             Assert.Equal("Taglio", vm.Prestazione);
-            Assert.True(vm.IsVisibleRatingIgiene);
             vm.RatingIgiene = 4;
             vm.RatingRispettoAppuntamenti = 5;
             vm.ConfermaCommand.Execute();

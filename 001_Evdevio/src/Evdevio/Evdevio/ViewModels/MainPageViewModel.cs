@@ -2238,6 +2238,7 @@ namespace Evdevio.ViewModels
             {
                 if (parameters["Azione"].ToString() == "RitornoDaChatBot")
                 {
+                    await LeggiDatiIniziali();
                     CreaListaPrenotazioniDopo().Await(HandleError);
                 }
             }

@@ -353,6 +353,13 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<MainPage>();
             containerRegistry.RegisterForNavigation<PopUpAttivaNotifiche>();
             containerRegistry.RegisterForNavigation<Welcome>();
+            containerRegistry.RegisterForNavigation<Prenota>();
+            containerRegistry.RegisterForNavigation<PrenotaSceltaPostazione>();
+            containerRegistry.RegisterForNavigation<PrenotaSceltaPostazioneConFoto>();
+            containerRegistry.RegisterForNavigation<PrenotaData>();
+            containerRegistry.RegisterForNavigation<PopUpSceltaData>();
+            containerRegistry.RegisterForNavigation<PrenotaOra>();
+            containerRegistry.RegisterForNavigation<PrenotaConferma>();
         }
 
         protected override void OnStart()

@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 
-namespace Evdevio
+namespace Evdevio.Helpers
 {
     public class ExpandButtonTriggerAction : TriggerAction<Button>
     {

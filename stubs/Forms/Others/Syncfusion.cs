@@ -1,5 +1,7 @@
 // Stand-in for Syncfusion Essential Studio for Xamarin.Forms (Licensing, Core.XForms): validates no key; on the first
 // control it shows the licence notice that an unlicensed build shows, and the controls then work.
+using System;
+using System.Windows.Input;
 using StandIn;
 using Xamarin.Forms;
 
@@ -40,8 +42,47 @@ namespace Syncfusion.XForms.Border
 
 namespace Syncfusion.SfCalendar.XForms
 {
+    // The month calendar: choosing a day sets SelectedDate and runs SelectionChangedCommand.
     public class SfCalendar : View
     {
         public SfCalendar() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
+
+        public static readonly BindableProperty SelectedDateProperty = BindableProperty.Create(nameof(SelectedDate), typeof(DateTime?), typeof(SfCalendar), null,
+            propertyChanged: (b, o, n) => { var c = ((SfCalendar)b).SelectionChangedCommand; if (c?.CanExecute(n) == true) c.Execute(n); });
+        public static readonly BindableProperty SelectionChangedCommandProperty = BindableProperty.Create(nameof(SelectionChangedCommand), typeof(ICommand), typeof(SfCalendar));
+        public DateTime? SelectedDate { get => (DateTime?)GetValue(SelectedDateProperty); set => SetValue(SelectedDateProperty, value); }
+        public ICommand SelectionChangedCommand { get => (ICommand)GetValue(SelectionChangedCommandProperty); set => SetValue(SelectionChangedCommandProperty, value); }
+        public SelectionMode SelectionMode { get; set; }
+        public bool ShowYearView { get; set; }
+        public BlackoutDatesViewMode BlackoutDatesViewMode { get; set; }
+        public MonthViewSettings MonthViewSettings { get; set; }
+        public event EventHandler<MonthCellLoadedEventArgs> OnMonthCellLoaded;
+    }
+
+    public enum SelectionMode { SingleSelection }
+
+    public enum BlackoutDatesViewMode { Stripes }
+
+    public class MonthCellLoadedEventArgs : EventArgs
+    {
+        public DateTime Date { get; set; }
+    }
+
+    public class MonthViewSettings
+    {
+        public Color CurrentMonthBackgroundColor { get; set; }
+        public Color CurrentMonthTextColor { get; set; }
+        public Color DateSelectionColor { get; set; }
+        public Color DayHeaderBackgroundColor { get; set; }
+        public Color DayHeaderTextColor { get; set; }
+        public Color HeaderBackgroundColor { get; set; }
+        public Color HeaderTextColor { get; set; }
+        public Color PreviousMonthBackgroundColor { get; set; }
+        public Color SelectedDayTextColor { get; set; }
+        public Color TodaySelectionBackgroundColor { get; set; }
+        public Color TodaySelectionTextColor { get; set; }
+        public Color TodayTextColor { get; set; }
+        public Color WeekEndBackgroundColor { get; set; }
+        public Color WeekEndTextColor { get; set; }
     }
 }

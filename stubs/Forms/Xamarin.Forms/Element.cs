@@ -226,6 +226,12 @@ namespace Xamarin.Forms
         protected virtual void OnDetachingFrom(T bindable) { }
     }
 
+    // What an EventTrigger runs when its event is raised.
+    public abstract class TriggerAction<T> where T : BindableObject
+    {
+        protected abstract void Invoke(T sender);
+    }
+
     // The behaviors of one element: attached when added.
     public sealed class BehaviorCollection : ObservableCollection<Behavior>
     {

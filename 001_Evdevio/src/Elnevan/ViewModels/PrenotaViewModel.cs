@@ -251,7 +251,7 @@ namespace Evdevio.ViewModels
                     if (ElencoPrestazioniScelte.Count(p => p.Attivo) > 1) values.Add("prestazioni", stringBuilder.ToString());
                     else values.Add("id_prestazione", stringBuilder.ToString());
                     var content = new System.Net.Http.StringContent(JsonConvert.SerializeObject(values), System.Text.Encoding.UTF8, "application/json");
-                    var result = await client.PostAsync(string.Format(url), content);
+                    var result = await client.PostAsync(Settings.Indirizzo(string.Format(url)), content);
                     risultato = await result.Content.ReadAsStringAsync();
                 }
             }
@@ -327,7 +327,7 @@ namespace Evdevio.ViewModels
                     var pre = ElencoPrestazioniScelte[0];
                     values.Add("id_prestazione", id_Prestazione.ToString());
                     var content = new System.Net.Http.StringContent(JsonConvert.SerializeObject(values), System.Text.Encoding.UTF8, "application/json");
-                    var result = await client.PostAsync(string.Format(url), content);
+                    var result = await client.PostAsync(Settings.Indirizzo(string.Format(url)), content);
                     risultato = await result.Content.ReadAsStringAsync();
 
                 }
@@ -625,7 +625,7 @@ namespace Evdevio.ViewModels
                     if(_multiSelezione)
                         values.Add("conpostazioni", "1");
                     var content = new System.Net.Http.StringContent(JsonConvert.SerializeObject(values), System.Text.Encoding.UTF8, "application/json");
-                    var result = await client.PostAsync(string.Format(url), content);
+                    var result = await client.PostAsync(Settings.Indirizzo(string.Format(url)), content);
                     risultato = await result.Content.ReadAsStringAsync();
                 }
             }
@@ -1087,7 +1087,7 @@ namespace Evdevio.ViewModels
                     Dictionary<string, string> values = new Dictionary<string, string>();
                     values.Add("id", App.ID_Barbiere.ToString());
                     var content = new System.Net.Http.StringContent(JsonConvert.SerializeObject(values), System.Text.Encoding.UTF8, "application/json");
-                    var result = await client.PostAsync(string.Format(url), content);
+                    var result = await client.PostAsync(Settings.Indirizzo(string.Format(url)), content);
                     risultato = await result.Content.ReadAsStringAsync();
                 }
             }
@@ -1363,11 +1363,11 @@ namespace Evdevio.ViewModels
 
         public void Show(string title = "un attimo...")
         {
-            DependencyService.Get<ILoaderInterface>().Show("un attimo...");
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Show("un attimo...");
         }
         public void Hide()
         {
-            DependencyService.Get<ILoaderInterface>().Hide();
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Hide();
         }
 
     }

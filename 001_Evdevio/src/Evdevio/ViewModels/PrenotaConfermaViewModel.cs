@@ -801,7 +801,7 @@ namespace Evdevio.ViewModels
                         };
                     var json = JsonConvert.SerializeObject(postData);
                     var data = new StringContent(json, Encoding.UTF8, "application/json");
-                    HttpResponseMessage response = await client.PostAsync(string.Format(urlPath), data);
+                    HttpResponseMessage response = await client.PostAsync(Settings.Indirizzo(string.Format(urlPath)), data);
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
@@ -866,7 +866,7 @@ namespace Evdevio.ViewModels
                         };
                     var json = JsonConvert.SerializeObject(postData);
                     var data = new StringContent(json, Encoding.UTF8, "application/json");
-                    HttpResponseMessage response = await client.PostAsync(string.Format(urlPath), data);
+                    HttpResponseMessage response = await client.PostAsync(Settings.Indirizzo(string.Format(urlPath)), data);
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
@@ -933,7 +933,7 @@ namespace Evdevio.ViewModels
                       };
                     var json = JsonConvert.SerializeObject(postData);
                     var data = new StringContent(json, Encoding.UTF8, "application/json");
-                    HttpResponseMessage response = await client.PostAsync(string.Format(urlPath), data);
+                    HttpResponseMessage response = await client.PostAsync(Settings.Indirizzo(string.Format(urlPath)), data);
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }

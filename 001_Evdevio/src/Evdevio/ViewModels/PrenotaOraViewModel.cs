@@ -16,7 +16,6 @@ using Prism.Commands;
 using System.Diagnostics;
 using Evdevio.Resources;
 using Polly;
-using Prism.Common;
 using Microsoft.AppCenter.Analytics;
 
 namespace Evdevio.ViewModels
@@ -436,7 +435,7 @@ namespace Evdevio.ViewModels
                         if (postazioneScelta != null)
                             myVariables.Add("id_postazione", postazioneScelta.ID.ToString());
                         var request = new StringContent(JsonConvert.SerializeObject(myVariables), Encoding.UTF8, "application/json");
-                        var response = await client.PostAsync(string.Format(url), request);
+                        var response = await client.PostAsync(Settings.Indirizzo(string.Format(url)), request);
                         risultato = await response.Content.ReadAsStringAsync();
                     }
             }
@@ -636,7 +635,7 @@ namespace Evdevio.ViewModels
                 myVariables.Add("minutiattuale", DateTime.Now.Minute.ToString());
                 myVariables.Add("id_postazione", id_postazione.ToString());
                 var request = new StringContent(JsonConvert.SerializeObject(myVariables), Encoding.UTF8, "application/json");
-                var response = await client.PostAsync(string.Format(url), request);
+                var response = await client.PostAsync(Settings.Indirizzo(string.Format(url)), request);
                 risultato = await response.Content.ReadAsStringAsync();
              }
             }
@@ -744,7 +743,7 @@ namespace Evdevio.ViewModels
                     myVariables.Add("minutiattuale", DateTime.Now.Minute.ToString());
                     myVariables.Add("occupate", "X");
                     var request = new StringContent(JsonConvert.SerializeObject(myVariables), Encoding.UTF8, "application/json");
-                    var response = await client.PostAsync(string.Format(url), request);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(url)), request);
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
@@ -869,11 +868,11 @@ namespace Evdevio.ViewModels
 
         public void Show(string title = "un attimo...")
         {
-            DependencyService.Get<ILoaderInterface>().Show("un attimo...");
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Show("un attimo...");
         }
         public void Hide()
         {
-            DependencyService.Get<ILoaderInterface>().Hide();
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Hide();
         }
         private void StartTimer()
         {

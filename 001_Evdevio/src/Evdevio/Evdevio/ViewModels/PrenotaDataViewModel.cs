@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Evdevio.Dependencies;
 using Evdevio.Helpers;
 using Evdevio.Models;
 using Evdevio.Resources;
@@ -407,7 +406,7 @@ namespace Evdevio.ViewModels
                     values.Add("momentoattuale", sb.ToString());
 
                     var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
-                    var response = await client.PostAsync(string.Format(url), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(string.Format(url)), content);
 
                     sresult = await response.Content.ReadAsStringAsync();
 
@@ -495,7 +494,7 @@ namespace Evdevio.ViewModels
                         values.Add("inizioanno", giorno.Year.ToString());
 
                         var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
-                        var response = await client.PostAsync(string.Format(url), content);
+                        var response = await client.PostAsync(Settings.Indirizzo(string.Format(url)), content);
 
                         Int32.TryParse(await response.Content.ReadAsStringAsync(), out nPrenotazioni);
                     }
@@ -572,12 +571,12 @@ namespace Evdevio.ViewModels
 
         public void Show(string title = "un attimo...")
         {
-            DependencyService.Get<ILoaderInterface>().Show("un attimo...");
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Show("un attimo...");
         }
 
         public void Hide()
         {
-            DependencyService.Get<ILoaderInterface>().Hide();
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Hide();
         }
     }
 }

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Evdevio.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PrenotaConferma : ContentPage
     {
         private DataTemplate CreateStepTemplate()

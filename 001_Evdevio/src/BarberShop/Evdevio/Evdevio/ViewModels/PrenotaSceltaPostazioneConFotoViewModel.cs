@@ -214,7 +214,7 @@ namespace Evdevio.ViewModels
             {
                 if (AzureStorage.CheckBlob("Postazione-" + P.ID.ToString() + "-Foto.png"))
                 {
-                    P.Foto = "https://storage.example/barbershop/Postazione-" + P.ID.ToString() + "-Foto.png";
+                    P.Foto = Settings.Indirizzo("https://storage.example/barbershop/Postazione-" + P.ID.ToString() + "-Foto.png");
                     P.IsVisibleActivityIndicator = true;
                 }
                 else
@@ -256,7 +256,7 @@ namespace Evdevio.ViewModels
                         var content = new StringContent(serializedValoriTest, Encoding.UTF8, "application/json");
 
 
-                        var result = await client.PostAsync(string.Format(endpoint), content);
+                        var result = await client.PostAsync(Settings.Indirizzo(string.Format(endpoint)), content);
                         risultato = await result.Content.ReadAsStringAsync();
 
                     }
@@ -292,12 +292,12 @@ namespace Evdevio.ViewModels
 
         public void Show(string title = "un attimo...")
         {
-            DependencyService.Get<ILoaderInterface>().Show("un attimo...");
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Show("un attimo...");
         }
 
         public void Hide()
         {
-            DependencyService.Get<ILoaderInterface>().Hide();
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Hide();
         }
         #endregion
         #region Elementi

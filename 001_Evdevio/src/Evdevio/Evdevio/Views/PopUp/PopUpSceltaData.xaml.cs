@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Syncfusion.XForms.Buttons;
 using Xamarin.Forms;
 
 using Xamarin.Forms.Xaml;

@@ -360,6 +360,8 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<PopUpSceltaData>();
             containerRegistry.RegisterForNavigation<PrenotaOra>();
             containerRegistry.RegisterForNavigation<PrenotaConferma>();
+            containerRegistry.RegisterForNavigation<ListinoPrestazioni>();
+            containerRegistry.RegisterForNavigation<DettaglioPrestazione>();
         }
 
         protected override void OnStart()

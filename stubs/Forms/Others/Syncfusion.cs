@@ -40,6 +40,12 @@ namespace Syncfusion.XForms.Border
     }
 }
 
+namespace Syncfusion.SfCarousel.XForms
+{
+    // The app imports the namespace and uses none of its controls.
+    public static class SfCarousel { }
+}
+
 namespace Syncfusion.SfCalendar.XForms
 {
     // The month calendar: choosing a day sets SelectedDate and runs SelectionChangedCommand.

@@ -129,7 +129,8 @@ namespace Xamarin.Forms.Xaml
             if (typeof(DataTemplate).IsAssignableFrom(type) && !type.IsAbstract && type == typeof(DataTemplate))
             {
                 var content = element.Elements().FirstOrDefault();
-                var template = new DataTemplate(() => BuildTemplate(content));
+                var templateScopes = scopes.ToList();
+                var template = new DataTemplate(() => BuildTemplate(content, templateScopes));
                 RegisterName(element, template);
                 return template;
             }
@@ -147,9 +148,10 @@ namespace Xamarin.Forms.Xaml
             return instance;
         }
 
-        object BuildTemplate(XElement content)
+        // A template is built when used, with the resources in scope where it was written.
+        object BuildTemplate(XElement content, List<object> templateScopes)
         {
-            var loader = new XamlLoader(root, new NameScope(), scopes.ToList());
+            var loader = new XamlLoader(root, new NameScope(), templateScopes.ToList());
             var view = loader.Create(content);
             if (view is BindableObject bindable)
                 NameScope.SetNameScope(bindable, loader.nameScope);

@@ -127,7 +127,8 @@ namespace Xamarin.Forms
     public class ItemsLayout : IItemsLayout
     {
         public ItemsLayout(ItemsLayoutOrientation orientation) => Orientation = orientation;
-        public ItemsLayoutOrientation Orientation { get; }
+        // XAML gives the orientation as an attribute (the [Parameter] of the constructor).
+        public ItemsLayoutOrientation Orientation { get; set; }
         public SnapPointsType SnapPointsType { get; set; }
         public SnapPointsAlignment SnapPointsAlignment { get; set; }
     }
@@ -142,6 +143,7 @@ namespace Xamarin.Forms
     public class GridItemsLayout : ItemsLayout
     {
         public GridItemsLayout(ItemsLayoutOrientation orientation) : base(orientation) { }
+        public GridItemsLayout() : base(ItemsLayoutOrientation.Vertical) { }
         public double VerticalItemSpacing { get; set; }
     }
 

@@ -358,6 +358,15 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<DettaglioPrenotazione>();
             containerRegistry.RegisterForNavigation<RatingPrenotazione>();
             containerRegistry.RegisterForNavigation<PopUpCalendari>();
+            containerRegistry.RegisterForNavigation<Prenota>();
+            containerRegistry.RegisterForNavigation<PrenotaSceltaPostazione>();
+            containerRegistry.RegisterForNavigation<PrenotaSceltaPostazioneConFoto>();
+            containerRegistry.RegisterForNavigation<PrenotaData>();
+            containerRegistry.RegisterForNavigation<PopUpSceltaData>();
+            containerRegistry.RegisterForNavigation<PrenotaOra>();
+            containerRegistry.RegisterForNavigation<PrenotaConferma>();
+            containerRegistry.RegisterForNavigation<ListinoPrestazioni>();
+            containerRegistry.RegisterForNavigation<DettaglioPrestazione>();
         }
 
         protected override void OnStart()

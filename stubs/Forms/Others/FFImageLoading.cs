@@ -13,7 +13,7 @@ namespace FFImageLoading.Forms
         public bool DownsampleToViewSize { get; set; }
     }
 
-    // Turns a source text ("resource://...", a URL, a file) into the ImageSource the view holds.
+    // A source text ("resource://Evdevio.Resources.back.svg", a URL, a file) in code.
     public class ImageSourceConverter
     {
         public object ConvertFromInvariantString(string value) => (ImageSource)value;

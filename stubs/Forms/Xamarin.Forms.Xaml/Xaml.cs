@@ -35,7 +35,8 @@ namespace Xamarin.Forms.Xaml
 
     public enum XamlCompilationOptions { Skip = 1, Compile = 2 }
 
-    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false)]
+    // AllowMultiple: several pieces of one partial page carry it.
+    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false, AllowMultiple = true)]
     public sealed class XamlCompilationAttribute : Attribute
     {
         public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { }
@@ -128,7 +129,8 @@ namespace Xamarin.Forms.Xaml
             if (typeof(DataTemplate).IsAssignableFrom(type) && !type.IsAbstract && type == typeof(DataTemplate))
             {
                 var content = element.Elements().FirstOrDefault();
-                var template = new DataTemplate(() => BuildTemplate(content));
+                var templateScopes = scopes.ToList();
+                var template = new DataTemplate(() => BuildTemplate(content, templateScopes));
                 RegisterName(element, template);
                 return template;
             }
@@ -146,9 +148,10 @@ namespace Xamarin.Forms.Xaml
             return instance;
         }
 
-        object BuildTemplate(XElement content)
+        // A template is built when used, with the resources in scope where it was written.
+        object BuildTemplate(XElement content, List<object> templateScopes)
         {
-            var loader = new XamlLoader(root, new NameScope(), scopes.ToList());
+            var loader = new XamlLoader(root, new NameScope(), templateScopes.ToList());
             var view = loader.Create(content);
             if (view is BindableObject bindable)
                 NameScope.SetNameScope(bindable, loader.nameScope);
@@ -317,6 +320,9 @@ namespace Xamarin.Forms.Xaml
             if (instance is ResourceDictionary dictionary)
             {
                 var key = child.Attribute(XName.Get("Key", X2009))?.Value;
+                // As XamlC does for the platform it compiles for, an <OnPlatform> resource is its value (code reads it as a string).
+                if (value != null && value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(OnPlatform<>))
+                    value = ValueConverter.Convert(value, value.GetType().GetGenericArguments()[0], key);
                 if (key != null)
                     dictionary.Add(key, value);
                 else if (value is Style style)

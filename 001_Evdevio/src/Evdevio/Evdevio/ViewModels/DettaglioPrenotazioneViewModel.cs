@@ -441,6 +441,8 @@ namespace Evdevio.ViewModels
             {
                 _prenotazione = (PrenotazioneInChiaro)parameters["Scheda"];
                 _id_Prenotazione = _prenotazione.ID;
+                IsVisibleCalendario = true;
+                IsVisibleNotifica = true;
 
                 await LeggiCalendari();
 

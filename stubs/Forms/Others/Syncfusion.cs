@@ -46,6 +46,29 @@ namespace Syncfusion.SfCarousel.XForms
     public static class SfCarousel { }
 }
 
+namespace Syncfusion.XForms.Buttons
+{
+    // Chips of the items (their DisplayMemberPath); an action chip runs Command with its item.
+    public class SfChipGroup : View
+    {
+        public SfChipGroup() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
+
+        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(System.Collections.IEnumerable), typeof(SfChipGroup));
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(SfChipGroup));
+        public System.Collections.IEnumerable ItemsSource { get => (System.Collections.IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+        public Color ChipBackgroundColor { get; set; }
+        public Thickness ChipPadding { get; set; }
+        public Color ChipTextColor { get; set; }
+        public double ChipTextSize { get; set; }
+        public string DisplayMemberPath { get; set; }
+        public SfChipsType Type { get; set; }
+        public Layout<View> ChipLayout { get; set; }
+    }
+
+    public enum SfChipsType { Input, Choice, Filter, Action }
+}
+
 namespace Syncfusion.SfCalendar.XForms
 {
     // The month calendar: choosing a day sets SelectedDate and runs SelectionChangedCommand.

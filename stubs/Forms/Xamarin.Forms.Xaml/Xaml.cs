@@ -151,6 +151,8 @@ namespace Xamarin.Forms.Xaml
         // A template is built when used, with the resources in scope where it was written.
         object BuildTemplate(XElement content, List<object> templateScopes)
         {
+            if (content == null)
+                return null; // an empty <DataTemplate />: no view for the item
             var loader = new XamlLoader(root, new NameScope(), templateScopes.ToList());
             var view = loader.Create(content);
             if (view is BindableObject bindable)

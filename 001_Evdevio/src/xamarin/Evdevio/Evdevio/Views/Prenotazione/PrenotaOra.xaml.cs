@@ -9,6 +9,7 @@ namespace Evdevio.Views
         public PrenotaOra()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(fasceGiorno, new DataTemplate(LoadDataTemplate));
         }
     }
 }

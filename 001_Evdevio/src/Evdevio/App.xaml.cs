@@ -353,6 +353,18 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<MainPage>();
             containerRegistry.RegisterForNavigation<PopUpAttivaNotifiche>();
             containerRegistry.RegisterForNavigation<Welcome>();
+            containerRegistry.RegisterForNavigation<GestionePrenotazioni>();
+            containerRegistry.RegisterForNavigation<ChatBot>();
+            containerRegistry.RegisterForNavigation<DettaglioPrenotazione>();
+            containerRegistry.RegisterForNavigation<RatingPrenotazione>();
+            containerRegistry.RegisterForNavigation<PopUpCalendari>();
+            containerRegistry.RegisterForNavigation<Prenota>();
+            containerRegistry.RegisterForNavigation<PrenotaSceltaPostazione>();
+            containerRegistry.RegisterForNavigation<PrenotaSceltaPostazioneConFoto>();
+            containerRegistry.RegisterForNavigation<PrenotaData>();
+            containerRegistry.RegisterForNavigation<PopUpSceltaData>();
+            containerRegistry.RegisterForNavigation<PrenotaOra>();
+            containerRegistry.RegisterForNavigation<PrenotaConferma>();
             containerRegistry.RegisterForNavigation<ListinoPrestazioni>();
             containerRegistry.RegisterForNavigation<DettaglioPrestazione>();
             containerRegistry.RegisterForNavigation<Bacheca>();

@@ -144,6 +144,7 @@ namespace Xamarin.Forms
     public class GridItemsLayout : ItemsLayout
     {
         public GridItemsLayout(ItemsLayoutOrientation orientation) : base(orientation) { }
+        public GridItemsLayout() : base(ItemsLayoutOrientation.Vertical) { }
         public double VerticalItemSpacing { get; set; }
     }
 

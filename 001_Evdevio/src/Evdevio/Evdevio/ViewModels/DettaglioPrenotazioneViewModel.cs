@@ -440,6 +440,9 @@ namespace Evdevio.ViewModels
             if (parameters.ContainsKey("Scheda"))
             {
                 _prenotazione = (PrenotazioneInChiaro)parameters["Scheda"];
+                _id_Prenotazione = _prenotazione.ID;
+                IsVisibleCalendario = true;
+                IsVisibleNotifica = true;
 
                 await LeggiCalendari();
 

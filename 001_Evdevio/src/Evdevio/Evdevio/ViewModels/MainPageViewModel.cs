@@ -467,7 +467,7 @@ namespace Evdevio.ViewModels
             get => _isVisiblePrenota;
             set => SetProperty(ref _isVisiblePrenota, value);
         }
-        List<PrenotazioneInChiaro> ListaPrenotazioniPrima = new List<PrenotazioneInChiaro>();
+        static List<PrenotazioneInChiaro> ListaPrenotazioniPrima = new List<PrenotazioneInChiaro>();
         #endregion
 
         public MainPageViewModel(INavigationService navigationService) : base(navigationService)
@@ -2238,6 +2238,7 @@ namespace Evdevio.ViewModels
             {
                 if (parameters["Azione"].ToString() == "RitornoDaChatBot")
                 {
+                    await LeggiDatiIniziali();
                     CreaListaPrenotazioniDopo().Await(HandleError);
                 }
             }

@@ -1,5 +1,5 @@
 // The example: plays the phone and its user on a console. It starts MainActivity, then reads one command a line
-// (page, set, tap, back, push, token, quit); after each it waits until the app is idle and prints what changed.
+// (page, set, tap, tab, back, push, token, quit); after each it waits until the app is idle and prints what changed.
 // Usage: dotnet run --project example -- [server-url] [storage-url] [data-folder]
 //        (or EVDEVIO_SERVER, EVDEVIO_STORAGE, EVDEVIO_DATA; EVDEVIO_NOTIFICATIONS=off: the device does not let the app notify)
 using System;
@@ -65,6 +65,10 @@ while ((command = Console.ReadLine()) != null)
             case "push":
                 CrossFirebasePushNotification.OpenNotification(command.Split(' ').Skip(1).Select(p => p.Split('=', 2))
                     .ToDictionary(p => p[0], p => (object)(p.Length > 1 ? p[1] : "")));
+                break;
+            case "tab":
+                var tabs = (TabbedPage)Application.Current.CurrentPage.Parent;
+                tabs.CurrentPage = tabs.Children.First(c => c.GetType().Name == words[1]);
                 break;
             case "token":
                 CrossFirebasePushNotification.RefreshToken(words.Length > 1 ? words[1] : "");

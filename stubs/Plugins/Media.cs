@@ -1,4 +1,5 @@
-// Stand-in for Plugin.Media (Xam.Plugin.Media): the stand-in phone has no photo gallery.
+// Stand-in for Plugin.Media (Xam.Plugin.Media): the photo picker of the stand-in phone. It shows "pick:" and the user
+// answers with the path of a file on this machine (nothing: no photo picked).
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -43,13 +44,17 @@ namespace Plugin.Media
 {
     public static class CrossMedia
     {
-        public static IMedia Current { get; } = new NoGallery();
+        public static IMedia Current { get; } = new Gallery();
 
-        class NoGallery : IMedia
+        class Gallery : IMedia
         {
-            public bool IsPickPhotoSupported => false;
+            public bool IsPickPhotoSupported => true;
 
-            public Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null) => Task.FromResult<MediaFile>(null);
+            public Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null)
+            {
+                var path = StandIn.Phone.Ask("pick:")?.Trim();
+                return Task.FromResult(string.IsNullOrEmpty(path) ? null : new MediaFile(path, () => File.OpenRead(path)));
+            }
         }
     }
 }

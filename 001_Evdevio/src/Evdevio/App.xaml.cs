@@ -353,6 +353,9 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<MainPage>();
             containerRegistry.RegisterForNavigation<PopUpAttivaNotifiche>();
             containerRegistry.RegisterForNavigation<Welcome>();
+            containerRegistry.RegisterForNavigation<Profilo>();
+            containerRegistry.RegisterForNavigation<ProfiloDati>();
+            containerRegistry.RegisterForNavigation<ProfiloMessaggi>();
         }
 
         protected override void OnStart()

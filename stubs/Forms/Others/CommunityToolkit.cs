@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.CommunityToolkit (Behaviors, Markup): EventToCommandBehavior and the Bind extensions.
+// Stand-in for Xamarin.CommunityToolkit (Behaviors, Markup): EventToCommandBehavior, AnimationBehavior and the Bind extensions.
 using System;
 using System.Globalization;
 using System.Reflection;
@@ -32,6 +32,29 @@ namespace Xamarin.CommunityToolkit.Behaviors
                 Command.Execute(CommandParameter);
         }
     }
+}
+
+namespace Xamarin.CommunityToolkit.Behaviors
+{
+    // Hands its command that plays the animation to the view model (AnimateCommand, OneWayToSource); nothing is drawn.
+    public class AnimationBehavior : Behavior<View>
+    {
+        public static readonly BindableProperty AnimateCommandProperty = BindableProperty.Create(nameof(AnimateCommand), typeof(ICommand), typeof(AnimationBehavior));
+        public ICommand AnimateCommand { get => (ICommand)GetValue(AnimateCommandProperty); set => SetValue(AnimateCommandProperty, value); }
+        public AnimationBase AnimationType { get; set; }
+
+        public AnimationBehavior() => AnimateCommand = new Command(() => { });
+
+        protected override void OnAttachedTo(View bindable)
+        {
+            BindingContext = bindable.BindingContext;
+            bindable.BindingContextChanged += (s, e) => BindingContext = bindable.BindingContext;
+        }
+    }
+
+    public abstract class AnimationBase : BindableObject { }
+
+    public class ShakeAnimation : AnimationBase { }
 }
 
 namespace Xamarin.CommunityToolkit.Markup
@@ -90,4 +113,15 @@ namespace Xamarin.CommunityToolkit.UI.Views
 namespace Xamarin.CommunityToolkit.UI.Views.Options
 {
     public static class Options { }
+}
+
+namespace Xamarin.CommunityToolkit.ObjectModel
+{
+    // ProfiloDati imports these namespaces and uses none of their types.
+    public static class ObjectModel { }
+}
+
+namespace Xamarin.CommunityToolkit.Extensions
+{
+    public static class Extensions { }
 }

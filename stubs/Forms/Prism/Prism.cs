@@ -397,6 +397,8 @@ namespace Prism.Navigation
                     }
                     foreach (var target in Targets(next))
                         (target as INavigatedAware)?.OnNavigatedTo(segmentParameters);
+                    if (next is TabbedPage tabbed)
+                        ActiveAware(tabbed);
                     from = next;
                 }
                 return new NavigationResult { Success = true };
@@ -410,6 +412,19 @@ namespace Prism.Navigation
             {
                 Phone.EndWork();
             }
+        }
+
+        // As Prism's TabbedPageActiveAwareBehavior: the selected tab, page and view model, is active; the others are not.
+        static void ActiveAware(TabbedPage tabs)
+        {
+            void Update()
+            {
+                foreach (var child in tabs.Children)
+                    foreach (var target in new[] { child, child.BindingContext }.OfType<IActiveAware>())
+                        target.IsActive = child == tabs.CurrentPage;
+            }
+            tabs.CurrentPageChanged += (s, e) => Update();
+            Update();
         }
 
         static IEnumerable<object> Targets(Page page)

@@ -356,7 +356,7 @@ namespace Evdevio.ViewModels
                         var json = JsonConvert.SerializeObject(values);
                         var content = new System.Net.Http.StringContent(json, System.Text.Encoding.UTF8, "application/json");
 
-                        var response = await client.PostAsync(String.Format(URI), content);
+                        var response = await client.PostAsync(Settings.Indirizzo(String.Format(URI)), content);
                         risultato = await response.Content.ReadAsStringAsync();
                     }
                 }
@@ -492,7 +492,7 @@ namespace Evdevio.ViewModels
                                 var json = JsonConvert.SerializeObject(values);
                                 var content = new System.Net.Http.StringContent(json, System.Text.Encoding.UTF8, "application/json");
 
-                                var response = await client.PostAsync(String.Format(URI), content);
+                                var response = await client.PostAsync(Settings.Indirizzo(String.Format(URI)), content);
                                 risultato = await response.Content.ReadAsStringAsync();
                             }
                         }
@@ -755,7 +755,7 @@ namespace Evdevio.ViewModels
                     var json = JsonConvert.SerializeObject(values);
                     var content = new System.Net.Http.StringContent(json, System.Text.Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(String.Format(URI), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(String.Format(URI)), content);
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
@@ -816,7 +816,7 @@ namespace Evdevio.ViewModels
                     var json = JsonConvert.SerializeObject(values);
                     var content = new System.Net.Http.StringContent(json, System.Text.Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(String.Format(URI), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(String.Format(URI)), content);
                     await response.Content.ReadAsStringAsync();
                 }
             }
@@ -1063,7 +1063,7 @@ namespace Evdevio.ViewModels
 
                 if (AzureStorage.CheckBlob(App.GUID_ClienteNeutro + "-Foto.jpg"))
                 {
-                    FotoProfilo = "https://bookingstorage.example/barbershop/" + App.GUID_ClienteNeutro + "-Foto.jpg";
+                    FotoProfilo = Settings.Indirizzo("https://bookingstorage.example/barbershop/" + App.GUID_ClienteNeutro + "-Foto.jpg");
                     if (FotoProfilo != null)
                     {
                         IsVisibleFotoProfilo = true;
@@ -1102,7 +1102,7 @@ namespace Evdevio.ViewModels
                         var json = JsonConvert.SerializeObject(values);
                         var content = new System.Net.Http.StringContent(json, System.Text.Encoding.UTF8, "application/json");
 
-                        var response = await client.PostAsync(String.Format(URI), content);
+                        var response = await client.PostAsync(Settings.Indirizzo(String.Format(URI)), content);
                         risultato = await response.Content.ReadAsStringAsync();
                     }
                 }
@@ -1182,7 +1182,7 @@ namespace Evdevio.ViewModels
                     var json = JsonConvert.SerializeObject(values);
                     var content = new System.Net.Http.StringContent(json, System.Text.Encoding.UTF8, "application/json");
 
-                    var response = await client.PostAsync(String.Format(URI), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(String.Format(URI)), content);
 
                     risultato = await response.Content.ReadAsStringAsync();
 

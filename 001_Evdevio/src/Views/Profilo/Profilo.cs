@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+
+namespace Evdevio.Views
+{
+    // The profile: a Prism tabbed page whose tabs are the pages whose view models are tabs (ChildBaseViewModel).
+    // "Profilo?selectedTab=ProfiloMessaggi" opens it on that tab.
+    public class Profilo : TabbedPage
+    {
+        public Profilo()
+        {
+            Children.Add(new ProfiloDati());
+            Children.Add(new ProfiloMessaggi());
+        }
+    }
+}

@@ -128,7 +128,8 @@ namespace Xamarin.Forms.Xaml
             if (typeof(DataTemplate).IsAssignableFrom(type) && !type.IsAbstract && type == typeof(DataTemplate))
             {
                 var content = element.Elements().FirstOrDefault();
-                var template = new DataTemplate(() => BuildTemplate(content));
+                var outer = scopes.ToList();
+                var template = new DataTemplate(() => BuildTemplate(content, outer));
                 RegisterName(element, template);
                 return template;
             }
@@ -146,9 +147,10 @@ namespace Xamarin.Forms.Xaml
             return instance;
         }
 
-        object BuildTemplate(XElement content)
+        // Built when used, with the resources of the elements around the template where it is written.
+        object BuildTemplate(XElement content, List<object> outer)
         {
-            var loader = new XamlLoader(root, new NameScope(), scopes.ToList());
+            var loader = new XamlLoader(root, new NameScope(), outer.ToList());
             var view = loader.Create(content);
             if (view is BindableObject bindable)
                 NameScope.SetNameScope(bindable, loader.nameScope);

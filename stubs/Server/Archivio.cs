@@ -11,6 +11,7 @@ namespace Server
         public List<ClienteNeutro> ClientiNeutri { get; set; } = new List<ClienteNeutro>();
         public List<Cliente> Clienti { get; set; } = new List<Cliente>();
         public List<Prenotazione> Prenotazioni { get; set; } = new List<Prenotazione>();
+        public List<Documento> Documenti { get; set; } = new List<Documento>();
 
         // Exact C# names both ways (no camelCase); è, à stay readable.
         public static readonly JsonSerializerOptions OpzioniJson = new JsonSerializerOptions

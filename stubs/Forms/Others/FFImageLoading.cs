@@ -8,7 +8,16 @@ namespace FFImageLoading.Config
 
 namespace FFImageLoading.Forms
 {
-    public class CachedImage : Image { }
+    public class CachedImage : Image
+    {
+        public bool DownsampleToViewSize { get; set; }
+    }
+
+    // A source text ("resource://...", a file or a URL) -> ImageSource.
+    public class ImageSourceConverter
+    {
+        public object ConvertFromInvariantString(string value) => (ImageSource)value;
+    }
 }
 
 namespace FFImageLoading.Svg.Forms

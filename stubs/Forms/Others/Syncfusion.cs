@@ -45,3 +45,11 @@ namespace Syncfusion.SfCalendar.XForms
         public SfCalendar() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
     }
 }
+
+namespace Syncfusion.XForms.Buttons
+{
+    public class SfButton : Button
+    {
+        public SfButton() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
+    }
+}

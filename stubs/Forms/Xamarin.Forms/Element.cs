@@ -212,6 +212,14 @@ namespace Xamarin.Forms
         internal virtual void Attach(BindableObject target) { }
     }
 
+    // Holds its binding, value and setters: it changes only how views look, and nothing is drawn here.
+    public sealed class DataTrigger : TriggerBase
+    {
+        public DataTrigger(Type targetType) : base(targetType) { }
+        public BindingBase Binding { get; set; }
+        public object Value { get; set; }
+    }
+
     public abstract class Behavior : BindableObject
     {
         internal abstract void AttachTo(BindableObject bindable);

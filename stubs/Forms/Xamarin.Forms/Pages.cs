@@ -28,6 +28,8 @@ namespace Xamarin.Forms
 
         public INavigation Navigation => (INavigation)(Parent as NavigationPage) ?? Application.Current?.Navigation;
 
+        public PlatformElementConfiguration<T, Page> On<T>() => new PlatformElementConfiguration<T, Page>(this);
+
         public Task DisplayAlert(string title, string message, string cancel)
         {
             Phone.Show("alert: " + title + " | " + message + " | " + cancel);
@@ -322,11 +324,32 @@ namespace Xamarin.Forms
     }
 }
 
+namespace Xamarin.Forms
+{
+    // A platform's settings of one element (page.On<iOS>()).
+    public sealed class PlatformElementConfiguration<TPlatform, TElement>
+    {
+        internal PlatformElementConfiguration(TElement element) => Element = element;
+        public TElement Element { get; }
+    }
+}
+
+namespace Xamarin.Forms.PlatformConfiguration
+{
+    public sealed class iOS { }
+}
+
 namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
 {
     // iOS safe area: kept on the page, without effect on the stand-in Android phone.
     public static class Page
     {
         public static readonly BindableProperty UseSafeAreaProperty = BindableProperty.CreateAttached("UseSafeArea", typeof(bool), typeof(Page), false);
+
+        public static PlatformElementConfiguration<iOS, Xamarin.Forms.Page> SetUseSafeArea(this PlatformElementConfiguration<iOS, Xamarin.Forms.Page> config, bool value)
+        {
+            config.Element.SetValue(UseSafeAreaProperty, value);
+            return config;
+        }
     }
 }

@@ -2,7 +2,6 @@ using Acr.UserDialogs;
 using Evdevio.Helpers;
 using Evdevio.Resources;
 using Evdevio.Views;
-using Essential.Interfaces;
 using Microsoft.AppCenter.Analytics;
 using Newtonsoft.Json;
 using Plugin.LocalNotifications.Abstractions;
@@ -300,7 +299,7 @@ namespace Evdevio.ViewModels
                     parametri.Add("listaarticoli", mypars);
 
                     var content = new StringContent(JsonConvert.SerializeObject(parametri), Encoding.UTF8, "application/json");
-                    risultato = await (await client.PostAsync(string.Format(posturi), content)).Content.ReadAsStringAsync();
+                    risultato = await (await client.PostAsync(Settings.Indirizzo(string.Format(posturi)), content)).Content.ReadAsStringAsync();
                 }
             }
             catch (Exception ex)
@@ -347,11 +346,11 @@ namespace Evdevio.ViewModels
 
         public void Show(string title = "un attimo...")
         {
-            DependencyService.Get<ILoaderInterface>().Show("un attimo...");
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Show("un attimo...");
         }
         public void Hide()
         {
-            DependencyService.Get<ILoaderInterface>().Hide();
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Hide();
         }
     }
 }

@@ -141,7 +141,7 @@ namespace Evdevio.ViewModels
                     parametri.Add("id", id_documentotestata);
 
                     var content = new StringContent(JsonConvert.SerializeObject(parametri), Encoding.UTF8, "application/json");
-                    risultato = await (await client.PostAsync(string.Format(posturi), content)).Content.ReadAsStringAsync();
+                    risultato = await (await client.PostAsync(Helpers.Settings.Indirizzo(string.Format(posturi)), content)).Content.ReadAsStringAsync();
                 }
             }
             catch (Exception ex)

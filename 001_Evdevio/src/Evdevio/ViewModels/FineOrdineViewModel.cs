@@ -99,7 +99,7 @@ namespace Evdevio.ViewModels
                         Encoding.UTF8,
                         "application/json");
 
-                    var response = await client.PostAsync(String.Format(sURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(String.Format(sURL)), content);
 
 
                     risultato = await response.Content.ReadAsStringAsync();
@@ -122,12 +122,12 @@ namespace Evdevio.ViewModels
 
         public void Show(string title = "un attimo...")
         {
-            DependencyService.Get<ILoaderInterface>().Show("un attimo...");
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Show("un attimo...");
         }
 
         public void Hide()
         {
-            DependencyService.Get<ILoaderInterface>().Hide();
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Hide();
         }
         #endregion
     }

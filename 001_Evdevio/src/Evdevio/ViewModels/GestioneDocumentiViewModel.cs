@@ -171,7 +171,7 @@ namespace Evdevio.ViewModels
                         Encoding.UTF8,
                         "application/json");
 
-                    var response = await client.PostAsync(String.Format(sURL), content);
+                    var response = await client.PostAsync(Settings.Indirizzo(String.Format(sURL)), content);
 
 
                     risultato = await response.Content.ReadAsStringAsync();

@@ -169,7 +169,7 @@ namespace Evdevio.ViewModels
 
         public Task OpenPdf(string url, BrowserLaunchOptions browserLaunchOptions = null)
         {
-            return Browser.OpenAsync("https://storage.example/barbershop/" + url);
+            return Browser.OpenAsync(Helpers.Settings.Indirizzo("https://storage.example/barbershop/" + url));
         }
 
         private void Filtra()
@@ -239,7 +239,7 @@ namespace Evdevio.ViewModels
 
                         StringContent requestBody = new StringContent(JsonConvert.SerializeObject(myValues), Encoding.UTF8, "application/json");
 
-                        var response = await client.PostAsync(string.Format(FUNCTION_URL), requestBody);
+                        var response = await client.PostAsync(Helpers.Settings.Indirizzo(string.Format(FUNCTION_URL)), requestBody);
 
                         var responseBody = await response.Content.ReadAsStringAsync();
 

@@ -361,7 +361,7 @@ namespace Evdevio.ViewModels
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(valori), Encoding.UTF8,
                         "application/json");
-                    await (await client.PostAsync(string.Format(urlcomplessa), content))
+                    await (await client.PostAsync(Settings.Indirizzo(string.Format(urlcomplessa)), content))
                         .Content.ReadAsStringAsync();
                 }
             }
@@ -527,7 +527,7 @@ namespace Evdevio.ViewModels
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(valori), Encoding.UTF8,
                         "application/json");
-                    risultato = await (await client.PostAsync(string.Format(urlcomplessa), content))
+                    risultato = await (await client.PostAsync(Settings.Indirizzo(string.Format(urlcomplessa)), content))
                         .Content
                         .ReadAsStringAsync();
                 }
@@ -571,12 +571,12 @@ namespace Evdevio.ViewModels
 
         public void Show(string title = "un attimo...")
         {
-            DependencyService.Get<ILoaderInterface>().Show("un attimo...");
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Show("un attimo...");
         }
 
         public void Hide()
         {
-            DependencyService.Get<ILoaderInterface>().Hide();
+            Xamarin.Forms.DependencyService.Get<ILoaderInterface>().Hide();
         }
     }
 }

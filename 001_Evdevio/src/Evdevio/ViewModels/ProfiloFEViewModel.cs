@@ -381,7 +381,7 @@ namespace Evdevio.ViewModels
                         { "email", Email }
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
-                    await (await client.PostAsync(string.Format(uri), content)).Content.ReadAsStringAsync();
+                    await (await client.PostAsync(Settings.Indirizzo(string.Format(uri)), content)).Content.ReadAsStringAsync();
                 }
             }
             catch (Exception ex)
@@ -502,7 +502,7 @@ namespace Evdevio.ViewModels
                     client.DefaultRequestHeaders.Add("x-functions-key", "<LEGGI_FUNCTIONS_KEY>");
                     var values = new Dictionary<string, string> { { "id", App.ID_Cliente.ToString() } };
                     var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
-                    risultato = await (await client.PostAsync(string.Format(uri), content)).Content.ReadAsStringAsync();
+                    risultato = await (await client.PostAsync(Settings.Indirizzo(string.Format(uri)), content)).Content.ReadAsStringAsync();
                 }
             }
             catch (Exception ex)

@@ -18,7 +18,6 @@ using Acr.UserDialogs;
 using Xamarin.Forms;
 using System.Diagnostics.Tracing;
 using Microsoft.AppCenter.Analytics;
-using Essential.Statistics.Models;
 using Evdevio.Views;
 using Evdevio.Resources;
 using Xamarin.Essentials;
@@ -547,7 +546,7 @@ namespace Evdevio.ViewModels
                     var parametri = new Dictionary<string, string> { { "id_barbiere", _id_barbiere.ToString() }, { "ecommerce", "1" } };
                     var content = new StringContent(JsonConvert.SerializeObject(parametri), Encoding.UTF8, "application/json");
 
-                    var stream = await client.PostAsync(string.Format(myUri), content);
+                    var stream = await client.PostAsync(Helpers.Settings.Indirizzo(string.Format(myUri)), content);
                     risultato = await stream.Content.ReadAsStringAsync();
 
                 }
@@ -582,12 +581,12 @@ namespace Evdevio.ViewModels
 
         public void Show(string title = "un attimo...")
         {
-            DependencyService.Get<Helpers.ILoaderInterface>().Show("un attimo...");
+            Xamarin.Forms.DependencyService.Get<Helpers.ILoaderInterface>().Show("un attimo...");
         }
 
         public void Hide()
         {
-            DependencyService.Get<Helpers.ILoaderInterface>().Hide();
+            Xamarin.Forms.DependencyService.Get<Helpers.ILoaderInterface>().Hide();
         }
 
         void INavigatedAware.OnNavigatedTo(INavigationParameters parameters)

@@ -7,6 +7,9 @@ namespace Evdevio.Views
     {
         private sealed partial class OrdinamentoTemplateLoader
         {
+            internal ProfiloDestinatario root;
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 var selectTap = new TapGestureRecognizer();

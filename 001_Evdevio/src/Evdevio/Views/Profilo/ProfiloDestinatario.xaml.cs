@@ -169,7 +169,7 @@ namespace Evdevio.Views
             };
             paymentStack.SetBinding(BindableLayout.ItemsSourceProperty, "ListaPagamentoMerce");
             var paymentTemplate = new DataTemplate();
-            var paymentTemplateLoader = new bc
+            var paymentTemplateLoader = new OrdinamentoTemplateLoader
             {
                 parentValues = new object[] { paymentTemplate, paymentStack, paymentScroll, formStack, formScroll, contentGrid, rootGrid, this },
                 root = this

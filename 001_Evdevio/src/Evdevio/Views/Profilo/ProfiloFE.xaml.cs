@@ -1,14 +1,10 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using FFImageLoading.Transformations;
 
-using Syncfusion.SfCarousel.XForms;
 
 using Acr.UserDialogs;
 
-using Evdevio.ViewModels.Profilo;
-using Evdevio.ModelsFE;
 
 namespace Evdevio.Views
 {

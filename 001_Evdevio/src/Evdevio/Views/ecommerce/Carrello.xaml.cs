@@ -20,7 +20,6 @@ namespace Evdevio.Views
         /// </summary>
         public Carrello()
         {
-            this.BindingContext = new CarrelloViewModel();
             this.InitializeComponent();
         }
 

@@ -1,14 +1,11 @@
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Evdevio.Effects;
-using Evdevio.Services.Settings;
 using Evdevio.ViewModels;
 using Syncfusion.XForms.Buttons;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.Xaml;
-using static Evdevio.Popup.PopupUtility;
 
 namespace Evdevio.Views
 {

@@ -1,14 +1,10 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Prism.Commands;
-using Prism.AppModel;
 using Prism.Events;
 using Prism.Ioc;
-using Prism.Logging;
-using Prism.Modularity;
 using Prism.Navigation;
 using Prism.Services;
-using Prism.Services.Dialogs;
 using Prism.Mvvm;
 using Prism.Unity;
 

@@ -1,0 +1,17 @@
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Evdevio.Converters
+{
+    // bool -> !bool; also usable as a markup extension ({c:NotBooleanConverter}).
+    public class NotBooleanConverter : IValueConverter, IMarkupExtension
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => !(value is bool b && b);
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => !(value is bool b && b);
+
+        public object ProvideValue(IServiceProvider serviceProvider) => this;
+    }
+}

@@ -353,6 +353,16 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<MainPage>();
             containerRegistry.RegisterForNavigation<PopUpAttivaNotifiche>();
             containerRegistry.RegisterForNavigation<Welcome>();
+            containerRegistry.RegisterForNavigation<ListinoArticoli>();
+            containerRegistry.RegisterForNavigation<DettaglioArticolo>();
+            containerRegistry.RegisterForNavigation<Carrello>();
+            containerRegistry.RegisterForNavigation<ProfiloFE>();
+            containerRegistry.RegisterForNavigation<ProfiloDestinatario>();
+            containerRegistry.RegisterForNavigation<FineOrdine>();
+            containerRegistry.RegisterForNavigation<ArticoloSuggerito>();
+            containerRegistry.RegisterForNavigation<GestioneDocumenti>();
+            containerRegistry.RegisterForNavigation<DettaglioDocumento>();
+            containerRegistry.RegisterForNavigation<MieiDocumenti>();
         }
 
         protected override void OnStart()

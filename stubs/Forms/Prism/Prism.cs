@@ -454,3 +454,9 @@ namespace Prism.Navigation
         }
     }
 }
+
+namespace Prism.Behaviors
+{
+    // Runs the command when the event fires, with CommandParameter (the event's args are not passed without a converter).
+    public class EventToCommandBehavior : Xamarin.CommunityToolkit.Behaviors.EventToCommandBehavior { }
+}

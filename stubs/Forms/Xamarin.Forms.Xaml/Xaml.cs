@@ -128,7 +128,8 @@ namespace Xamarin.Forms.Xaml
             if (typeof(DataTemplate).IsAssignableFrom(type) && !type.IsAbstract && type == typeof(DataTemplate))
             {
                 var content = element.Elements().FirstOrDefault();
-                var template = new DataTemplate(() => BuildTemplate(content));
+                var ambito = scopes.ToList();
+                var template = new DataTemplate(() => BuildTemplate(content, ambito));
                 RegisterName(element, template);
                 return template;
             }
@@ -146,9 +147,10 @@ namespace Xamarin.Forms.Xaml
             return instance;
         }
 
-        object BuildTemplate(XElement content)
+        // The template's resources are those in scope where it is written, not where it is used.
+        object BuildTemplate(XElement content, List<object> ambito)
         {
-            var loader = new XamlLoader(root, new NameScope(), scopes.ToList());
+            var loader = new XamlLoader(root, new NameScope(), ambito.ToList());
             var view = loader.Create(content);
             if (view is BindableObject bindable)
                 NameScope.SetNameScope(bindable, loader.nameScope);

@@ -28,6 +28,7 @@ namespace Evdevio.Models
         }
         public string Suggerimento { get; set; }
         public int Disponibilita { get; set; }
+        public decimal Prezzo => InOfferta ? PrezzoVenditaInOfferta : PrezzoVendita;
 
         public event PropertyChangedEventHandler PropertyChanged;
     }

@@ -21,6 +21,7 @@ FunzioniAccount.Aggiungi(funzioni);
 FunzioniHome.Aggiungi(funzioni);
 FunzioniBlob.Aggiungi(funzioni);
 FunzioniProfilo.Aggiungi(funzioni);
+FunzioniNegozio.Aggiungi(funzioni);
 
 var app = builder.Build();
 

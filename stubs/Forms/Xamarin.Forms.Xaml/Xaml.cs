@@ -128,8 +128,8 @@ namespace Xamarin.Forms.Xaml
             if (typeof(DataTemplate).IsAssignableFrom(type) && !type.IsAbstract && type == typeof(DataTemplate))
             {
                 var content = element.Elements().FirstOrDefault();
-                var outer = scopes.ToList();
-                var template = new DataTemplate(() => BuildTemplate(content, outer));
+                var ambito = scopes.ToList();
+                var template = new DataTemplate(() => BuildTemplate(content, ambito));
                 RegisterName(element, template);
                 return template;
             }
@@ -147,10 +147,10 @@ namespace Xamarin.Forms.Xaml
             return instance;
         }
 
-        // Built when used, with the resources of the elements around the template where it is written.
-        object BuildTemplate(XElement content, List<object> outer)
+        // The template's resources are those in scope where it is written, not where it is used.
+        object BuildTemplate(XElement content, List<object> ambito)
         {
-            var loader = new XamlLoader(root, new NameScope(), outer.ToList());
+            var loader = new XamlLoader(root, new NameScope(), ambito.ToList());
             var view = loader.Create(content);
             if (view is BindableObject bindable)
                 NameScope.SetNameScope(bindable, loader.nameScope);

@@ -1,8 +1,8 @@
 namespace Evdevio.Converters
 {
-    // A DateTimeOffset shown as its date.
+    // A DateTimeOffset -> its date, as the lists show it.
     public class DateTimeOffsetToDateStringConverter : DateTimeOffsetToStringConverter
     {
-        protected override string Formato => "d";
+        protected override string Formato => "dd/MM/yyyy";
     }
 }

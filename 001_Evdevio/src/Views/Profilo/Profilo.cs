@@ -9,6 +9,8 @@ namespace Evdevio.Views
         public Profilo()
         {
             Children.Add(new ProfiloDati());
+            Children.Add(new ProfiloFE());
+            Children.Add(new ProfiloDestinatario());
             Children.Add(new ProfiloMessaggi());
         }
     }

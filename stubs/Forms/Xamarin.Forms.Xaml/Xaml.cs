@@ -319,6 +319,9 @@ namespace Xamarin.Forms.Xaml
             if (instance is ResourceDictionary dictionary)
             {
                 var key = child.Attribute(XName.Get("Key", X2009))?.Value;
+                // An OnPlatform resource is kept as this platform's value, as Xamarin.Forms' loader simplifies it.
+                if (value != null && value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(OnPlatform<>))
+                    value = ValueConverter.Convert(value, value.GetType().GetGenericArguments()[0], null);
                 if (key != null)
                     dictionary.Add(key, value);
                 else if (value is Style style)

@@ -124,6 +124,17 @@ namespace Evdevio.Tests
         }
 
         [Fact]
+        public void LaPromoDelCompleannoApreIlProfilo()
+        {
+            var telefono = Accedi(out _);
+            Helpers.Settings.NUtilizzi = 4; // the promo asks at every fifth use, while the birth date is unknown
+            var riavviato = new Telefono(telefono.Cartella);
+            riavviato.Risposte.Enqueue(AppResources.Certo);
+
+            Assert.IsType<Profilo>(riavviato.Avvia().Pagina.Parent);
+        }
+
+        [Fact]
         public void LAccountEliminatoSparisceDalServerEDalTelefono()
         {
             var telefono = Profilo(out _, typeof(ProfiloDati));

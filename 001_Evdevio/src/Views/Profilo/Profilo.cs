@@ -13,5 +13,11 @@ namespace Evdevio.Views
             Children.Add(new ProfiloDestinatario());
             Children.Add(new ProfiloMessaggi());
         }
+
+        // Left by the device's back button too: the home page may open it again, as after its tabs' BackCommand.
+        protected override void OnDisappearing()
+        {
+            App._profiloTapped = false;
+        }
     }
 }

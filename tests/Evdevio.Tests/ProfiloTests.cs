@@ -70,6 +70,7 @@ namespace Evdevio.Tests
             var home = telefono.ViewModel<MainPageViewModel>();
             Assert.True(home.IsVisibleFotoProfilo);
             Assert.EndsWith("/barbershop/" + App.GUID_ClienteNeutro + "-Foto.jpg", home.FotoProfilo.ToString());
+            Assert.Equal("654321", SecureStorage.GetAsync("Password").Result);
             var nuovo = new Telefono().Avvia();
             var login = nuovo.ViewModel<FirstPageViewModel>();
             (login.Prefisso, login.NCellulare, login.Password) = ("+39", cellulare, "654321");

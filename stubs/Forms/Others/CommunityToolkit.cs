@@ -32,10 +32,7 @@ namespace Xamarin.CommunityToolkit.Behaviors
                 Command.Execute(CommandParameter);
         }
     }
-}
 
-namespace Xamarin.CommunityToolkit.Behaviors
-{
     // Hands its command that plays the animation to the view model (AnimateCommand, OneWayToSource); nothing is drawn.
     public class AnimationBehavior : Behavior<View>
     {

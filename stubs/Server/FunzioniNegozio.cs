@@ -122,7 +122,8 @@ namespace Server
                     Quantita = riga.Quantita,
                     Prezzo = riga.Prezzo,
                     Importo = riga.Prezzo * riga.Quantita,
-                    AliquotaIVA = articolo?.AliquotaIVA ?? 0
+                    AliquotaIVA = articolo?.AliquotaIVA ?? 0,
+                    Fotografia = articolo?.Immagine ?? ""
                 });
             }
             dati.Documenti.Add(documento);
@@ -203,6 +204,7 @@ namespace Server
         public decimal Importo { get; set; }
         public int AliquotaIVA { get; set; }
         public bool IsEvaso { get; set; }
+        public string Fotografia { get; set; } = "";
     }
 
     // The order the app sends (NuovoOrdine, RigaCarrello, ClienteFatturazione).

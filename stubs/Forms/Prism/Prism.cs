@@ -206,7 +206,7 @@ namespace Prism.Navigation.Xaml
     {
         public string Name { get; set; }
         public Page SourcePage { get; set; }
-        Element target;
+        protected Element target;
 
         public event EventHandler CanExecuteChanged;
         public bool CanExecute(object parameter) => true;
@@ -219,6 +219,13 @@ namespace Prism.Navigation.Xaml
             target = (serviceProvider?.GetService(typeof(Xamarin.Forms.Xaml.IProvideValueTarget)) as Xamarin.Forms.Xaml.IProvideValueTarget)?.TargetObject as Element;
             return this;
         }
+    }
+
+    // {prism:GoBack}: a command that goes back from the page that holds it.
+    public class GoBackExtension : NavigateToExtension, ICommand
+    {
+        void ICommand.Execute(object parameter)
+            => PageNavigationService.For(SourcePage ?? PageNavigationService.PageOf(target)).GoBackAsync();
     }
 }
 

@@ -185,6 +185,11 @@ namespace Xamarin.Forms.Xaml
                     setter.Property = FindProperty(TargetTypeInScope(), attribute.Value, element) ?? throw new XamlParseException("No property " + attribute.Value + " on " + TargetTypeInScope().Name);
                     continue;
                 }
+                if (instance is Trigger trigger && attribute.Name.LocalName == "Property")
+                {
+                    trigger.Property = FindProperty(TargetTypeInScope(), attribute.Value, element) ?? throw new XamlParseException("No property " + attribute.Value + " on " + TargetTypeInScope().Name);
+                    continue;
+                }
                 if (instance is Setter valueSetter && attribute.Name.LocalName == "Value")
                 {
                     var raw = ParseValue(attribute.Value, instance, "Value", element);

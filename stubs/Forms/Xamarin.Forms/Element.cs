@@ -212,6 +212,14 @@ namespace Xamarin.Forms
         internal virtual void Attach(BindableObject target) { }
     }
 
+    // Holds its property, value and setters: it changes only how views look, and nothing is drawn here.
+    public sealed class Trigger : TriggerBase
+    {
+        public Trigger(Type targetType) : base(targetType) { }
+        public BindableProperty Property { get; set; }
+        public object Value { get; set; }
+    }
+
     // Holds its binding, value and setters: it changes only how views look, and nothing is drawn here.
     public sealed class DataTrigger : TriggerBase
     {

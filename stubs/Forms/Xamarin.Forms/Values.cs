@@ -13,7 +13,7 @@ namespace Xamarin.Forms
         public double A { get; }
 
         public static readonly Color Black = new Color(0, 0, 0), White = new Color(1, 1, 1), Transparent = new Color(1, 1, 1, 0),
-            Red = new Color(1, 0, 0), Gray = FromHex("#808080"), Default = new Color(-1, -1, -1, -1);
+            Red = new Color(1, 0, 0), Yellow = new Color(1, 1, 0), Gray = FromHex("#808080"), Default = new Color(-1, -1, -1, -1);
 
         public static Color FromHex(string hex)
         {

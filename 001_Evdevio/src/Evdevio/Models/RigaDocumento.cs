@@ -11,5 +11,7 @@ namespace Evdevio.Models
         public decimal Importo { get; set; }
         public string Descrizione { get; set; }
         public int AliquotaIVA { get; set; }
+        public bool IsEvaso { get; set; }
+        public string Fotografia { get; set; }
     }
 }

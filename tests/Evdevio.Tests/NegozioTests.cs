@@ -106,5 +106,53 @@ namespace Evdevio.Tests
             telefono.Attendi();
             Assert.Equal(new[] { 2, 2 }, telefono.ViewModel<DettaglioDocumentoViewModel>().ListaDaVisualizzare.Select(r => r.Quantita));
         }
+    
+        [Fact]
+        public void LArticoloSuggeritoDopoUnaPrenotazioneSiCompra()
+        {
+            var telefono = Accedi();
+            var articolo = telefono.Attendi(LeggiInformazioniMancanti.LeggiArticoloSuggerito("2|9"));
+            Vai(telefono, "ArticoloSuggerito", new NavigationParameters { { "Scheda", articolo } });
+
+            var vm = telefono.ViewModel<ArticoloSuggeritoViewModel>();
+            Assert.Equal("Olio da barba 30 ml", vm.Descrizione);
+            vm.PlusCommand.Execute();
+            telefono.Attendi();
+            Assert.Equal(new[] { 30m, 7m, 37m }, new[] { vm.TotaleArticoli, vm.SpeseTrasporto, vm.TotaleDocumento });
+            vm.SelectPagamentoMerceCommand.Execute(vm.ListaPagamentoMerce.Last());
+            vm.CompraCommand.Execute();
+            telefono.Attendi();
+            Assert.True(telefono.ViewModel<FineOrdineViewModel>().EmailSent);
+            Assert.Contains("2 x Olio da barba 30 ml", telefono.Server.UltimoMessaggio("negozio@"));
+        }
+
+        [Fact]
+        public void LaQuantitaNonSuperaLaGiacenza()
+        {
+            var telefono = Accedi();
+            var listino = Negozio(telefono);
+            listino.SelectItemCommand.Execute(listino.ListaDaVisualizzare[1]);
+            telefono.Attendi();
+            var dettaglio = telefono.ViewModel<DettaglioArticoloViewModel>();
+            for (var i = 0; i <= dettaglio.Disponibilita; i++)
+                dettaglio.PlusCommand.Execute();
+            Assert.Equal(dettaglio.Disponibilita.ToString(), dettaglio.Quantita);
+        }
+
+        [Fact]
+        public void IMieiDocumentiSiSfoglianoESiAprono()
+        {
+            var telefono = Accedi();
+            var contenitore = new Azure.Storage.Blobs.BlobContainerClient(new System.Uri(telefono.Server.Chiama("ChiediSAS", "{\"tipo\":\"W\"}")));
+            contenitore.UploadBlob("0/0/Fatture/f1.pdf", new System.BinaryData("pdf"), default);
+            Vai(telefono, "MieiDocumenti");
+
+            var vm = telefono.ViewModel<MieiDocumentiViewModel>();
+            var cartella = vm.ListaElementiDaVisualizzare.First(e => e.Nome == "Fatture");
+            vm.SelectItemCommand.Execute(cartella);
+            vm.SelectItemCommand.Execute(Assert.Single(vm.ListaElementiDaVisualizzare, e => e.Nome == "f1.pdf"));
+            telefono.Attendi();
+            Assert.Contains(telefono.Schermo, r => r.StartsWith("open: ") && r.EndsWith("/barbershop/0/0/Fatture/f1.pdf"));
+        }
     }
 }

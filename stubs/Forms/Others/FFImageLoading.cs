@@ -11,6 +11,7 @@ namespace FFImageLoading.Forms
     public class CachedImage : Image
     {
         public bool DownsampleToViewSize { get; set; }
+        public System.Collections.Generic.List<Work.ITransformation> Transformations { get; set; } = new System.Collections.Generic.List<Work.ITransformation>();
     }
 
     // A source text ("resource://...", a file or a URL) -> ImageSource.
@@ -38,5 +39,20 @@ namespace FFImageLoading
         public static ImageService Instance { get; } = new ImageService();
 
         public System.Threading.Tasks.Task InvalidateCacheAsync(Cache.CacheType cacheType) => System.Threading.Tasks.Task.CompletedTask;
+    }
+}
+
+namespace FFImageLoading.Work
+{
+    public interface ITransformation { }
+}
+
+namespace FFImageLoading.Transformations
+{
+    // Tints the image (nothing is drawn here).
+    public class TintTransformation : Work.ITransformation
+    {
+        public bool EnableSolidColor { get; set; }
+        public string HexColor { get; set; }
     }
 }

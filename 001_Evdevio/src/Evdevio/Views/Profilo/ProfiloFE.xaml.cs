@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
+using FFImageLoading.Transformations;
 
 
 using Acr.UserDialogs;

@@ -13,6 +13,7 @@ namespace Server
         public List<Prenotazione> Prenotazioni { get; set; } = new List<Prenotazione>();
         public List<Suggerimento> Suggerimenti { get; set; } = new List<Suggerimento>();
         public List<PrenotazionePacchetto> PrenotazioniPacchetto { get; set; } = new List<PrenotazionePacchetto>();
+        public List<Documento> Documenti { get; set; } = new List<Documento>();
 
         // Exact C# names both ways (no camelCase); è, à stay readable.
         public static readonly JsonSerializerOptions OpzioniJson = new JsonSerializerOptions

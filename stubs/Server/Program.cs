@@ -25,6 +25,8 @@ FunzioniPrenotazione.Aggiungi(funzioni);
 FunzioniListino.Aggiungi(funzioni);
 FunzioniAltro.Aggiungi(funzioni);
 FunzioniPrenotaExtra.Aggiungi(funzioni);
+FunzioniProfilo.Aggiungi(funzioni);
+FunzioniNegozio.Aggiungi(funzioni);
 
 var app = builder.Build();
 

@@ -170,3 +170,11 @@ namespace Syncfusion.XForms.Buttons
         public Color Color { get; set; }
     }
 }
+
+namespace Syncfusion.XForms.Buttons
+{
+    public class SfButton : Button
+    {
+        public SfButton() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
+    }
+}

@@ -212,7 +212,7 @@ namespace Prism.Navigation.Xaml
     {
         public string Name { get; set; }
         public Page SourcePage { get; set; }
-        Element target;
+        protected Element target;
 
         public event EventHandler CanExecuteChanged;
         public bool CanExecute(object parameter) => true;
@@ -225,6 +225,13 @@ namespace Prism.Navigation.Xaml
             target = (serviceProvider?.GetService(typeof(Xamarin.Forms.Xaml.IProvideValueTarget)) as Xamarin.Forms.Xaml.IProvideValueTarget)?.TargetObject as Element;
             return this;
         }
+    }
+
+    // {prism:GoBack}: a command that goes back from the page that holds it.
+    public class GoBackExtension : NavigateToExtension, ICommand
+    {
+        void ICommand.Execute(object parameter)
+            => PageNavigationService.For(SourcePage ?? PageNavigationService.PageOf(target)).GoBackAsync();
     }
 }
 
@@ -403,6 +410,8 @@ namespace Prism.Navigation
                     }
                     foreach (var target in Targets(next))
                         (target as INavigatedAware)?.OnNavigatedTo(segmentParameters);
+                    if (next is TabbedPage tabbed)
+                        ActiveAware(tabbed);
                     from = next;
                 }
                 return new NavigationResult { Success = true };
@@ -416,6 +425,19 @@ namespace Prism.Navigation
             {
                 Phone.EndWork();
             }
+        }
+
+        // As Prism's TabbedPageActiveAwareBehavior: the selected tab, page and view model, is active; the others are not.
+        static void ActiveAware(TabbedPage tabs)
+        {
+            void Update()
+            {
+                foreach (var child in tabs.Children)
+                    foreach (var target in new[] { child, child.BindingContext }.OfType<IActiveAware>())
+                        target.IsActive = child == tabs.CurrentPage;
+            }
+            tabs.CurrentPageChanged += (s, e) => Update();
+            Update();
         }
 
         static IEnumerable<object> Targets(Page page)

@@ -214,6 +214,14 @@ namespace Xamarin.Forms
         internal virtual void Attach(BindableObject target) { }
     }
 
+    // Holds its property, value and setters: it changes only how views look, and nothing is drawn here.
+    public sealed class Trigger : TriggerBase
+    {
+        public Trigger(Type targetType) : base(targetType) { }
+        public BindableProperty Property { get; set; }
+        public object Value { get; set; }
+    }
+
     // Applies its setters while the binding's value equals Value, and puts the old values back when it no longer does.
     [ContentProperty("Setters")]
     public sealed class DataTrigger : TriggerBase

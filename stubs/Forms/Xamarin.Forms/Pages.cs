@@ -28,6 +28,8 @@ namespace Xamarin.Forms
 
         public INavigation Navigation => (INavigation)(Parent as NavigationPage) ?? Application.Current?.Navigation;
 
+        public PlatformElementConfiguration<T, Page> On<T>() => new PlatformElementConfiguration<T, Page>(this);
+
         public Task DisplayAlert(string title, string message, string cancel)
         {
             Phone.Show("alert: " + title + " | " + message + " | " + cancel);
@@ -337,6 +339,21 @@ namespace Xamarin.Forms
     }
 }
 
+namespace Xamarin.Forms
+{
+    // A platform's settings of one element (page.On<iOS>()).
+    public sealed class PlatformElementConfiguration<TPlatform, TElement>
+    {
+        internal PlatformElementConfiguration(TElement element) => Element = element;
+        public TElement Element { get; }
+    }
+}
+
+namespace Xamarin.Forms.PlatformConfiguration
+{
+    public sealed class iOS { }
+}
+
 namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
 {
     // iOS safe area: kept on the page, without effect on the stand-in Android phone.
@@ -344,6 +361,12 @@ namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
     {
         public static readonly BindableProperty UseSafeAreaProperty = BindableProperty.CreateAttached("UseSafeArea", typeof(bool), typeof(Page), false);
         public static void SetUseSafeArea(BindableObject page, bool value) => page.SetValue(UseSafeAreaProperty, value);
+
+        public static PlatformElementConfiguration<iOS, Xamarin.Forms.Page> SetUseSafeArea(this PlatformElementConfiguration<iOS, Xamarin.Forms.Page> config, bool value)
+        {
+            config.Element.SetValue(UseSafeAreaProperty, value);
+            return config;
+        }
     }
 
     // The app names it in a using alias and calls none of its members.

@@ -3,12 +3,9 @@ using Xamarin.Forms.Xaml;
 
 using FFImageLoading.Transformations;
 
-using Syncfusion.SfCarousel.XForms;
 
 using Acr.UserDialogs;
 
-using Evdevio.ViewModels.Profilo;
-using Evdevio.ModelsFE;
 
 namespace Evdevio.Views
 {

@@ -132,7 +132,7 @@ namespace Server
             var consegna = c.RitiroInNegozio
                 ? "ritiro in negozio"
                 : $"spedizione a {c.Destinatario}, {c.DestinatarioIndirizzo}, {c.DestinatarioCAP} {c.DestinatarioComune} ({c.DestinatarioProvincia})";
-            var testo = $"Ordine n. {documento.ID} di {c.Cognome} {c.Nome} ({c.NCellulare}): "
+            var testo = $"Ordine n. {documento.ID} di {$"{c.Cognome?.Trim()} {c.Nome}".Trim()} ({c.NCellulare}): "
                 + string.Join("; ", documento.Righe.Select(riga => $"{riga.Quantita} x {riga.Descrizione} a {riga.Prezzo:0.00}"))
                 + $"; articoli {ordine.TotaleArticoli:0.00}, spese di trasporto {ordine.SpeseTrasporto:0.00}, totale {ordine.TotaleDocumento:0.00}; {consegna}.";
             Outbox.Invia("e-mail", barbiere.Email, testo);

@@ -21,6 +21,8 @@ FunzioniAccount.Aggiungi(funzioni);
 FunzioniHome.Aggiungi(funzioni);
 FunzioniBlob.Aggiungi(funzioni);
 FunzioniNegozio.Aggiungi(funzioni);
+FunzioniPrenotazione.Aggiungi(funzioni);
+FunzioniListino.Aggiungi(funzioni);
 
 var app = builder.Build();
 

@@ -363,6 +363,15 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<GestioneDocumenti>();
             containerRegistry.RegisterForNavigation<DettaglioDocumento>();
             containerRegistry.RegisterForNavigation<MieiDocumenti>();
+            containerRegistry.RegisterForNavigation<Prenota>();
+            containerRegistry.RegisterForNavigation<PrenotaSceltaPostazione>();
+            containerRegistry.RegisterForNavigation<PrenotaSceltaPostazioneConFoto>();
+            containerRegistry.RegisterForNavigation<PrenotaData>();
+            containerRegistry.RegisterForNavigation<PopUpSceltaData>();
+            containerRegistry.RegisterForNavigation<PrenotaOra>();
+            containerRegistry.RegisterForNavigation<PrenotaConferma>();
+            containerRegistry.RegisterForNavigation<ListinoPrestazioni>();
+            containerRegistry.RegisterForNavigation<DettaglioPrestazione>();
         }
 
         protected override void OnStart()

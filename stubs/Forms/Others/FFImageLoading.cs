@@ -14,7 +14,7 @@ namespace FFImageLoading.Forms
         public System.Collections.Generic.List<Work.ITransformation> Transformations { get; set; } = new System.Collections.Generic.List<Work.ITransformation>();
     }
 
-    // A source text ("resource://...", a file or a URL) -> ImageSource.
+    // A source text ("resource://Evdevio.Resources.back.svg", a URL, a file) in code.
     public class ImageSourceConverter
     {
         public object ConvertFromInvariantString(string value) => (ImageSource)value;

@@ -35,7 +35,8 @@ namespace Xamarin.Forms.Xaml
 
     public enum XamlCompilationOptions { Skip = 1, Compile = 2 }
 
-    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false)]
+    // AllowMultiple: several pieces of one partial page carry it.
+    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false, AllowMultiple = true)]
     public sealed class XamlCompilationAttribute : Attribute
     {
         public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { }
@@ -128,8 +129,8 @@ namespace Xamarin.Forms.Xaml
             if (typeof(DataTemplate).IsAssignableFrom(type) && !type.IsAbstract && type == typeof(DataTemplate))
             {
                 var content = element.Elements().FirstOrDefault();
-                var ambito = scopes.ToList();
-                var template = new DataTemplate(() => BuildTemplate(content, ambito));
+                var templateScopes = scopes.ToList();
+                var template = new DataTemplate(() => BuildTemplate(content, templateScopes));
                 RegisterName(element, template);
                 return template;
             }
@@ -147,10 +148,12 @@ namespace Xamarin.Forms.Xaml
             return instance;
         }
 
-        // The template's resources are those in scope where it is written, not where it is used.
-        object BuildTemplate(XElement content, List<object> ambito)
+        // A template is built when used, with the resources in scope where it was written.
+        object BuildTemplate(XElement content, List<object> templateScopes)
         {
-            var loader = new XamlLoader(root, new NameScope(), ambito.ToList());
+            if (content == null)
+                return null; // an empty <DataTemplate />: no view for the item
+            var loader = new XamlLoader(root, new NameScope(), templateScopes.ToList());
             var view = loader.Create(content);
             if (view is BindableObject bindable)
                 NameScope.SetNameScope(bindable, loader.nameScope);
@@ -324,9 +327,9 @@ namespace Xamarin.Forms.Xaml
             if (instance is ResourceDictionary dictionary)
             {
                 var key = child.Attribute(XName.Get("Key", X2009))?.Value;
-                // An OnPlatform resource is kept as this platform's value, as Xamarin.Forms' loader simplifies it.
+                // As XamlC does for the platform it compiles for, an <OnPlatform> resource is its value (code reads it as a string).
                 if (value != null && value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(OnPlatform<>))
-                    value = ValueConverter.Convert(value, value.GetType().GetGenericArguments()[0], null);
+                    value = ValueConverter.Convert(value, value.GetType().GetGenericArguments()[0], key);
                 if (key != null)
                     dictionary.Add(key, value);
                 else if (value is Style style)

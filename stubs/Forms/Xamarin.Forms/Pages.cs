@@ -351,5 +351,9 @@ namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
             config.Element.SetValue(UseSafeAreaProperty, value);
             return config;
         }
+        public static void SetUseSafeArea(BindableObject page, bool value) => page.SetValue(UseSafeAreaProperty, value);
     }
+
+    // The app names it in a using alias and calls none of its members.
+    public static class SearchBar { }
 }

@@ -8,6 +8,7 @@ using System.Linq;
 using Xamarin.Forms.Internals;
 
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Android")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Evdevio.Tests")]
 
 namespace Xamarin.Forms
 {

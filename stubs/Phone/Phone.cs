@@ -5,6 +5,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 
@@ -38,6 +39,8 @@ namespace StandIn
         public static void Start()
         {
             Starting?.Invoke();
+            // The phone's language and region, an Italian shop's customer's: dates and numbers are read and written in it.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("it-IT");
             Directory.CreateDirectory(DataFolder);
             context = new PhoneContext(Thread.CurrentThread);
             SynchronizationContext.SetSynchronizationContext(context);

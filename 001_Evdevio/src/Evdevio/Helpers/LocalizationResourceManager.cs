@@ -19,6 +19,7 @@ namespace Evdevio.Helpers
         {
             Thread.CurrentThread.CurrentUICulture = language;
             AppResources.Culture = language;
+            App.LinguaUtilizzata = language.TwoLetterISOLanguageName;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(null));
         }
     }

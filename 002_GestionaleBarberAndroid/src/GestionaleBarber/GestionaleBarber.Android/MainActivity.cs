@@ -12,6 +12,7 @@ namespace Evdevio.Droid
             base.OnCreate(savedInstanceState);
             CrossCurrentActivity.Current.Init(this, savedInstanceState);
             Forms.Init(this, savedInstanceState);
+            App.LinguaUtilizzata = System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
             LoadApplication(new App());
         }
     }

@@ -58,6 +58,7 @@ namespace Evdevio.ViewModels
         private string _Nome_ClienteCheStaPrenotando;
         private string _prestazioneScelta;
         private bool _periodica;
+        private DateTime _data;
 
         private bool _sceltaPostazioneConFoto;
 
@@ -81,6 +82,7 @@ namespace Evdevio.ViewModels
             parameters.Add("Nome_ClienteCheStaPrenotando", _Nome_ClienteCheStaPrenotando);
             parameters.Add("step", ListaStepsDaVisualizzare);
             parameters.Add("elencoPP", ListaDaVisualizzare);
+            parameters.Add("Data", _data);
             if (item.ID > 0)
             {
                 parameters.Add("Postazione", item);
@@ -165,6 +167,7 @@ namespace Evdevio.ViewModels
             {
                 _periodica = (bool)parameters["Periodica"];
             }
+            if (parameters.ContainsKey("Data")) _data = (DateTime)parameters["Data"];
             if (parameters.ContainsKey("Prestazioni"))
             {
                 ElencoPrestazioni = (ObservableCollection<Prestazione>)parameters["Prestazioni"];

@@ -52,6 +52,22 @@ namespace StandIn
                 context.Post(_ => action(), null);
         }
 
+        // A timer's tick: it runs on the main thread but does not keep the app from being idle.
+        public static void PostTick(Action action)
+        {
+            if (context == null)
+                action();
+            else
+                context.Queue.Add(new Tick(action).Run);
+        }
+
+        sealed class Tick
+        {
+            readonly Action action;
+            public Tick(Action action) => this.action = action;
+            public void Run() => action();
+        }
+
         public static void BeginWork() => context?.OperationStarted();
 
         public static void EndWork() => context?.OperationCompleted();
@@ -66,7 +82,8 @@ namespace StandIn
                 if (context.Queue.TryTake(out var work, 10))
                 {
                     work();
-                    quietSince = DateTime.MaxValue;
+                    if (!(work.Target is Tick))
+                        quietSince = DateTime.MaxValue;
                     continue;
                 }
                 if (context.Pending > 0 || Volatile.Read(ref httpInFlight) > 0)

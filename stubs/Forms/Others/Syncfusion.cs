@@ -42,8 +42,14 @@ namespace Syncfusion.XForms.Border
 
 namespace Syncfusion.SfCarousel.XForms
 {
-    // The app imports the namespace and uses none of its controls.
-    public static class SfCarousel { }
+    // The carousel: one view per item of ItemsSource, from ItemTemplate.
+    public class SfCarousel : ItemsView
+    {
+        public SfCarousel() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
+        public ViewMode ViewMode { get; set; }
+    }
+
+    public enum ViewMode { Default, Linear }
 }
 
 namespace Syncfusion.XForms.Buttons

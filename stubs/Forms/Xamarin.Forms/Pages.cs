@@ -277,7 +277,7 @@ namespace Xamarin.Forms
         public static void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
-            timer = new Timer(_ => Phone.Post(() =>
+            timer = new Timer(_ => Phone.PostTick(() =>
             {
                 if (!callback())
                     timer.Dispose();

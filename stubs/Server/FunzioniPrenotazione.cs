@@ -49,13 +49,14 @@ namespace Server
         static List<int> Prestazioni(Richiesta r) =>
             (r.Ha("prestazioni") ? r["prestazioni"] : r["id_prestazione"]).Split('|').Select(s => int.TryParse(s, out var id) ? id : 0).Where(id => id != 0).ToList();
 
+        // A negative id in a package's rows is a pause of that many minutes.
         static int Durata(Barbiere barbiere, List<int> prestazioni) =>
-            prestazioni.Sum(id => barbiere.Prestazioni.FirstOrDefault(p => p.ID == id)?.NMinuti ?? 0);
+            prestazioni.Sum(id => id < 0 ? -id : barbiere.Prestazioni.FirstOrDefault(p => p.ID == id)?.NMinuti ?? 0);
 
         // The workstations (by NProg) that do every service, only id_postazione when given.
         static List<Postazione> Idonee(Barbiere barbiere, List<int> prestazioni, int id_postazione) =>
             barbiere.Postazioni.OrderBy(p => p.NProg)
-                .Where(p => (id_postazione == 0 || p.ID == id_postazione) && prestazioni.All(id => FunzioniListino.Postazioni(barbiere, id).Contains(p.ID)))
+                .Where(p => (id_postazione == 0 || p.ID == id_postazione) && prestazioni.All(id => id < 0 || FunzioniListino.Postazioni(barbiere, id).Contains(p.ID)))
                 .ToList();
 
         static bool Libera(Archivio dati, Barbiere barbiere, int id_postazione, DateTime inizio, int durata) =>
@@ -293,7 +294,7 @@ namespace Server
                     ID_Postazione = postazione,
                     DataOra = inizio,
                     DataOraFine = inizio.AddMinutes(durata),
-                    Prestazioni = prestazioni,
+                    Prestazioni = prestazioni.Where(id => id > 0).ToList(),
                     Note = r["note"],
                     Tipo = r["tipo"] == "" ? "S" : r["tipo"],
                     Creatore = r["creatore"] == "" ? "C" : r["creatore"],

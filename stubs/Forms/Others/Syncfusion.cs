@@ -1,4 +1,4 @@
-// Stand-in for Syncfusion Essential Studio for Xamarin.Forms (Licensing, Core.XForms): validates no key; on the first
+// Stand-in for Syncfusion Essential Studio for Xamarin.Forms (Licensing, Core, Buttons, SfCalendar, SfCarousel): validates no key; on the first
 // control it shows the licence notice that an unlicensed build shows, and the controls then work.
 using System;
 using System.Windows.Input;

@@ -1,5 +1,6 @@
-// Stand-in for Syncfusion Essential Studio for Xamarin.Forms (Licensing, Core, Buttons, SfCalendar, SfCarousel): validates no key; on the first
-// control it shows the licence notice that an unlicensed build shows, and the controls then work.
+// Stand-in for Syncfusion Essential Studio for Xamarin.Forms (Licensing, Core, Buttons, SfCalendar, SfCarousel):
+// validates no key; on the first control it shows the licence notice that an unlicensed build shows, and the
+// controls then work.
 using System;
 using System.Windows.Input;
 using StandIn;

@@ -3,5 +3,8 @@ using Xamarin.Forms;
 
 namespace Xamarin.Forms.PancakeView
 {
-    public class PancakeView : ContentView { }
+    public class PancakeView : ContentView
+    {
+        public CornerRadius CornerRadius { get; set; }
+    }
 }

@@ -1,5 +1,6 @@
-// Stand-in for Syncfusion Essential Studio for Xamarin.Forms (Licensing, Core.XForms): validates no key; on the first
-// control it shows the licence notice that an unlicensed build shows, and the controls then work.
+// Stand-in for Syncfusion Essential Studio for Xamarin.Forms (Licensing, Core, Buttons, SfCalendar, SfCarousel):
+// validates no key; on the first control it shows the licence notice that an unlicensed build shows, and the
+// controls then work.
 using System;
 using System.Windows.Input;
 using StandIn;
@@ -134,7 +135,10 @@ namespace Syncfusion.SfCarousel.XForms
     public class SfCarousel : ItemsView
     {
         public SfCarousel() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
+        public ViewMode ViewMode { get; set; }
     }
+
+    public enum ViewMode { Default, Linear }
 }
 
 namespace Syncfusion.XForms.Buttons

@@ -363,6 +363,8 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<PrenotaConferma>();
             containerRegistry.RegisterForNavigation<ListinoPrestazioni>();
             containerRegistry.RegisterForNavigation<DettaglioPrestazione>();
+            containerRegistry.RegisterForNavigation<PrenotaQuando>();
+            containerRegistry.RegisterForNavigation<PopUpSeSiLibera>();
         }
 
         protected override void OnStart()

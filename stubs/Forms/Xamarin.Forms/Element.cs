@@ -232,6 +232,15 @@ namespace Xamarin.Forms
         protected abstract void Invoke(T sender);
     }
 
+    // Its actions only animate the view: nothing is drawn here, so they are kept and not run.
+    [ContentProperty("Actions")]
+    public sealed class EventTrigger : TriggerBase
+    {
+        public EventTrigger() : base(typeof(BindableObject)) { }
+        public string Event { get; set; }
+        public IList<object> Actions { get; } = new List<object>();
+    }
+
     // The behaviors of one element: attached when added.
     public sealed class BehaviorCollection : ObservableCollection<Behavior>
     {

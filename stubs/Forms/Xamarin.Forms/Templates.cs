@@ -65,6 +65,9 @@ namespace Xamarin.Forms
 
     public abstract class ItemsView : View
     {
+        // Nothing is laid out here, so there is nothing to scroll.
+        public void ScrollTo(object item, object group = null, bool animate = true) { }
+
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ItemsView),
             propertyChanged: (b, o, n) => ((ItemsView)b).ItemsChanged(o as INotifyCollectionChanged, n as INotifyCollectionChanged));
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(ItemsView),

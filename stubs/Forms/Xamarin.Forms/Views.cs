@@ -162,6 +162,16 @@ namespace Xamarin.Forms
         public object ConvertFromInvariantString(string value) => Xaml.ValueConverter.Convert(value, typeof(ColumnDefinitionCollection), null);
     }
 
+    public class CornerRadiusTypeConverter
+    {
+        public object ConvertFromInvariantString(string value) => Xaml.ValueConverter.Convert(value, typeof(CornerRadius), null);
+    }
+
+    public class TextAlignmentConverter
+    {
+        public object ConvertFromInvariantString(string value) => Xaml.ValueConverter.Convert(value, typeof(TextAlignment), null);
+    }
+
     public class Grid : Layout<View>
     {
         public static readonly BindableProperty RowProperty = BindableProperty.CreateAttached("Row", typeof(int), typeof(Grid));

@@ -103,7 +103,7 @@ namespace Evdevio.ViewModels
                     sb.Remove(sb.Length - 1, 1);
                     FastListObject.Add("id_disponibilita", sb.ToString());
                     var data = new StringContent(JsonConvert.SerializeObject(FastListObject), Encoding.UTF8, "application/json");
-                    HttpResponseMessage response = await client.PostAsync($"{url}", data);
+                    HttpResponseMessage response = await client.PostAsync(Helpers.Settings.Indirizzo($"{url}"), data);
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }

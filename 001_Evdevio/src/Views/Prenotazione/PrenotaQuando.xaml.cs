@@ -14,8 +14,6 @@ namespace Evdevio.Views
 {
 	public partial class PrenotaQuando : ContentPage
 	{
-		static object FindResource (string key) => Application.Current.Resources[key];
-
 		static BindingBase Translate (string key) => ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = key }).ProvideValue (null);
 
 		private void InitializeComponent ()
@@ -195,6 +193,20 @@ namespace Evdevio.Views
 
 			rootGrid.Children.Add (mainGrid);
 			Content = rootGrid;
+		}
+
+		private sealed partial class aw
+		{
+			internal PrenotaQuando root;
+			internal object[] parentValues;
+
+			internal object LoadDataTemplate () => root.CreateStepTemplate ().CreateContent ();
+		}
+
+		private sealed partial class ax
+		{
+			internal PrenotaQuando root;
+			internal object[] parentValues;
 		}
 	}
 }

@@ -240,6 +240,7 @@ namespace Evdevio.ViewModels
                 IsVisibleList = false;
                 IsEmptyList = false;
             }
+            await ChiediFasceOccupate();
         }
         private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceDisponibili()
         {
@@ -286,7 +287,7 @@ namespace Evdevio.ViewModels
                     //Postazione
                     createLogBody.Add("id_postazione", PostazioneSelezionata.ID.ToString());
                     StringContent content = new StringContent(JsonConvert.SerializeObject(createLogBody), Encoding.UTF8, "application/json");
-                    HttpResponseMessage response = await client.PostAsync(string.Format(baseURI), content);
+                    HttpResponseMessage response = await client.PostAsync(Helpers.Settings.Indirizzo(string.Format(baseURI)), content);
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
@@ -394,7 +395,7 @@ namespace Evdevio.ViewModels
                     createLogBody.Add("minutiattuale", DateTime.Now.Minute.ToString());
                     createLogBody.Add("occupate", "X");
                     StringContent content = new StringContent(JsonConvert.SerializeObject(createLogBody), Encoding.UTF8, "application/json");
-                    HttpResponseMessage response = await client.PostAsync(string.Format(baseURI), content);
+                    HttpResponseMessage response = await client.PostAsync(Helpers.Settings.Indirizzo(string.Format(baseURI)), content);
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
@@ -434,7 +435,7 @@ namespace Evdevio.ViewModels
                         createLogBody.Add("iniziomese", giorno.Month.ToString());
                         createLogBody.Add("inizioanno", giorno.Year.ToString());
                         StringContent content = new StringContent(JsonConvert.SerializeObject(createLogBody), Encoding.UTF8, "application/json");
-                        HttpResponseMessage response = await client.PostAsync(string.Format(baseURI), content);
+                        HttpResponseMessage response = await client.PostAsync(Helpers.Settings.Indirizzo(string.Format(baseURI)), content);
                         int.TryParse(await response.Content.ReadAsStringAsync(), out nPrenotazioni);
                     }
                 }
@@ -598,11 +599,11 @@ namespace Evdevio.ViewModels
 
         public void Show(string title = "un attimo...")
         {
-            DependencyService.Get<Helpers.ILoaderInterface>().Show("un attimo...");
+            Xamarin.Forms.DependencyService.Get<Helpers.ILoaderInterface>().Show("un attimo...");
         }
         public void Hide()
         {
-            DependencyService.Get<Helpers.ILoaderInterface>().Hide();
+            Xamarin.Forms.DependencyService.Get<Helpers.ILoaderInterface>().Hide();
         }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for the shop's backend (Azure Functions): the booking extras (PrenotaConferma, PopUpSeSiLibera):
-// reminder text and rating settings, the shop's PayPal account, a booking marked paid, and the wait-list of
+// Stand-in for the shop's backend (Azure Functions): the booking extras (PrenotaQuando, PrenotaConferma, PopUpSeSiLibera):
+// the shop's workstations, reminder text and rating settings, the shop's PayPal account, a booking marked paid, and the wait-list of
 // customers who asked to be told by SMS when a busy slot frees up.
 using System.Globalization;
 
@@ -14,6 +14,7 @@ namespace Server
             funzioni["LeggiPayPalBusinessBarbiere"] = (dati, r) => dati.TrovaBarbiere(r.Intero("id")) is Barbiere b && b.PayPal ? b.PayPalBusiness : "";
             funzioni["PrenotazionePagata"] = PrenotazionePagata;
             funzioni["ScriviDisponibilitaRichieste"] = ScriviDisponibilitaRichieste;
+            funzioni["ListaPostazioni"] = (dati, r) => dati.TrovaBarbiere(r.Intero("id"))?.Postazioni.OrderBy(p => p.NProg).ToList() ?? new List<Postazione>();
         }
 
         // id = ID_Barbiere: "Rating|RatingIgiene|RatingRispettoAppuntamenti|RatingDisponibilitaCortesia|RatingAttenzioneEsigenzeCliente".

@@ -132,6 +132,12 @@ namespace Evdevio.Views
             annulla.SetBinding(Button.CommandProperty, nameof(PrenotaConfermaViewModel.AnnullaCommand));
 
             var azioniLayout = new StackLayout { Children = { note, conferma, confermaEPaga, annulla } };
+
+            // The PayPal checkout of "Conferma e paga": the page it sends the browser back to tells how the payment went
+            var pagamento = new WebView();
+            pagamento.SetBinding(WebView.SourceProperty, nameof(PrenotaConfermaViewModel.TestoHtmlWebViewSource));
+            pagamento.SetBinding(IsVisibleProperty, nameof(PrenotaConfermaViewModel.IsVisibleWebView));
+            pagamento.Navigating += (s, e) => ((PrenotaConfermaViewModel)BindingContext).NavigatingCommand.Execute(e.Url);
             azioniLayout.SetBinding(IsEnabledProperty, nameof(PrenotaConfermaViewModel.TimerIsActive));
 
             Content = new ScrollView
@@ -151,7 +157,8 @@ namespace Evdevio.Views
                         ora,
                         notificaLayout,
                         calendarioLayout,
-                        azioniLayout
+                        azioniLayout,
+                        pagamento
                     }
                 }
             };

@@ -385,6 +385,8 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<GestioneDocumenti>();
             containerRegistry.RegisterForNavigation<DettaglioDocumento>();
             containerRegistry.RegisterForNavigation<MieiDocumenti>();
+            containerRegistry.RegisterForNavigation<PrenotaQuando>();
+            containerRegistry.RegisterForNavigation<PopUpSeSiLibera>();
         }
 
         protected override void OnStart()

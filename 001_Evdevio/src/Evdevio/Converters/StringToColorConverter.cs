@@ -4,12 +4,17 @@ using Xamarin.Forms;
 
 namespace Evdevio.Converters
 {
-    // A hex colour ("#FFFFFF") -> Color.
+    // A hex colour as the server writes it ("2E86C1") -> Color; empty: the default colour.
     public class StringToColorConverter : IValueConverter
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
-            string.IsNullOrEmpty(value as string) ? Color.Default : Color.FromHex((string)value);
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value is string colore && colore != "" ? Color.FromHex(colore) : Color.Default;
+        }
 
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

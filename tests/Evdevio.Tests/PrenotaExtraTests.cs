@@ -79,8 +79,8 @@ namespace Evdevio.Tests
             quando.SelectPostazioneCommand.Execute(quando.PostazioniDaVisualizzare[1]);
             t.Attendi();
             celle.AddRange(quando.ListaDisponibili.First(f => f.Descrizione == fascia.Descrizione).ID_Disponibilita);
-            foreach (var cella in celle)
-                Assert.StartsWith("OK|", Coqu.Chiama("CreaPrenotazione", $"{{\"tipo\":\"S\",\"id_cliente\":\"{App.ID_Cliente}\",\"prestazioni\":\"1\",\"id_disponibilita\":\"{cella}\"}}"));
+            var prese = celle.Select(cella => Coqu.Chiama("CreaPrenotazione", $"{{\"tipo\":\"S\",\"id_cliente\":\"{App.ID_Cliente}\",\"prestazioni\":\"1\",\"id_disponibilita\":\"{cella}\"}}")).ToList();
+            Assert.All(prese, p => Assert.StartsWith("OK|", p));
             quando.SelectPostazioneCommand.Execute(quando.PostazioniDaVisualizzare[0]);
             t.Attendi();
             quando.SeSiLiberaCommand.Execute();
@@ -91,6 +91,10 @@ namespace Evdevio.Tests
 
             Assert.Contains("alert: Se si libera... | Sarai avvisato con un SMS nel caso in cui si liberasse l'orario da te scelto. | OK", t.Schermo);
             Assert.IsType<MainPage>(t.Pagina);
+
+            // A cancellation frees the slot: the server sends the SMS to who asked for it.
+            Assert.Equal("OK", Coqu.Chiama("CancellaPrenotazione", $"{{\"id\":\"{prese[0].Split('|')[1]}\"}}"));
+            Assert.Contains(Coqu.Outbox, l => l.Contains("si è liberato l'orario delle " + fascia.Descrizione));
         }
 
         [Fact]

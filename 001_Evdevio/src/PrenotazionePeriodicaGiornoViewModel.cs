@@ -19,7 +19,6 @@ using Xamarin.Forms;
 using Microsoft.AppCenter.Analytics;
 using Evdevio.Helpers;
 using Evdevio.Models;
-using Evdevio.Services;
 using Evdevio.Views;
 
 namespace Evdevio.ViewModels
@@ -472,7 +471,7 @@ namespace Evdevio.ViewModels
                     par.Add("id", App.ID_Barbiere.ToString());
 
                     System.Net.Http.StringContent content = new System.Net.Http.StringContent(JsonConvert.SerializeObject(par), System.Text.Encoding.UTF8, "application/json");
-                    var res = await client.PostAsync(string.Format(LeggiBarbiereOrari), content);
+                    var res = await client.PostAsync(Settings.Indirizzo(string.Format(LeggiBarbiereOrari)), content);
 
                     risultato = await res.Content.ReadAsStringAsync();
                 }

@@ -353,6 +353,10 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<MainPage>();
             containerRegistry.RegisterForNavigation<PopUpAttivaNotifiche>();
             containerRegistry.RegisterForNavigation<Welcome>();
+            containerRegistry.RegisterForNavigation<PrenotazionePeriodicaGiorno>();
+            containerRegistry.RegisterForNavigation<PrenotazionePeriodicaOra>();
+            containerRegistry.RegisterForNavigation<DateRange>();
+            containerRegistry.RegisterForNavigation<PrenotazionePeriodicaConferma>();
         }
 
         protected override void OnStart()

@@ -1,5 +1,6 @@
-// Stand-in for Syncfusion Essential Studio for Xamarin.Forms (Licensing, Core.XForms): validates no key; on the first
+// Stand-in for Syncfusion Essential Studio for Xamarin.Forms (Licensing, Core.XForms, SfCalendar, Buttons): validates no key; on the first
 // control it shows the licence notice that an unlicensed build shows, and the controls then work.
+using System;
 using StandIn;
 using Xamarin.Forms;
 
@@ -40,8 +41,85 @@ namespace Syncfusion.XForms.Border
 
 namespace Syncfusion.SfCalendar.XForms
 {
+    public enum SelectionMode { SingleSelection, MultiSelection, RangeSelection }
+
+    // The dates the user selected on the calendar: from StartDate to EndDate.
+    public class SelectionRange
+    {
+        public SelectionRange(DateTime startDate, DateTime endDate)
+        {
+            StartDate = startDate;
+            EndDate = endDate;
+        }
+
+        public DateTime StartDate { get; set; }
+        public DateTime EndDate { get; set; }
+    }
+
+    public class YearCellLoadedEventArgs : EventArgs
+    {
+        public Color BackgroundColor { get; set; }
+        public Color MonthLayoutBackgroundColor { get; set; }
+        public Color MonthHeaderBackgroundColor { get; set; }
+        public Color MonthHeaderTextColor { get; set; }
+    }
+
+    public class MonthViewSettings
+    {
+        public Color CurrentMonthBackgroundColor { get; set; }
+        public Color CurrentMonthTextColor { get; set; }
+        public Color DateSelectionColor { get; set; }
+        public Color DayHeaderBackgroundColor { get; set; }
+        public Color DayHeaderTextColor { get; set; }
+        public Color HeaderBackgroundColor { get; set; }
+        public Color HeaderTextColor { get; set; }
+        public Color PreviousMonthBackgroundColor { get; set; }
+        public Color SelectedDayTextColor { get; set; }
+        public Color TodaySelectionBackgroundColor { get; set; }
+        public Color TodaySelectionTextColor { get; set; }
+        public Color TodayTextColor { get; set; }
+        public Color WeekEndBackgroundColor { get; set; }
+        public Color WeekEndTextColor { get; set; }
+    }
+
+    // The calendar keeps the dates it may show and the range selected (TwoWay); nothing is drawn.
     public class SfCalendar : View
     {
         public SfCalendar() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
+
+        public static readonly BindableProperty MinDateProperty = BindableProperty.Create(nameof(MinDate), typeof(DateTime), typeof(SfCalendar), DateTime.MinValue);
+        public static readonly BindableProperty MaxDateProperty = BindableProperty.Create(nameof(MaxDate), typeof(DateTime), typeof(SfCalendar), DateTime.MaxValue);
+        public static readonly BindableProperty SelectedRangeProperty = BindableProperty.Create(nameof(SelectedRange), typeof(object), typeof(SfCalendar), null, BindingMode.TwoWay);
+        public DateTime MinDate { get => (DateTime)GetValue(MinDateProperty); set => SetValue(MinDateProperty, value); }
+        public DateTime MaxDate { get => (DateTime)GetValue(MaxDateProperty); set => SetValue(MaxDateProperty, value); }
+        public object SelectedRange { get => GetValue(SelectedRangeProperty); set => SetValue(SelectedRangeProperty, value); }
+        public SelectionMode SelectionMode { get; set; }
+        public bool ShowNavigationButtons { get; set; }
+        public bool ShowYearView { get; set; }
+        public MonthViewSettings MonthViewSettings { get; set; }
+        public event EventHandler<YearCellLoadedEventArgs> OnYearCellLoaded;
+    }
+}
+
+namespace Syncfusion.XForms.Buttons
+{
+    public enum SfChipsType { Input, Choice, Filter, Action }
+
+    // A group of chips, one for each item; an Action chip runs Command with its item. Nothing is drawn.
+    public class SfChipGroup : View
+    {
+        public SfChipGroup() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
+
+        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(System.Collections.IEnumerable), typeof(SfChipGroup));
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(System.Windows.Input.ICommand), typeof(SfChipGroup));
+        public System.Collections.IEnumerable ItemsSource { get => (System.Collections.IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public System.Windows.Input.ICommand Command { get => (System.Windows.Input.ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+        public Color ChipBackgroundColor { get; set; }
+        public Thickness ChipPadding { get; set; }
+        public Color ChipTextColor { get; set; }
+        public double ChipTextSize { get; set; }
+        public string DisplayMemberPath { get; set; }
+        public SfChipsType Type { get; set; }
+        public Layout<View> ChipLayout { get; set; }
     }
 }

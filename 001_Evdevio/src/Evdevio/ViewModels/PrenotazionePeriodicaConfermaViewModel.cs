@@ -390,7 +390,7 @@ namespace Evdevio.ViewModels
                     }
                     var content = new StringContent(
                         JsonConvert.SerializeObject(data), Encoding.UTF8, "application/json");
-                    var result = await client.PostAsync($"{uri}", content);
+                    var result = await client.PostAsync(Settings.Indirizzo($"{uri}"), content);
                     risultato = await result.Content.ReadAsStringAsync();
                 }
             }
@@ -480,7 +480,7 @@ namespace Evdevio.ViewModels
                     }
                     var content2 = new StringContent(
                         JsonConvert.SerializeObject(data), Encoding.UTF8, "application/json");
-                    var result2 = await client.PostAsync($"{uri2}", content2);
+                    var result2 = await client.PostAsync(Settings.Indirizzo($"{uri2}"), content2);
                     risultato = await result2.Content.ReadAsStringAsync();
                 }
             }

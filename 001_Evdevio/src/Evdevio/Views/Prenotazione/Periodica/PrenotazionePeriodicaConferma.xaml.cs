@@ -15,22 +15,22 @@ namespace Evdevio.Views
 
             if (SwitchNotifica != null)
             {
-                SwitchNotifica.IsToggled = (Navigation.NavigationStack[Navigation.NavigationStack.Count - 1].BindingContext as PrenotazionePeriodicaConfermaViewModel).AttivaNotifica;
+                SwitchNotifica.IsToggled = (BindingContext as PrenotazionePeriodicaConfermaViewModel).AttivaNotifica;
             }
 
             if (SwitchCalendario != null)
             {
-                SwitchCalendario.IsToggled = (Navigation.NavigationStack[Navigation.NavigationStack.Count - 1].BindingContext as PrenotazionePeriodicaConfermaViewModel).AttivaCalendario;
+                SwitchCalendario.IsToggled = (BindingContext as PrenotazionePeriodicaConfermaViewModel).AttivaCalendario;
             }
 
             if (SwitchPrimaNotificaCalendario != null)
             {
-                SwitchPrimaNotificaCalendario.IsToggled = (Navigation.NavigationStack[Navigation.NavigationStack.Count - 1].BindingContext as PrenotazionePeriodicaConfermaViewModel).AttivaPrimaNotificaCalendario;
+                SwitchPrimaNotificaCalendario.IsToggled = (BindingContext as PrenotazionePeriodicaConfermaViewModel).AttivaPrimaNotificaCalendario;
             }
 
             if (SwitchSecondaNotificaCalendario != null)
             {
-                SwitchSecondaNotificaCalendario.IsToggled = (Navigation.NavigationStack[Navigation.NavigationStack.Count - 1].BindingContext as PrenotazionePeriodicaConfermaViewModel).AttivaSecondaNotificaCalendario;
+                SwitchSecondaNotificaCalendario.IsToggled = (BindingContext as PrenotazionePeriodicaConfermaViewModel).AttivaSecondaNotificaCalendario;
             }
         }
     }

@@ -20,6 +20,7 @@ var funzioni = new Dictionary<string, Funzione>(StringComparer.OrdinalIgnoreCase
 FunzioniAccount.Aggiungi(funzioni);
 FunzioniHome.Aggiungi(funzioni);
 FunzioniBlob.Aggiungi(funzioni);
+FunzioniPeriodica.Aggiungi(funzioni);
 
 var app = builder.Build();
 

@@ -1,0 +1,115 @@
+// Stand-in for the shop's backend (Azure Functions): the endpoints of the recurring booking
+// (PrenotazionePeriodicaGiornoViewModel, LeggiInformazioniMancanti, PrenotazionePeriodicaConfermaViewModel).
+namespace Server
+{
+    public static class FunzioniPeriodica
+    {
+        public static void Aggiungi(Dictionary<string, Funzione> funzioni)
+        {
+            funzioni["LeggiBarbiereOrari"] = (dati, r) => dati.TrovaBarbiere(r.Intero("id"))?.Orari;
+            funzioni["LeggiBarbiereNMinutiFasciaOraria"] = (dati, r) => (dati.TrovaBarbiere(r.Intero("id"))?.NMinutiFasciaOraria ?? 0).ToString();
+            funzioni["ContaPossibiliPrenotazioni"] = (dati, r) => Serie(dati, r).Count(d => d.Postazione != null).ToString();
+            funzioni["CreaPrenotazionePeriodica"] = CreaPrenotazionePeriodica;
+        }
+
+        // The weekday of the app's code: the first three letters of the day's name in Italian, English or French.
+        static readonly string[][] Giorni =
+        {
+            new[] { "DOM", "SUN", "DIM" }, new[] { "LUN", "MON" }, new[] { "MAR", "TUE" }, new[] { "MER", "WED" },
+            new[] { "GIO", "THU", "JEU" }, new[] { "VEN", "FRI" }, new[] { "SAB", "SAT", "SAM" }
+        };
+
+        // The dates of the series: the first day from inizio on that is the weekday `giorno`, then every `frequenza`
+        // days (0 = 7) up to fine and the shop's horizon, at ora:minuti; each with a workstation free for it, or null.
+        public static List<(DateTime DataOra, Postazione Postazione)> Serie(Archivio dati, Richiesta r)
+        {
+            var serie = new List<(DateTime, Postazione)>();
+            var barbiere = dati.TrovaBarbiere(r.Intero("id_barbiere"));
+            var giorno = Array.FindIndex(Giorni, g => g.Contains(r["giorno"].ToUpperInvariant()));
+            if (barbiere == null || giorno < 0)
+            {
+                return serie;
+            }
+            var frequenza = r.Intero("frequenza") > 0 ? r.Intero("frequenza") : 7;
+            DateTime inizio, fine;
+            try
+            {
+                inizio = new DateTime(r.Intero("inizioanno"), r.Intero("iniziomese"), r.Intero("iniziogiorno"));
+                fine = new DateTime(r.Intero("fineanno"), r.Intero("finemese"), r.Intero("finegiorno"));
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                return serie;
+            }
+            var orizzonte = Archivio.Adesso.Date.AddDays(barbiere.GiorniPrenotabili);
+            var prestazioni = Prestazioni(r);
+            var data = inizio.AddDays((giorno - (int)inizio.DayOfWeek + 7) % 7);
+            for (; data <= fine && data <= orizzonte; data = data.AddDays(frequenza))
+            {
+                var dataOra = data.AddHours(r.Intero("ora")).AddMinutes(r.Intero("minuti"));
+                serie.Add((dataOra, Libera(dati, barbiere, prestazioni, r.Intero("id_postazione"), dataOra)));
+            }
+            return serie;
+        }
+
+        // Books each date of the series that is free; answers the bookings made: [{ID, DataOra}].
+        static object CreaPrenotazionePeriodica(Archivio dati, Richiesta r)
+        {
+            var create = new List<object>();
+            var cliente = dati.TrovaCliente(r.Intero("id_cliente"));
+            if (!dati.PuoPrenotare(cliente) || !cliente.AbilitatoPeriodiche || cliente.ID_Barbiere != r.Intero("id_barbiere"))
+            {
+                return create;
+            }
+            var barbiere = dati.TrovaBarbiere(cliente.ID_Barbiere);
+            var prestazioni = Prestazioni(r);
+            var serie = Archivio.NuovoID(dati.Prenotazioni, p => p.ID_PrenotazionePeriodica);
+            foreach (var (dataOra, postazione) in Serie(dati, r).Where(d => d.Postazione != null))
+            {
+                var prenotazione = new Prenotazione
+                {
+                    ID = Archivio.NuovoID(dati.Prenotazioni, p => p.ID),
+                    ID_Barbiere = barbiere.ID,
+                    ID_Cliente = cliente.ID,
+                    ID_Postazione = postazione.ID,
+                    DataOra = dataOra,
+                    DataOraFine = dataOra.AddMinutes(Durata(barbiere, prestazioni)),
+                    Prestazioni = prestazioni,
+                    Note = r["note"],
+                    Tipo = "P",
+                    Creatore = r["creatoda"] == "" ? "C" : r["creatoda"],
+                    ID_PrenotazionePeriodica = serie
+                };
+                dati.Prenotazioni.Add(prenotazione);
+                create.Add(new { prenotazione.ID, DataOra = Archivio.ConOffset(dataOra) });
+            }
+            return create;
+        }
+
+        static List<int> Prestazioni(Richiesta r) => r.Ha("prestazioni")
+            ? r["prestazioni"].Split('|', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList()
+            : new List<int> { r.Intero("id_prestazione") };
+
+        static int Durata(Barbiere barbiere, List<int> prestazioni) =>
+            prestazioni.Sum(id => barbiere.Prestazioni.FirstOrDefault(p => p.ID == id)?.NMinuti ?? 0);
+
+        // A workstation that does every service (or the one asked for) and is free at [inizio, inizio + duration),
+        // with the shop open all that time and the start not before now + the notice; null = none.
+        static Postazione Libera(Archivio dati, Barbiere barbiere, List<int> prestazioni, int id_postazione, DateTime inizio)
+        {
+            var fine = inizio.AddMinutes(Durata(barbiere, prestazioni));
+            var aperto = barbiere.Orari.Fasce(inizio.DayOfWeek).Any(f => inizio.TimeOfDay >= f.Inizio && fine.TimeOfDay <= f.Fine && fine.Date == inizio.Date);
+            if (!aperto || inizio < Archivio.Adesso.AddMinutes(barbiere.NMinutiPreavviso))
+            {
+                return null;
+            }
+            return barbiere.Postazioni
+                .Where(s => id_postazione == 0 || s.ID == id_postazione)
+                .Where(s => barbiere.PostazioniPrestazioni.Count == 0
+                    || prestazioni.All(id => barbiere.PostazioniPrestazioni.Any(pp => pp.Attivo && pp.ID_Postazione == s.ID && pp.ID_Prestazione == id)))
+                .OrderBy(s => s.NProg)
+                .FirstOrDefault(s => !dati.Prenotazioni.Any(p => !p.Cancellata && p.ID_Barbiere == barbiere.ID && p.ID_Postazione == s.ID
+                    && p.DataOra < fine && p.DataOraFine > inizio));
+        }
+    }
+}

@@ -20,7 +20,8 @@ namespace Server
         };
 
         // The dates of the series: the first day from inizio on that is the weekday `giorno`, then every `frequenza`
-        // days (0 = 7) up to fine and the shop's horizon, at ora:minuti; each with a workstation free for it, or null.
+        // days (0 = 7) up to fine, at ora:minuti; each with the first workstation free for it as a booking's slot
+        // (FunzioniPrenotazione: open, after the notice, before the horizon), or null.
         public static List<(DateTime DataOra, Postazione Postazione)> Serie(Archivio dati, Richiesta r)
         {
             var serie = new List<(DateTime, Postazione)>();
@@ -41,13 +42,17 @@ namespace Server
             {
                 return serie;
             }
-            var orizzonte = Archivio.Adesso.Date.AddDays(barbiere.GiorniPrenotabili);
-            var prestazioni = Prestazioni(r);
+            var prestazioni = FunzioniPrenotazione.Prestazioni(r);
+            var durata = FunzioniPrenotazione.Durata(barbiere, prestazioni);
+            var postazioni = FunzioniPrenotazione.Idonee(barbiere, prestazioni, r.Intero("id_postazione"));
             var data = inizio.AddDays((giorno - (int)inizio.DayOfWeek + 7) % 7);
-            for (; data <= fine && data <= orizzonte; data = data.AddDays(frequenza))
+            for (; data <= fine; data = data.AddDays(frequenza))
             {
                 var dataOra = data.AddHours(r.Intero("ora")).AddMinutes(r.Intero("minuti"));
-                serie.Add((dataOra, Libera(dati, barbiere, prestazioni, r.Intero("id_postazione"), dataOra)));
+                var libera = FunzioniPrenotazione.Inizi(barbiere, data, durata, Archivio.Adesso).Contains(dataOra)
+                    ? postazioni.FirstOrDefault(p => FunzioniPrenotazione.Libera(dati, barbiere, p.ID, dataOra, durata))
+                    : null;
+                serie.Add((dataOra, libera));
             }
             return serie;
         }
@@ -62,7 +67,7 @@ namespace Server
                 return create;
             }
             var barbiere = dati.TrovaBarbiere(cliente.ID_Barbiere);
-            var prestazioni = Prestazioni(r);
+            var prestazioni = FunzioniPrenotazione.Prestazioni(r);
             var serie = Archivio.NuovoID(dati.Prenotazioni, p => p.ID_PrenotazionePeriodica);
             foreach (var (dataOra, postazione) in Serie(dati, r).Where(d => d.Postazione != null))
             {
@@ -73,7 +78,7 @@ namespace Server
                     ID_Cliente = cliente.ID,
                     ID_Postazione = postazione.ID,
                     DataOra = dataOra,
-                    DataOraFine = dataOra.AddMinutes(Durata(barbiere, prestazioni)),
+                    DataOraFine = dataOra.AddMinutes(FunzioniPrenotazione.Durata(barbiere, prestazioni)),
                     Prestazioni = prestazioni,
                     Note = r["note"],
                     Tipo = "P",
@@ -81,35 +86,13 @@ namespace Server
                     ID_PrenotazionePeriodica = serie
                 };
                 dati.Prenotazioni.Add(prenotazione);
+                if (barbiere.NCrediti > 0)
+                {
+                    barbiere.NCreditiUtilizzati++;
+                }
                 create.Add(new { prenotazione.ID, DataOra = Archivio.ConOffset(dataOra) });
             }
             return create;
-        }
-
-        static List<int> Prestazioni(Richiesta r) => r.Ha("prestazioni")
-            ? r["prestazioni"].Split('|', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList()
-            : new List<int> { r.Intero("id_prestazione") };
-
-        static int Durata(Barbiere barbiere, List<int> prestazioni) =>
-            prestazioni.Sum(id => barbiere.Prestazioni.FirstOrDefault(p => p.ID == id)?.NMinuti ?? 0);
-
-        // A workstation that does every service (or the one asked for) and is free at [inizio, inizio + duration),
-        // with the shop open all that time and the start not before now + the notice; null = none.
-        static Postazione Libera(Archivio dati, Barbiere barbiere, List<int> prestazioni, int id_postazione, DateTime inizio)
-        {
-            var fine = inizio.AddMinutes(Durata(barbiere, prestazioni));
-            var aperto = barbiere.Orari.Fasce(inizio.DayOfWeek).Any(f => inizio.TimeOfDay >= f.Inizio && fine.TimeOfDay <= f.Fine && fine.Date == inizio.Date);
-            if (!aperto || inizio < Archivio.Adesso.AddMinutes(barbiere.NMinutiPreavviso))
-            {
-                return null;
-            }
-            return barbiere.Postazioni
-                .Where(s => id_postazione == 0 || s.ID == id_postazione)
-                .Where(s => barbiere.PostazioniPrestazioni.Count == 0
-                    || prestazioni.All(id => barbiere.PostazioniPrestazioni.Any(pp => pp.Attivo && pp.ID_Postazione == s.ID && pp.ID_Prestazione == id)))
-                .OrderBy(s => s.NProg)
-                .FirstOrDefault(s => !dati.Prenotazioni.Any(p => !p.Cancellata && p.ID_Barbiere == barbiere.ID && p.ID_Postazione == s.ID
-                    && p.DataOra < fine && p.DataOraFine > inizio));
         }
     }
 }

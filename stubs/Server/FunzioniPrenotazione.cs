@@ -46,24 +46,24 @@ namespace Server
         }
 
         // The services of a request: prestazioni "id|id" or id_prestazione.
-        static List<int> Prestazioni(Richiesta r) =>
+        internal static List<int> Prestazioni(Richiesta r) =>
             (r.Ha("prestazioni") ? r["prestazioni"] : r["id_prestazione"]).Split('|').Select(s => int.TryParse(s, out var id) ? id : 0).Where(id => id != 0).ToList();
 
-        static int Durata(Barbiere barbiere, List<int> prestazioni) =>
+        internal static int Durata(Barbiere barbiere, List<int> prestazioni) =>
             prestazioni.Sum(id => barbiere.Prestazioni.FirstOrDefault(p => p.ID == id)?.NMinuti ?? 0);
 
         // The workstations (by NProg) that do every service, only id_postazione when given.
-        static List<Postazione> Idonee(Barbiere barbiere, List<int> prestazioni, int id_postazione) =>
+        internal static List<Postazione> Idonee(Barbiere barbiere, List<int> prestazioni, int id_postazione) =>
             barbiere.Postazioni.OrderBy(p => p.NProg)
                 .Where(p => (id_postazione == 0 || p.ID == id_postazione) && prestazioni.All(id => FunzioniListino.Postazioni(barbiere, id).Contains(p.ID)))
                 .ToList();
 
-        static bool Libera(Archivio dati, Barbiere barbiere, int id_postazione, DateTime inizio, int durata) =>
+        internal static bool Libera(Archivio dati, Barbiere barbiere, int id_postazione, DateTime inizio, int durata) =>
             !dati.Prenotazioni.Any(p => !p.Cancellata && p.ID_Barbiere == barbiere.ID && p.ID_Postazione == id_postazione
                 && p.DataOra < inizio.AddMinutes(durata) && p.DataOraFine > inizio);
 
         // The starts of a day where durata minutes fit in an open segment, from now + notice up to the horizon.
-        static IEnumerable<DateTime> Inizi(Barbiere barbiere, DateTime giorno, int durata, DateTime adesso)
+        internal static IEnumerable<DateTime> Inizi(Barbiere barbiere, DateTime giorno, int durata, DateTime adesso)
         {
             var passo = barbiere.NMinutiFasciaOraria;
             if (durata <= 0 || passo <= 0 || giorno.Date > Orizzonte(barbiere))

@@ -16,7 +16,7 @@ namespace Evdevio.Tests
     public class HomeTests
     {
         // A new client who registers and logs in with the PIN of the SMS: the app opens its home.
-        static Telefono Accedi(Server server = null, bool notifiche = true)
+        internal static Telefono Accedi(Server server = null, bool notifiche = true)
         {
             var telefono = new Telefono(server: server).Avvia();
             StandIn.Phone.NotificationsEnabled = notifiche;

@@ -127,7 +127,7 @@ namespace Xamarin.Forms
     public class ItemsLayout : IItemsLayout
     {
         public ItemsLayout(ItemsLayoutOrientation orientation) => Orientation = orientation;
-        public ItemsLayoutOrientation Orientation { get; }
+        public ItemsLayoutOrientation Orientation { get; internal set; }
         public SnapPointsType SnapPointsType { get; set; }
         public SnapPointsAlignment SnapPointsAlignment { get; set; }
     }
@@ -141,6 +141,7 @@ namespace Xamarin.Forms
 
     public class GridItemsLayout : ItemsLayout
     {
+        public GridItemsLayout() : base(ItemsLayoutOrientation.Vertical) { }
         public GridItemsLayout(ItemsLayoutOrientation orientation) : base(orientation) { }
         public double VerticalItemSpacing { get; set; }
     }

@@ -326,6 +326,7 @@ namespace Evdevio.ViewModels
                                 ScriviEventoNelCalendario().Await();
                             }
                         }
+                    MonkeyCache.FileStore.Barrel.Current.Empty("LeggiProssima|" + App.ID_Cliente, "ListaPrenotazioni|" + App.ID_Cliente, "ContaProssimePrenotazioni|" + App.ID_Cliente);
                     await _navigationService.NavigateAsync($"/MainPage");
                 }
             }

@@ -353,6 +353,15 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<MainPage>();
             containerRegistry.RegisterForNavigation<PopUpAttivaNotifiche>();
             containerRegistry.RegisterForNavigation<Welcome>();
+            containerRegistry.RegisterForNavigation<Prenota>();
+            containerRegistry.RegisterForNavigation<PrenotaSceltaPostazione>();
+            containerRegistry.RegisterForNavigation<PrenotaSceltaPostazioneConFoto>();
+            containerRegistry.RegisterForNavigation<PrenotaData>();
+            containerRegistry.RegisterForNavigation<PopUpSceltaData>();
+            containerRegistry.RegisterForNavigation<PrenotaOra>();
+            containerRegistry.RegisterForNavigation<PrenotaConferma>();
+            containerRegistry.RegisterForNavigation<ListinoPrestazioni>();
+            containerRegistry.RegisterForNavigation<DettaglioPrestazione>();
             containerRegistry.RegisterForNavigation<PrenotazionePeriodicaGiorno>();
             containerRegistry.RegisterForNavigation<PrenotazionePeriodicaOra>();
             containerRegistry.RegisterForNavigation<DateRange>();

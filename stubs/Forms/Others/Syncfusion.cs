@@ -1,6 +1,7 @@
 // Stand-in for Syncfusion Essential Studio for Xamarin.Forms (Licensing, Core.XForms, SfCalendar, Buttons): validates no key; on the first
 // control it shows the licence notice that an unlicensed build shows, and the controls then work.
 using System;
+using System.Windows.Input;
 using StandIn;
 using Xamarin.Forms;
 
@@ -39,9 +40,43 @@ namespace Syncfusion.XForms.Border
     }
 }
 
+namespace Syncfusion.SfCarousel.XForms
+{
+    // The app imports the namespace and uses none of its controls.
+    public static class SfCarousel { }
+}
+
 namespace Syncfusion.SfCalendar.XForms
 {
-    public enum SelectionMode { SingleSelection, MultiSelection, RangeSelection }
+    // The month calendar: choosing a day sets SelectedDate and runs SelectionChangedCommand; in range mode it keeps
+    // the range selected (TwoWay) between MinDate and MaxDate.
+    public class SfCalendar : View
+    {
+        public SfCalendar() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
+
+        public static readonly BindableProperty SelectedDateProperty = BindableProperty.Create(nameof(SelectedDate), typeof(DateTime?), typeof(SfCalendar), null,
+            propertyChanged: (b, o, n) => { var c = ((SfCalendar)b).SelectionChangedCommand; if (c?.CanExecute(n) == true) c.Execute(n); });
+        public static readonly BindableProperty SelectionChangedCommandProperty = BindableProperty.Create(nameof(SelectionChangedCommand), typeof(ICommand), typeof(SfCalendar));
+        public static readonly BindableProperty MinDateProperty = BindableProperty.Create(nameof(MinDate), typeof(DateTime), typeof(SfCalendar), DateTime.MinValue);
+        public static readonly BindableProperty MaxDateProperty = BindableProperty.Create(nameof(MaxDate), typeof(DateTime), typeof(SfCalendar), DateTime.MaxValue);
+        public static readonly BindableProperty SelectedRangeProperty = BindableProperty.Create(nameof(SelectedRange), typeof(object), typeof(SfCalendar), null, BindingMode.TwoWay);
+        public DateTime? SelectedDate { get => (DateTime?)GetValue(SelectedDateProperty); set => SetValue(SelectedDateProperty, value); }
+        public ICommand SelectionChangedCommand { get => (ICommand)GetValue(SelectionChangedCommandProperty); set => SetValue(SelectionChangedCommandProperty, value); }
+        public DateTime MinDate { get => (DateTime)GetValue(MinDateProperty); set => SetValue(MinDateProperty, value); }
+        public DateTime MaxDate { get => (DateTime)GetValue(MaxDateProperty); set => SetValue(MaxDateProperty, value); }
+        public object SelectedRange { get => GetValue(SelectedRangeProperty); set => SetValue(SelectedRangeProperty, value); }
+        public SelectionMode SelectionMode { get; set; }
+        public bool ShowNavigationButtons { get; set; }
+        public bool ShowYearView { get; set; }
+        public BlackoutDatesViewMode BlackoutDatesViewMode { get; set; }
+        public MonthViewSettings MonthViewSettings { get; set; }
+        public event EventHandler<MonthCellLoadedEventArgs> OnMonthCellLoaded;
+        public event EventHandler<YearCellLoadedEventArgs> OnYearCellLoaded;
+    }
+
+    public enum SelectionMode { SingleSelection, RangeSelection }
+
+    public enum BlackoutDatesViewMode { Stripes }
 
     // The dates the user selected on the calendar: from StartDate to EndDate.
     public class SelectionRange
@@ -54,6 +89,11 @@ namespace Syncfusion.SfCalendar.XForms
 
         public DateTime StartDate { get; set; }
         public DateTime EndDate { get; set; }
+    }
+
+    public class MonthCellLoadedEventArgs : EventArgs
+    {
+        public DateTime Date { get; set; }
     }
 
     public class YearCellLoadedEventArgs : EventArgs
@@ -81,24 +121,6 @@ namespace Syncfusion.SfCalendar.XForms
         public Color WeekEndBackgroundColor { get; set; }
         public Color WeekEndTextColor { get; set; }
     }
-
-    // The calendar keeps the dates it may show and the range selected (TwoWay); nothing is drawn.
-    public class SfCalendar : View
-    {
-        public SfCalendar() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
-
-        public static readonly BindableProperty MinDateProperty = BindableProperty.Create(nameof(MinDate), typeof(DateTime), typeof(SfCalendar), DateTime.MinValue);
-        public static readonly BindableProperty MaxDateProperty = BindableProperty.Create(nameof(MaxDate), typeof(DateTime), typeof(SfCalendar), DateTime.MaxValue);
-        public static readonly BindableProperty SelectedRangeProperty = BindableProperty.Create(nameof(SelectedRange), typeof(object), typeof(SfCalendar), null, BindingMode.TwoWay);
-        public DateTime MinDate { get => (DateTime)GetValue(MinDateProperty); set => SetValue(MinDateProperty, value); }
-        public DateTime MaxDate { get => (DateTime)GetValue(MaxDateProperty); set => SetValue(MaxDateProperty, value); }
-        public object SelectedRange { get => GetValue(SelectedRangeProperty); set => SetValue(SelectedRangeProperty, value); }
-        public SelectionMode SelectionMode { get; set; }
-        public bool ShowNavigationButtons { get; set; }
-        public bool ShowYearView { get; set; }
-        public MonthViewSettings MonthViewSettings { get; set; }
-        public event EventHandler<YearCellLoadedEventArgs> OnYearCellLoaded;
-    }
 }
 
 namespace Syncfusion.XForms.Buttons
@@ -111,9 +133,9 @@ namespace Syncfusion.XForms.Buttons
         public SfChipGroup() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
 
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(System.Collections.IEnumerable), typeof(SfChipGroup));
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(System.Windows.Input.ICommand), typeof(SfChipGroup));
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(SfChipGroup));
         public System.Collections.IEnumerable ItemsSource { get => (System.Collections.IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
-        public System.Windows.Input.ICommand Command { get => (System.Windows.Input.ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public Color ChipBackgroundColor { get; set; }
         public Thickness ChipPadding { get; set; }
         public Color ChipTextColor { get; set; }

@@ -23,6 +23,7 @@ FunzioniBlob.Aggiungi(funzioni);
 FunzioniPeriodica.Aggiungi(funzioni);
 FunzioniPrenotazione.Aggiungi(funzioni);
 FunzioniListino.Aggiungi(funzioni);
+FunzioniPrenotaExtra.Aggiungi(funzioni);
 
 var app = builder.Build();
 

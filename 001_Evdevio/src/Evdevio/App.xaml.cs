@@ -353,6 +353,7 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<MainPage>();
             containerRegistry.RegisterForNavigation<PopUpAttivaNotifiche>();
             containerRegistry.RegisterForNavigation<Welcome>();
+            containerRegistry.RegisterForNavigation<PopUpCalendari>();
             containerRegistry.RegisterForNavigation<Prenota>();
             containerRegistry.RegisterForNavigation<PrenotaSceltaPostazione>();
             containerRegistry.RegisterForNavigation<PrenotaSceltaPostazioneConFoto>();
@@ -366,6 +367,8 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<PrenotazionePeriodicaOra>();
             containerRegistry.RegisterForNavigation<DateRange>();
             containerRegistry.RegisterForNavigation<PrenotazionePeriodicaConferma>();
+            containerRegistry.RegisterForNavigation<PrenotaQuando>();
+            containerRegistry.RegisterForNavigation<PopUpSeSiLibera>();
         }
 
         protected override void OnStart()

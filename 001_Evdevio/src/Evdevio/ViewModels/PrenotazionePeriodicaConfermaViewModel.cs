@@ -240,7 +240,7 @@ namespace Evdevio.ViewModels
                 parametri.Add("Fascia", _fascia);
                 parametri.Add("Nome_ClienteCheStaPrenotando", _Nome_ClienteCheStaPrenotando);
                 parametri.Add("elenco", _elencoCalendari);
-                parametri.Add("VaiA", "PrenotaConferma");
+                parametri.Add("VaiA", "PrenotazionePeriodicaConferma");
                 parametri.Add("step", ListaStepsDaVisualizzare);
                 parametri.Add("Giorno", Giorno);
                 parametri.Add("inizio", _inizio);
@@ -777,6 +777,10 @@ namespace Evdevio.ViewModels
                 frequenza = (int)parameters["Frequenza"];
             }          
             IsVisibleCliente = App.TipoAccount == "B" ? true : false;
+            if (parameters.ContainsKey("Calendario"))
+            {
+                NomeCalendarioScelto = parameters["Calendario"].ToString();
+            }
 
             ContaPossibiliPrenotazioni().Await();
         }

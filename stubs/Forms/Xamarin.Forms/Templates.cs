@@ -130,7 +130,8 @@ namespace Xamarin.Forms
     public class ItemsLayout : IItemsLayout
     {
         public ItemsLayout(ItemsLayoutOrientation orientation) => Orientation = orientation;
-        public ItemsLayoutOrientation Orientation { get; internal set; }
+        // XAML gives the orientation as an attribute (the [Parameter] of the constructor).
+        public ItemsLayoutOrientation Orientation { get; set; }
         public SnapPointsType SnapPointsType { get; set; }
         public SnapPointsAlignment SnapPointsAlignment { get; set; }
     }
@@ -144,8 +145,8 @@ namespace Xamarin.Forms
 
     public class GridItemsLayout : ItemsLayout
     {
-        public GridItemsLayout() : base(ItemsLayoutOrientation.Vertical) { }
         public GridItemsLayout(ItemsLayoutOrientation orientation) : base(orientation) { }
+        public GridItemsLayout() : base(ItemsLayoutOrientation.Vertical) { }
         public double VerticalItemSpacing { get; set; }
     }
 

@@ -40,10 +40,13 @@ namespace Evdevio.Tests
             var conferma = telefono.ViewModel<PrenotazionePeriodicaConfermaViewModel>();
             var n = conferma.NPrenotazioniDaCreare;
             Assert.True(n >= 4);
+            conferma.NMinutiNotifica = 60;
             conferma.ConfermaCommand.Execute();
             telefono.Attendi();
 
             Assert.Contains(telefono.Schermo, r => r.StartsWith($"alert: Prenotazione periodica | Confermate {n} su {n} Prenotazioni!"));
+            Assert.Equal(n, telefono.Schermo.Count(r => r.StartsWith("notification: ") && r.EndsWith("ti aspetta per Taglio")));
+            Assert.Equal(n, telefono.Schermo.Count(r => r.StartsWith("calendar: Calendario ")));
             Assert.Equal(n.ToString(), telefono.Server.Chiama("ContaPrenotazioniCliente", $"{{\"id\":\"{App.ID_Cliente}\"}}"));
             var prossima = telefono.ViewModel<MainPageViewModel>().ProssimaPrenotazioneDataOra.DateTime;
             Assert.Equal(DayOfWeek.Saturday, prossima.DayOfWeek);

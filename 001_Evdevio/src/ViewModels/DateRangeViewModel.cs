@@ -14,6 +14,7 @@ namespace Evdevio.ViewModels
     {
         INavigationService _navigationService;
         INavigationParameters _parametri;
+        int _nStep;
 
         bool _iswaiting;
         string _azione;
@@ -38,7 +39,7 @@ namespace Evdevio.ViewModels
 
         public void GoBack()
         {
-            App.NStepPrenotazione--;
+            App.NStepPrenotazione = _nStep - 1;
             _navigationService.GoBackAsync(Parametri());
         }
 
@@ -48,6 +49,7 @@ namespace Evdevio.ViewModels
 
             if (_azione == "PrenotazionePeriodica" && SelectedRange != null)
             {
+                App.NStepPrenotazione = _nStep;
                 _navigationService.NavigateAsync("PrenotazionePeriodicaConferma", Parametri());
             }
         }
@@ -76,6 +78,11 @@ namespace Evdevio.ViewModels
         {
             if (parameters.ContainsKey("Azione"))
             {
+                if (_parametri == null)
+                {
+                    // The confirmation's step, that this page shares: on to it, or back to the time's step before it.
+                    _nStep = App.NStepPrenotazione;
+                }
                 _parametri = parameters;
                 _azione = parameters["Azione"].ToString();
                 TestoAzione = Resources.AppResources.Avanti;

@@ -130,7 +130,7 @@ namespace Xamarin.Forms
     public class ItemsLayout : IItemsLayout
     {
         public ItemsLayout(ItemsLayoutOrientation orientation) => Orientation = orientation;
-        // XAML gives the orientation as an attribute (the [Parameter] of the constructor).
+        // Settable: XAML gives it as an attribute (<LinearItemsLayout Orientation="Horizontal">).
         public ItemsLayoutOrientation Orientation { get; set; }
         public SnapPointsType SnapPointsType { get; set; }
         public SnapPointsAlignment SnapPointsAlignment { get; set; }
@@ -139,6 +139,7 @@ namespace Xamarin.Forms
     public class LinearItemsLayout : ItemsLayout
     {
         public LinearItemsLayout(ItemsLayoutOrientation orientation) : base(orientation) { }
+        public LinearItemsLayout() : base(ItemsLayoutOrientation.Vertical) { }
         public static readonly IItemsLayout Horizontal = new LinearItemsLayout(ItemsLayoutOrientation.Horizontal);
         public double ItemSpacing { get; set; }
     }

@@ -21,6 +21,7 @@ FunzioniAccount.Aggiungi(funzioni);
 FunzioniHome.Aggiungi(funzioni);
 FunzioniBlob.Aggiungi(funzioni);
 FunzioniGestionePrenotazioni.Aggiungi(funzioni);
+FunzioniPeriodica.Aggiungi(funzioni);
 FunzioniPrenotazione.Aggiungi(funzioni);
 FunzioniListino.Aggiungi(funzioni);
 FunzioniAltro.Aggiungi(funzioni);

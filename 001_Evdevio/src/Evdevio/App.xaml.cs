@@ -385,6 +385,10 @@ namespace Evdevio
             containerRegistry.RegisterForNavigation<GestioneDocumenti>();
             containerRegistry.RegisterForNavigation<DettaglioDocumento>();
             containerRegistry.RegisterForNavigation<MieiDocumenti>();
+            containerRegistry.RegisterForNavigation<PrenotazionePeriodicaGiorno>();
+            containerRegistry.RegisterForNavigation<PrenotazionePeriodicaOra>();
+            containerRegistry.RegisterForNavigation<DateRange>();
+            containerRegistry.RegisterForNavigation<PrenotazionePeriodicaConferma>();
             containerRegistry.RegisterForNavigation<PrenotaQuando>();
             containerRegistry.RegisterForNavigation<PopUpSeSiLibera>();
         }

@@ -73,7 +73,8 @@ namespace Syncfusion.XForms.Buttons
 
 namespace Syncfusion.SfCalendar.XForms
 {
-    // The month calendar: choosing a day sets SelectedDate and runs SelectionChangedCommand.
+    // The month calendar: choosing a day sets SelectedDate and runs SelectionChangedCommand; in range mode it keeps
+    // the range selected (TwoWay) between MinDate and MaxDate.
     public class SfCalendar : View
     {
         public SfCalendar() => Licensing.SyncfusionLicenseProvider.ValidateLicense();
@@ -81,22 +82,51 @@ namespace Syncfusion.SfCalendar.XForms
         public static readonly BindableProperty SelectedDateProperty = BindableProperty.Create(nameof(SelectedDate), typeof(DateTime?), typeof(SfCalendar), null,
             propertyChanged: (b, o, n) => { var c = ((SfCalendar)b).SelectionChangedCommand; if (c?.CanExecute(n) == true) c.Execute(n); });
         public static readonly BindableProperty SelectionChangedCommandProperty = BindableProperty.Create(nameof(SelectionChangedCommand), typeof(ICommand), typeof(SfCalendar));
+        public static readonly BindableProperty MinDateProperty = BindableProperty.Create(nameof(MinDate), typeof(DateTime), typeof(SfCalendar), DateTime.MinValue);
+        public static readonly BindableProperty MaxDateProperty = BindableProperty.Create(nameof(MaxDate), typeof(DateTime), typeof(SfCalendar), DateTime.MaxValue);
+        public static readonly BindableProperty SelectedRangeProperty = BindableProperty.Create(nameof(SelectedRange), typeof(object), typeof(SfCalendar), null, BindingMode.TwoWay);
         public DateTime? SelectedDate { get => (DateTime?)GetValue(SelectedDateProperty); set => SetValue(SelectedDateProperty, value); }
         public ICommand SelectionChangedCommand { get => (ICommand)GetValue(SelectionChangedCommandProperty); set => SetValue(SelectionChangedCommandProperty, value); }
+        public DateTime MinDate { get => (DateTime)GetValue(MinDateProperty); set => SetValue(MinDateProperty, value); }
+        public DateTime MaxDate { get => (DateTime)GetValue(MaxDateProperty); set => SetValue(MaxDateProperty, value); }
+        public object SelectedRange { get => GetValue(SelectedRangeProperty); set => SetValue(SelectedRangeProperty, value); }
         public SelectionMode SelectionMode { get; set; }
+        public bool ShowNavigationButtons { get; set; }
         public bool ShowYearView { get; set; }
         public BlackoutDatesViewMode BlackoutDatesViewMode { get; set; }
         public MonthViewSettings MonthViewSettings { get; set; }
         public event EventHandler<MonthCellLoadedEventArgs> OnMonthCellLoaded;
+        public event EventHandler<YearCellLoadedEventArgs> OnYearCellLoaded;
     }
 
-    public enum SelectionMode { SingleSelection }
+    public enum SelectionMode { SingleSelection, RangeSelection }
 
     public enum BlackoutDatesViewMode { Stripes }
+
+    // The dates the user selected on the calendar: from StartDate to EndDate.
+    public class SelectionRange
+    {
+        public SelectionRange(DateTime startDate, DateTime endDate)
+        {
+            StartDate = startDate;
+            EndDate = endDate;
+        }
+
+        public DateTime StartDate { get; set; }
+        public DateTime EndDate { get; set; }
+    }
 
     public class MonthCellLoadedEventArgs : EventArgs
     {
         public DateTime Date { get; set; }
+    }
+
+    public class YearCellLoadedEventArgs : EventArgs
+    {
+        public Color BackgroundColor { get; set; }
+        public Color MonthLayoutBackgroundColor { get; set; }
+        public Color MonthHeaderBackgroundColor { get; set; }
+        public Color MonthHeaderTextColor { get; set; }
     }
 
     public class MonthViewSettings

@@ -240,7 +240,7 @@ namespace Evdevio.ViewModels
                 parametri.Add("Fascia", _fascia);
                 parametri.Add("Nome_ClienteCheStaPrenotando", _Nome_ClienteCheStaPrenotando);
                 parametri.Add("elenco", _elencoCalendari);
-                parametri.Add("VaiA", "PrenotaConferma");
+                parametri.Add("VaiA", "PrenotazionePeriodicaConferma");
                 parametri.Add("step", ListaStepsDaVisualizzare);
                 parametri.Add("Giorno", Giorno);
                 parametri.Add("inizio", _inizio);
@@ -326,6 +326,7 @@ namespace Evdevio.ViewModels
                                 ScriviEventoNelCalendario().Await();
                             }
                         }
+                    MonkeyCache.FileStore.Barrel.Current.Empty("LeggiProssima|" + App.ID_Cliente, "ListaPrenotazioni|" + App.ID_Cliente, "ContaProssimePrenotazioni|" + App.ID_Cliente);
                     await _navigationService.NavigateAsync($"/MainPage");
                 }
             }
@@ -390,7 +391,7 @@ namespace Evdevio.ViewModels
                     }
                     var content = new StringContent(
                         JsonConvert.SerializeObject(data), Encoding.UTF8, "application/json");
-                    var result = await client.PostAsync($"{uri}", content);
+                    var result = await client.PostAsync(Settings.Indirizzo($"{uri}"), content);
                     risultato = await result.Content.ReadAsStringAsync();
                 }
             }
@@ -480,7 +481,7 @@ namespace Evdevio.ViewModels
                     }
                     var content2 = new StringContent(
                         JsonConvert.SerializeObject(data), Encoding.UTF8, "application/json");
-                    var result2 = await client.PostAsync($"{uri2}", content2);
+                    var result2 = await client.PostAsync(Settings.Indirizzo($"{uri2}"), content2);
                     risultato = await result2.Content.ReadAsStringAsync();
                 }
             }
@@ -776,6 +777,10 @@ namespace Evdevio.ViewModels
                 frequenza = (int)parameters["Frequenza"];
             }          
             IsVisibleCliente = App.TipoAccount == "B" ? true : false;
+            if (parameters.ContainsKey("Calendario"))
+            {
+                NomeCalendarioScelto = parameters["Calendario"].ToString();
+            }
 
             ContaPossibiliPrenotazioni().Await();
         }

@@ -1,6 +1,5 @@
 using Evdevio.ViewModels;
 using Prism.Navigation;
-using Syncfusion.XForms.Calendar;
 using Xamarin.Forms;
 using Evdevio.Models;
 

@@ -19,7 +19,14 @@ namespace Xamarin.Forms
         public string Name { get; }
     }
 
-    public abstract class Element : BindableObject
+    // What holds resources (XamlC's template loaders look their keys up through it).
+    public interface IResourcesProvider
+    {
+        bool IsResourcesCreated { get; }
+        ResourceDictionary Resources { get; }
+    }
+
+    public abstract class Element : BindableObject, IResourcesProvider
     {
         public static readonly BindableProperty AutomationIdProperty = BindableProperty.Create(nameof(AutomationId), typeof(string), typeof(Element));
         Element parent;
@@ -59,6 +66,8 @@ namespace Xamarin.Forms
         }
 
         internal bool HasResources => resources != null;
+
+        bool IResourcesProvider.IsResourcesCreated => HasResources;
 
         protected override void OnBindingContextChanged()
         {

@@ -497,3 +497,23 @@ namespace Xamarin.Forms
         public void Execute(object parameter) => execute(parameter);
     }
 }
+
+namespace Xamarin.Forms
+{
+    public abstract class Brush { }
+
+    public sealed class SolidColorBrush : Brush
+    {
+        public SolidColorBrush(Color color) => Color = color;
+        public Color Color { get; }
+    }
+}
+
+namespace Xamarin.Forms.Shapes
+{
+    // A filled ellipse (nothing is drawn).
+    public class Ellipse : View
+    {
+        public Brush Fill { get; set; }
+    }
+}

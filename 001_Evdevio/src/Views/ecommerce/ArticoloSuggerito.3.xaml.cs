@@ -1,6 +1,4 @@
-using Evdevio.Components;
 using Evdevio.Models;
-using Evdevio.Services;
 using FFImageLoading.Transformations;
 using Newtonsoft.Json.Linq;
 using Prism.Services;

@@ -14,6 +14,8 @@ public partial class ListinoArticoli : ContentPage
 {
 	private sealed partial class ab
 	{
+		internal object[] parentValues;
+
 		internal object LoadDataTemplate()
 		{
 			var itemGrid = new Grid

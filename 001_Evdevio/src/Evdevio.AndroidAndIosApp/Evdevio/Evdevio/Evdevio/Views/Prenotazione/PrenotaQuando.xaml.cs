@@ -1,10 +1,4 @@
-using Evdevio.Components;
-using Evdevio.Components.Rotators;
 using Evdevio.Models;
-using Evdevio.Models.Enums;
-using Evdevio.Models.Rotators;
-using Evdevio.Models.Stile;
-using Evdevio.Services.Connection;
 using Plugin.Calendars;
 using Plugin.Calendars.Abstractions;
 using Unity;

@@ -28,7 +28,9 @@ namespace Evdevio.Tests
         [Fact]
         public void UnaPrenotazioneSiCancellaQuellaBloccataNo()
         {
-            var telefono = AccediMario(new Server(null));
+            var server = new Server(dati => dati.Replace("2027-03-16", DateTime.Today.AddDays(30).ToString("yyyy-MM-dd"))
+                .Replace("2027-03-20", DateTime.Today.AddDays(40).ToString("yyyy-MM-dd")));
+            var telefono = AccediMario(server);
             telefono.ViewModel<MainPageViewModel>().MiePrenotazioniCommand.Execute();
             telefono.Attendi();
             var vm = telefono.ViewModel<GestionePrenotazioniViewModel>();

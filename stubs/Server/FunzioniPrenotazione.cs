@@ -1,6 +1,6 @@
 // Stand-in for the shop's backend (Azure Functions): the booking of an appointment (PrenotaViewModel,
 // PrenotaDataViewModel, PrenotaOraViewModel, PrenotaConfermaViewModel, LeggiInformazioniMancanti): the shop's
-// booking settings, the workstations of a service, the free days and slots, the billing data, the booking.
+// booking settings, the workstations of a service, the free days and slots, the booking.
 // Slots: for each open segment of the weekday, starts every NMinutiFasciaOraria minutes where the services'
 // minutes still fit, from now + NMinutiPreavviso up to the horizon (GiorniPrenotabili), on a workstation that
 // does every service and has no booking in that time. A cell (Disponibilita) is a workstation, a day and a start:
@@ -22,8 +22,6 @@ namespace Server
             funzioni["ChiediDateDisponibili"] = ChiediDateDisponibili;
             funzioni["ContaDisponibilita"] = ContaDisponibilita;
             funzioni["ChiediFascieDisponibili"] = ChiediFascieDisponibili;
-            funzioni["LeggiDatiFatturazioneCliente"] = LeggiDatiFatturazioneCliente;
-            funzioni["ScriviDatiFatturazioneCliente"] = ScriviDatiFatturazioneCliente;
             funzioni["CreaPrenotazione"] = CreaPrenotazione;
             funzioni["CreaPrenotazionePacchetto"] = CreaPrenotazionePacchetto;
         }
@@ -236,28 +234,6 @@ namespace Server
                 fasce.Add(new Fascia { Descrizione = "NESSUN ORARIO DISPONIBILE" });
             }
             return fasce;
-        }
-
-        // id = ID_Cliente: the billing data of his account.
-        static object LeggiDatiFatturazioneCliente(Archivio dati, Richiesta r)
-        {
-            var cliente = dati.TrovaCliente(r.Intero("id"));
-            return dati.TrovaClienteNeutro(cliente?.ID_ClienteNeutro ?? 0)?.Fatturazione ?? new Fatturazione();
-        }
-
-        // id = ID_ClienteNeutro: only the fields the request holds change.
-        static object ScriviDatiFatturazioneCliente(Archivio dati, Richiesta r)
-        {
-            var neutro = dati.TrovaClienteNeutro(r.Intero("id"));
-            if (neutro == null)
-            {
-                return "NON VALIDO";
-            }
-            foreach (var campo in typeof(Fatturazione).GetProperties().Where(c => r.Ha(c.Name)))
-            {
-                campo.SetValue(neutro.Fatturazione, r[campo.Name].Trim());
-            }
-            return "OK";
         }
 
         // The first cell of id_disponibilita (in order) whose workstation is still free for the services' minutes:

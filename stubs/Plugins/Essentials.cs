@@ -151,10 +151,7 @@ namespace Xamarin.Essentials
 
     public enum NetworkAccess
     {
-        Unknown,
         None,
-        Local,
-        ConstrainedInternet,
         Internet
     }
 
@@ -254,20 +251,13 @@ namespace Xamarin.Essentials
 
     public class FeatureNotSupportedException : NotSupportedException
     {
-        public FeatureNotSupportedException() { }
-
-        public FeatureNotSupportedException(string message) : base(message) { }
     }
 
     public class FeatureNotEnabledException : InvalidOperationException
     {
-        public FeatureNotEnabledException() { }
-
-        public FeatureNotEnabledException(string message) : base(message) { }
     }
 
     public class PermissionException : UnauthorizedAccessException
     {
-        public PermissionException(string message) : base(message) { }
     }
 }

@@ -7,15 +7,8 @@ namespace Plugin.Fingerprint.Abstractions
 {
     public enum FingerprintAuthenticationResultStatus
     {
-        Unknown,
         Succeeded,
-        FallbackRequested,
-        Failed,
-        Canceled,
-        TooManyAttempts,
-        UnknownError,
-        NotAvailable,
-        Denied
+        NotAvailable
     }
 
     public class FingerprintAuthenticationResult
@@ -23,21 +16,13 @@ namespace Plugin.Fingerprint.Abstractions
         public bool Authenticated => Status == FingerprintAuthenticationResultStatus.Succeeded;
 
         public FingerprintAuthenticationResultStatus Status { get; set; }
-
-        public string ErrorMessage { get; set; }
     }
 
     public class AuthenticationRequestConfiguration
     {
         public AuthenticationRequestConfiguration(string title, string reason)
         {
-            Title = title;
-            Reason = reason;
         }
-
-        public string Title { get; }
-
-        public string Reason { get; }
     }
 
     public interface IFingerprint

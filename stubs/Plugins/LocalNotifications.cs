@@ -1,7 +1,6 @@
-// Stand-in for Plugin.LocalNotifications (Xam.Plugins.Notifier): scheduled notifications stay in a list of the stand-in phone,
-// which prints one line each time one is scheduled or cancelled; nothing is shown.
+// Stand-in for Plugin.LocalNotifications (Xam.Plugins.Notifier): the stand-in phone prints one line each time a notification
+// is scheduled or cancelled; nothing is shown.
 using System;
-using System.Collections.Generic;
 using Plugin.LocalNotifications.Abstractions;
 using StandIn;
 
@@ -23,11 +22,7 @@ namespace Plugin.LocalNotifications
 
         public string Body { get; set; }
 
-        public int Id { get; set; }
-
         public int IconId { get; set; }
-
-        public DateTime NotifyTime { get; set; }
     }
 
     // On Android the receiver that shows a scheduled notification; here only the type the app names.
@@ -37,27 +32,17 @@ namespace Plugin.LocalNotifications
 
     public static class CrossLocalNotifications
     {
-        // The notifications scheduled and not cancelled, one for each id.
-        public static readonly List<LocalNotification> Scheduled = new List<LocalNotification>();
-
         public static ILocalNotifications Current { get; } = new PhoneNotifications();
 
         class PhoneNotifications : ILocalNotifications
         {
             public void Show(string title, string body, int id, DateTime notifyTime)
             {
-                lock (Scheduled)
-                {
-                    Scheduled.RemoveAll(n => n.Id == id);
-                    Scheduled.Add(new LocalNotification { Title = title, Body = body, Id = id, NotifyTime = notifyTime });
-                }
                 Phone.Show($"notification: {id} {notifyTime:yyyy-MM-dd HH:mm} {title} | {body}");
             }
 
             public void Cancel(int id)
             {
-                lock (Scheduled)
-                    Scheduled.RemoveAll(n => n.Id == id);
                 Phone.Show($"notification cancelled: {id}");
             }
         }

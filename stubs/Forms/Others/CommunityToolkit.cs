@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.CommunityToolkit (Behaviors, Markup): EventToCommandBehavior, AnimationBehavior and the Bind extensions.
+// Stand-in for Xamarin.CommunityToolkit (Behaviors, Markup, Effects): EventToCommandBehavior, AnimationBehavior, the Bind extensions and IconTintColorEffect.
 using System;
 using System.Globalization;
 using System.Reflection;
@@ -66,27 +66,22 @@ namespace Xamarin.CommunityToolkit.Markup
         }
 
         public static TBindable Bind<TBindable, TSource, TDest>(this TBindable bindable, BindableProperty targetProperty, string path = ".", BindingMode mode = BindingMode.Default,
-            Func<TSource, TDest> convert = null, Func<TDest, TSource> convertBack = null, object converterParameter = null, string stringFormat = null, object source = null)
+            Func<TSource, TDest> convert = null, object converterParameter = null, string stringFormat = null, object source = null)
             where TBindable : BindableObject
-            => bindable.Bind(targetProperty, path, mode, new FuncConverter<TSource, TDest>(convert, convertBack), converterParameter, stringFormat, source);
+            => bindable.Bind(targetProperty, path, mode, new FuncConverter<TSource, TDest>(convert), converterParameter, stringFormat, source);
     }
 
     public class FuncConverter<TSource, TDest> : IValueConverter
     {
         readonly Func<TSource, TDest> convert;
-        readonly Func<TDest, TSource> convertBack;
 
-        public FuncConverter(Func<TSource, TDest> convert, Func<TDest, TSource> convertBack = null)
-        {
-            this.convert = convert;
-            this.convertBack = convertBack;
-        }
+        public FuncConverter(Func<TSource, TDest> convert) => this.convert = convert;
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
             => convert == null ? value : (object)convert((TSource)Xamarin.Forms.Xaml.ValueConverter.Convert(value, typeof(TSource), null));
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-            => convertBack == null ? value : (object)convertBack((TDest)value);
+            => value;
     }
 }
 
@@ -120,6 +115,6 @@ namespace Xamarin.CommunityToolkit.UI.Views.Options
 
 namespace Xamarin.CommunityToolkit.ObjectModel
 {
-    // ProfiloDati imports these namespaces and uses none of their types.
+    // ProfiloDati imports the namespace and uses none of its types.
     public static class ObjectModel { }
 }

@@ -30,11 +30,13 @@ namespace FFImageLoading.Work
 {
     // Where an image comes from (the app only names the type).
     public enum ImageSource { }
+
+    public interface ITransformation { }
 }
 
 namespace FFImageLoading.Cache
 {
-    public enum CacheType { Memory, Disk, All }
+    public enum CacheType { All }
 }
 
 namespace FFImageLoading
@@ -46,11 +48,6 @@ namespace FFImageLoading
 
         public System.Threading.Tasks.Task InvalidateCacheAsync(Cache.CacheType cacheType) => System.Threading.Tasks.Task.CompletedTask;
     }
-}
-
-namespace FFImageLoading.Work
-{
-    public interface ITransformation { }
 }
 
 namespace FFImageLoading.Transformations

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 
 namespace Lottie.Forms
 {
-    public enum RepeatMode { Infinite, Restart, Reverse }
+    public enum RepeatMode { Infinite, Reverse }
 
     public class AnimationView : View
     {

@@ -68,7 +68,7 @@ namespace Syncfusion.XForms.Buttons
         public Layout<View> ChipLayout { get => (Layout<View>)GetValue(ChipLayoutProperty); set => SetValue(ChipLayoutProperty, value); }
     }
 
-    public enum SfChipsType { Input, Choice, Filter, Action }
+    public enum SfChipsType { Input, Action }
 }
 
 namespace Syncfusion.SfCalendar.XForms

@@ -3,7 +3,6 @@
 // that appears gets the exported renderers of its elements, which set up the stand-in native views (nothing is drawn).
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -44,9 +43,6 @@ namespace Xamarin.Forms.Platform.Android
 
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
-        public ElementChangedEventArgs(TElement oldElement, TElement newElement) { OldElement = oldElement; NewElement = newElement; }
-        public TElement OldElement { get; }
-        public TElement NewElement { get; }
     }
 
     public interface IVisualElementRenderer
@@ -98,15 +94,12 @@ namespace Xamarin.Forms.Platform.Android
 
         public void SetElement(VisualElement element)
         {
-            var old = Element;
             Element = (TView)element;
             Control = Control ?? new TNativeView();
-            OnElementChanged(new ElementChangedEventArgs<TView>(old, Element));
-            Element.PropertyChanged += OnElementPropertyChanged;
+            OnElementChanged(new ElementChangedEventArgs<TView>());
         }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TView> e) { }
-        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
     }
 
     public class LabelRenderer : ViewRenderer<Label, global::Android.Widget.TextView> { }

@@ -66,8 +66,7 @@ namespace Android.Content
     public class Intent
     {
         public Intent(Context context, Type type) { }
-        public string Action { get; private set; }
-        public Intent SetAction(string action) { Action = action; return this; }
+        public Intent SetAction(string action) => this;
         public Intent PutExtra(string name, string value) => this;
     }
 }
@@ -114,15 +113,14 @@ namespace Android.Views
         }
     }
 
-    // The activity's window: it keeps the status bar's colour and flags.
+    // The activity's window: it keeps the status bar's colour.
     public class Window
     {
         public View DecorView { get; } = new View();
-        public WindowManagerFlags Flags { get; private set; }
         public Android.Graphics.Color StatusBarColor { get; private set; }
         public void SetStatusBarColor(Android.Graphics.Color color) => StatusBarColor = color;
-        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
-        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
+        public void ClearFlags(WindowManagerFlags flags) { }
+        public void AddFlags(WindowManagerFlags flags) { }
     }
 }
 
@@ -184,7 +182,7 @@ namespace Android.App
         public static PendingIntent GetBroadcast(Android.Content.Context context, int requestCode, Android.Content.Intent intent, PendingIntentFlags flags) => new PendingIntent();
     }
 
-    // Keeps the alarms that are set (no alarm rings on the stand-in phone).
+    // No alarm rings on the stand-in phone.
     public class AlarmManager : Java.Lang.Object
     {
         public void SetExact(AlarmType type, long triggerAtMillis, PendingIntent operation) { }

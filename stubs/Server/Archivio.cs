@@ -59,6 +59,14 @@ namespace Server
         public IEnumerable<Prenotazione> PrenotazioniDi(int id_cliente) =>
             Prenotazioni.Where(p => p.ID_Cliente == id_cliente && !p.Cancellata).OrderBy(p => p.DataOra);
 
+        // The messages of the customer's shop meant for all its customers or for him.
+        public IEnumerable<Messaggio> MessaggiDi(int id_cliente)
+        {
+            var cliente = TrovaCliente(id_cliente);
+            var barbiere = cliente == null ? null : TrovaBarbiere(cliente.ID_Barbiere);
+            return barbiere == null ? Enumerable.Empty<Messaggio>() : barbiere.Messaggi.Where(m => m.ID_Cliente == 0 || m.ID_Cliente == cliente.ID);
+        }
+
         // May the customer book? Customer known and not blocked, within his own limit and the shop's credits.
         public bool PuoPrenotare(Cliente cliente)
         {

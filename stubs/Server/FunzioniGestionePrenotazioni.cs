@@ -15,24 +15,12 @@ namespace Server
         // id_cliente, inizio*/fine* (day, month, year): his bookings of those days, by start.
         static object ListaPrenotazioni(Archivio dati, Richiesta r)
         {
-            var inizio = Giorno(r, "inizio");
-            var fine = Giorno(r, "fine").AddDays(1);
+            var inizio = r.Data("inizio") ?? Archivio.Adesso.Date;
+            var fine = (r.Data("fine") ?? Archivio.Adesso.Date).AddDays(1);
             return dati.PrenotazioniDi(r.Intero("id_cliente"))
                 .Where(p => p.DataOra >= inizio && p.DataOra < fine)
                 .Select(dati.InChiaro)
                 .ToList();
-        }
-
-        static DateTime Giorno(Richiesta r, string prefisso)
-        {
-            try
-            {
-                return new DateTime(r.Intero(prefisso + "anno"), r.Intero(prefisso + "mese"), r.Intero(prefisso + "giorno"));
-            }
-            catch (ArgumentOutOfRangeException)
-            {
-                return Archivio.Adesso.Date;
-            }
         }
 
         // id = ID_Prenotazione: "OK" once cancelled (its slot is free again); a locked booking stays.

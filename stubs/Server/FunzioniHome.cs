@@ -7,7 +7,7 @@ namespace Server
         public static void Aggiungi(Dictionary<string, Funzione> funzioni)
         {
             funzioni["LeggiPosizioniBarraCliente"] = LeggiPosizioniBarraCliente;
-            funzioni["LeggiIDUltimoMessaggio"] = LeggiIDUltimoMessaggio;
+            funzioni["LeggiIDUltimoMessaggio"] = (dati, r) => dati.MessaggiDi(r.Intero("id")).Select(m => m.ID).DefaultIfEmpty(0).Max().ToString();
             funzioni["LeggiCliente"] = LeggiCliente;
             funzioni["ContaPrenotazioniCliente"] = ContaPrenotazioniCliente;
             funzioni["ProssimaPrenotazioneCliente"] = ProssimaPrenotazioneCliente;
@@ -29,18 +29,6 @@ namespace Server
         {
             var barbiere = dati.TrovaBarbiere(r.Intero("id"));
             return barbiere == null ? new List<PosizioneBarraCliente>() : barbiere.PosizioniBarra.OrderBy(p => p.NPosizione).ToList();
-        }
-
-        // id = ID_Cliente: the newest message of his shop meant for all customers or for him; 0 = none.
-        static object LeggiIDUltimoMessaggio(Archivio dati, Richiesta r)
-        {
-            var cliente = dati.TrovaCliente(r.Intero("id"));
-            var barbiere = cliente == null ? null : dati.TrovaBarbiere(cliente.ID_Barbiere);
-            if (barbiere == null)
-            {
-                return "0";
-            }
-            return barbiere.Messaggi.Where(m => m.ID_Cliente == 0 || m.ID_Cliente == cliente.ID).Select(m => m.ID).DefaultIfEmpty(0).Max().ToString();
         }
 
         // id = ID_Cliente: the app's Cliente; unknown id = JSON null.

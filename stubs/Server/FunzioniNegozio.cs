@@ -155,19 +155,8 @@ namespace Server
         // The customer's documents of one type between two dates (the app's DocumentoPerElenco), newest first.
         static object ListaDocumenti(Archivio dati, Richiesta r)
         {
-            DateTime Data(string prefisso)
-            {
-                try
-                {
-                    return new DateTime(r.Intero(prefisso + "anno"), r.Intero(prefisso + "mese"), r.Intero(prefisso + "giorno"));
-                }
-                catch (ArgumentOutOfRangeException)
-                {
-                    return prefisso == "inizio" ? DateTime.MinValue : DateTime.MaxValue;
-                }
-            }
-            var inizio = Data("inizio");
-            var fine = Data("fine");
+            var inizio = r.Data("inizio") ?? DateTime.MinValue;
+            var fine = r.Data("fine") ?? DateTime.MaxValue;
             return dati.Documenti
                 .Where(d => d.ID_Cliente == r.Intero("id_cliente") && d.ID_TipoDocumento == r.Intero("id_tipodocumento") && d.Data >= inizio && d.Data <= fine)
                 .OrderByDescending(d => d.Data)

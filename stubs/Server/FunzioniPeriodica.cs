@@ -32,13 +32,7 @@ namespace Server
                 return serie;
             }
             var frequenza = r.Intero("frequenza") > 0 ? r.Intero("frequenza") : 7;
-            DateTime inizio, fine;
-            try
-            {
-                inizio = new DateTime(r.Intero("inizioanno"), r.Intero("iniziomese"), r.Intero("iniziogiorno"));
-                fine = new DateTime(r.Intero("fineanno"), r.Intero("finemese"), r.Intero("finegiorno"));
-            }
-            catch (ArgumentOutOfRangeException)
+            if (r.Data("inizio") is not DateTime inizio || r.Data("fine") is not DateTime fine)
             {
                 return serie;
             }

@@ -192,16 +192,7 @@ namespace Server
         static object ContaDisponibilita(Archivio dati, Richiesta r)
         {
             var barbiere = dati.TrovaBarbiere(r.Intero("id"));
-            DateTime giorno;
-            try
-            {
-                giorno = new DateTime(r.Intero("inizioanno"), r.Intero("iniziomese"), r.Intero("iniziogiorno"));
-            }
-            catch (ArgumentOutOfRangeException)
-            {
-                return "0";
-            }
-            if (barbiere == null)
+            if (r.Data("inizio") is not DateTime giorno || barbiere == null)
             {
                 return "0";
             }
@@ -214,12 +205,7 @@ namespace Server
         static object ChiediFascieDisponibili(Archivio dati, Richiesta r)
         {
             var barbiere = BarbiereDelCliente(dati, r);
-            DateTime giorno;
-            try
-            {
-                giorno = new DateTime(r.Intero("annoscelto"), r.Intero("mesescelto"), r.Intero("giornoscelto"));
-            }
-            catch (ArgumentOutOfRangeException)
+            if (r.Data("", "scelto") is not DateTime giorno)
             {
                 return "Ci sono stati dei problemi: data NON VALIDA";
             }

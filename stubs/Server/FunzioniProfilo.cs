@@ -41,15 +41,7 @@ namespace Server
         static object ScriviDataNascitaCliente(Archivio dati, Richiesta r)
         {
             var cliente = dati.TrovaCliente(r.Intero("id"));
-            try
-            {
-                new DateTime(r.Intero("anno"), r.Intero("mese"), r.Intero("giorno"));
-            }
-            catch (ArgumentOutOfRangeException)
-            {
-                return "NON VALIDO";
-            }
-            if (cliente == null)
+            if (r.Data("") == null || cliente == null)
             {
                 return "NON VALIDO";
             }
@@ -88,13 +80,7 @@ namespace Server
         // id = ID_Cliente: the messages of his shop meant for all customers or for him (the app's Messaggio), newest first.
         static object ListaMessaggi(Archivio dati, Richiesta r)
         {
-            var cliente = dati.TrovaCliente(r.Intero("id"));
-            var barbiere = cliente == null ? null : dati.TrovaBarbiere(cliente.ID_Barbiere);
-            if (barbiere == null)
-            {
-                return new List<object>();
-            }
-            return barbiere.Messaggi.Where(m => m.ID_Cliente == 0 || m.ID_Cliente == cliente.ID).OrderByDescending(m => m.DataOra)
+            return dati.MessaggiDi(r.Intero("id")).OrderByDescending(m => m.DataOra)
                 .Select(m => new { m.ID, m.Titolo, m.Testo, DataOra = Archivio.ConOffset(m.DataOra) }).ToList();
         }
     }

@@ -94,6 +94,19 @@ namespace Server
         public bool Ha(string chiave) => valori.ContainsKey(chiave);
 
         public int Intero(string chiave) => int.TryParse(this[chiave].Trim(), out var numero) ? numero : 0;
+
+        // The day of the keys <prefisso>anno<suffisso>, ...mese..., ...giorno...; null when it is no date.
+        public DateTime? Data(string prefisso, string suffisso = "")
+        {
+            try
+            {
+                return new DateTime(Intero(prefisso + "anno" + suffisso), Intero(prefisso + "mese" + suffisso), Intero(prefisso + "giorno" + suffisso));
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                return null;
+            }
+        }
     }
 
     // SMS and e-mails that the real backend would send: printed, one line each.

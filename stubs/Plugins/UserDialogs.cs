@@ -19,23 +19,11 @@ namespace Acr.UserDialogs
 
         public string Message { get; set; }
 
-        public int Duration { get; set; }
-
-        public Color BackgroundColor { get; set; }
-
         public Color MessageTextColor { get; set; }
 
-        public ToastConfig SetDuration(int millis)
-        {
-            Duration = millis;
-            return this;
-        }
+        public ToastConfig SetDuration(int millis) => this;
 
-        public ToastConfig SetBackgroundColor(Color color)
-        {
-            BackgroundColor = color;
-            return this;
-        }
+        public ToastConfig SetBackgroundColor(Color color) => this;
     }
 
     public class ConfirmConfig

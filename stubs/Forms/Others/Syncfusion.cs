@@ -1,4 +1,4 @@
-// Stand-in for Syncfusion Essential Studio for Xamarin.Forms (Licensing, Core, Buttons, SfCalendar, SfCarousel):
+// Stand-in for Syncfusion Essential Studio for Xamarin.Forms (Licensing, Border, Buttons, SfCalendar, SfRating, SfCarousel):
 // validates no key; on the first control it shows the licence notice that an unlicensed build shows, and the
 // controls then work.
 using System;
@@ -210,10 +210,7 @@ namespace Syncfusion.XForms.Buttons
     {
         public Color Color { get; set; }
     }
-}
 
-namespace Syncfusion.XForms.Buttons
-{
     public class SfButton : Button
     {
         public SfButton() => Licensing.SyncfusionLicenseProvider.ValidateLicense();

@@ -3,6 +3,7 @@
 // that appears gets the exported renderers of its elements, which set up the stand-in native views (nothing is drawn).
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -97,9 +98,12 @@ namespace Xamarin.Forms.Platform.Android
             Element = (TView)element;
             Control = Control ?? new TNativeView();
             OnElementChanged(new ElementChangedEventArgs<TView>());
+            Element.PropertyChanged += OnElementPropertyChanged;
         }
 
+        // As Xamarin.Forms.Platform.Android: the element changed (a new one) or one of its properties did.
         protected virtual void OnElementChanged(ElementChangedEventArgs<TView> e) { }
+        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
     }
 
     public class LabelRenderer : ViewRenderer<Label, global::Android.Widget.TextView> { }

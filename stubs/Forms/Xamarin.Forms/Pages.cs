@@ -13,9 +13,7 @@ namespace Xamarin.Forms
     {
         IReadOnlyList<Page> NavigationStack { get; }
         IReadOnlyList<Page> ModalStack { get; }
-        Task PushAsync(Page page);
         Task PushModalAsync(Page page);
-        Task<Page> PopAsync();
         Task<Page> PopModalAsync();
     }
 
@@ -41,24 +39,14 @@ namespace Xamarin.Forms
 
         protected virtual void OnAppearing() { }
         protected virtual void OnDisappearing() { }
-        protected virtual bool OnBackButtonPressed() => false;
-        public event EventHandler Appearing;
-        public event EventHandler Disappearing;
 
         public void SendAppearing()
         {
             OnAppearing();
-            Appearing?.Invoke(this, EventArgs.Empty);
             Application.Current?.SendPageAppearing(this);
         }
 
-        public void SendDisappearing()
-        {
-            OnDisappearing();
-            Disappearing?.Invoke(this, EventArgs.Empty);
-        }
-
-        public bool SendBackButtonPressed() => OnBackButtonPressed();
+        public void SendDisappearing() => OnDisappearing();
     }
 
     [ContentProperty("Content")]
@@ -134,14 +122,12 @@ namespace Xamarin.Forms
                 if (currentPage == value)
                     return;
                 currentPage = value;
-                OnCurrentPageChanged();
+                CurrentPageChanged?.Invoke(this, EventArgs.Empty);
                 OnPropertyChanged(nameof(CurrentPage));
             }
         }
 
         public event EventHandler CurrentPageChanged;
-
-        protected virtual void OnCurrentPageChanged() => CurrentPageChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public class Application : Element
@@ -214,8 +200,6 @@ namespace Xamarin.Forms
             var page = CurrentPage;
             if (page == null)
                 return false;
-            if (page.SendBackButtonPressed())
-                return true;
             if (GoBack != null)
                 return GoBack(page);
             return navigation.Modals.Count > 0 && navigation.PopModalAsync().Result != null;
@@ -226,8 +210,6 @@ namespace Xamarin.Forms
             public readonly List<Page> Modals = new List<Page>();
             public IReadOnlyList<Page> NavigationStack => new[] { current?.MainPage }.Where(p => p != null).ToList();
             public IReadOnlyList<Page> ModalStack => Modals;
-            public Task PushAsync(Page page) => PushModalAsync(page);
-            public Task<Page> PopAsync() => PopModalAsync();
 
             public Task PushModalAsync(Page page)
             {
@@ -254,26 +236,18 @@ namespace Xamarin.Forms
 
     public static class Device
     {
-        public const string iOS = "iOS", Android = "Android", UWP = "UWP";
+        public const string iOS = "iOS", Android = "Android";
         public static string RuntimePlatform { get; set; } = Android;
 
         public static void BeginInvokeOnMainThread(Action action) => Phone.Post(action);
 
-        public static double GetNamedSize(NamedSize size, Type targetElementType) => GetNamedSize(size);
-
-        public static double GetNamedSize(NamedSize size, Element element) => GetNamedSize(size);
-
-        static double GetNamedSize(NamedSize size)
+        public static double GetNamedSize(NamedSize size, Type targetElementType)
         {
             switch (size)
             {
                 case NamedSize.Micro: return 10;
                 case NamedSize.Small: return 14;
                 case NamedSize.Large: return 22;
-                case NamedSize.Title: return 24;
-                case NamedSize.Header: return 14;
-                case NamedSize.Subtitle: return 16;
-                case NamedSize.Caption: return 12;
                 default: return 18;
             }
         }
@@ -322,8 +296,6 @@ namespace Xamarin.Forms
                     if (!registered.Contains(attribute.Implementor))
                         registered.Add(attribute.Implementor);
         }
-
-        public static void Register<T>() where T : class => registered.Add(typeof(T));
 
         public static T Get<T>() where T : class
         {

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
-using System.Windows.Input;
 
 namespace Xamarin.Forms
 {
@@ -101,9 +100,7 @@ namespace Xamarin.Forms
 
     public class CollectionView : ItemsView
     {
-        public static readonly BindableProperty SelectionChangedCommandProperty = BindableProperty.Create(nameof(SelectionChangedCommand), typeof(ICommand), typeof(CollectionView));
         public static readonly BindableProperty SelectionModeProperty = BindableProperty.Create(nameof(SelectionMode), typeof(SelectionMode), typeof(CollectionView));
-        public ICommand SelectionChangedCommand { get => (ICommand)GetValue(SelectionChangedCommandProperty); set => SetValue(SelectionChangedCommandProperty, value); }
         public SelectionMode SelectionMode { get => (SelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
         public IItemsLayout ItemsLayout { get; set; }
         public object Footer { get; set; }
@@ -183,23 +180,17 @@ namespace Xamarin.Forms
     public class OnPlatform<T>
     {
         public IList<On> Platforms { get; } = new List<On>();
-        public T Default { get; set; }
-        public T Android { get; set; }
-        public T iOS { get; set; }
 
         public static implicit operator T(OnPlatform<T> onPlatform)
         {
             var on = onPlatform.Platforms.FirstOrDefault(o => o.Platform.Contains(Device.RuntimePlatform));
-            if (on != null)
-                return (T)Xaml.ValueConverter.Convert(on.Value, typeof(T), null);
-            return Device.RuntimePlatform == Device.Android && onPlatform.Platforms.Count == 0 && !Equals(onPlatform.Android, default(T)) ? onPlatform.Android : onPlatform.Default;
+            return on != null ? (T)Xaml.ValueConverter.Convert(on.Value, typeof(T), null) : default(T);
         }
     }
 
     public class OnIdiom<T>
     {
         public T Phone { get; set; }
-        public T Tablet { get; set; }
         public static implicit operator T(OnIdiom<T> onIdiom) => onIdiom.Phone;
     }
 
@@ -208,8 +199,7 @@ namespace Xamarin.Forms
     {
         public object Light { get; set; }
         public object Dark { get; set; }
-        public object Default { get; set; }
-        public object ProvideValue(IServiceProvider serviceProvider) => Light ?? Default;
+        public object ProvideValue(IServiceProvider serviceProvider) => Light;
     }
 
     // {OnPlatform Android=..., iOS=...} as a markup extension.
@@ -217,8 +207,7 @@ namespace Xamarin.Forms
     {
         public object Android { get; set; }
         public object iOS { get; set; }
-        public object Default { get; set; }
-        public object ProvideValue(IServiceProvider serviceProvider) => Android ?? Default;
+        public object ProvideValue(IServiceProvider serviceProvider) => Android;
     }
 }
 
@@ -240,7 +229,7 @@ namespace Xamarin.Forms
 
 namespace Xamarin.Forms
 {
-    public enum ConstraintType { RelativeToParent, RelativeToView, Constant }
+    public enum ConstraintType { RelativeToParent }
 
     public sealed class Constraint
     {

@@ -86,31 +86,30 @@ namespace Xamarin.Forms
     }
 
     public enum TextAlignment { Start, Center, End }
-    [Flags] public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
-    public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
+    [Flags] public enum FontAttributes { None = 0, Bold = 1 }
+    public enum LineBreakMode { NoWrap, WordWrap, TailTruncation }
     [Flags] public enum TextDecorations { None = 0, Underline = 1, Strikethrough = 2 }
     public enum StackOrientation { Vertical, Horizontal }
-    public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
-    public enum ScrollBarVisibility { Default, Always, Never }
+    public enum ScrollOrientation { Vertical, Horizontal }
+    public enum ScrollBarVisibility { Default, Never }
     public enum Aspect { AspectFit, AspectFill, Fill }
-    public enum NamedSize { Default, Micro, Small, Medium, Large, Body, Header, Title, Subtitle, Caption }
-    public enum SelectionMode { None, Single, Multiple }
+    public enum NamedSize { Default, Micro, Small, Medium, Large }
+    public enum SelectionMode { None }
     public enum ItemsLayoutOrientation { Vertical, Horizontal }
-    public enum SwipeDirection { Right = 1, Left = 2, Up = 4, Down = 8 }
-    public enum ReturnType { Default, Done, Go, Next, Search, Send }
+    public enum SwipeDirection { Right = 1, Down = 8 }
+    public enum ReturnType { Default, Next }
     public enum EditorAutoSizeOption { Disabled, TextChanges }
-    public enum FlexDirection { Column, ColumnReverse, Row, RowReverse }
-    public enum FlexWrap { NoWrap, Wrap, Reverse }
-    public enum FlexJustify { Start = 1, Center, End, SpaceBetween, SpaceAround, SpaceEvenly }
-    public enum FlexAlignItems { Stretch, Center, Start, End }
-    public enum FlexAlignContent { Stretch, Center, Start, End, SpaceBetween, SpaceAround, SpaceEvenly }
-    public enum SnapPointsType { None, Mandatory, MandatorySingle }
-    public enum SnapPointsAlignment { Start, Center, End }
-    public enum IndicatorShape { Circle, Square }
+    public enum FlexDirection { Column, Row }
+    public enum FlexWrap { NoWrap, Wrap }
+    public enum FlexJustify { Start = 1 }
+    public enum FlexAlignItems { Stretch, Start }
+    public enum FlexAlignContent { Stretch, Start }
+    public enum SnapPointsType { None, MandatorySingle }
+    public enum SnapPointsAlignment { Start, Center }
+    public enum IndicatorShape { Circle }
 
     public class Keyboard
     {
-        public static Keyboard Default { get; } = new Keyboard();
         public static Keyboard Numeric { get; } = new Keyboard();
     }
 

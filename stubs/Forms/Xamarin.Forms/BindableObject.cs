@@ -71,8 +71,6 @@ namespace Xamarin.Forms
 
         internal bool IsSet(BindableProperty property) => values.ContainsKey(property);
 
-        public IEnumerable<BindableProperty> SetProperties => values.Keys.ToList();
-
         public void SetValue(BindableProperty property, object value) => SetValueCore(property, value, true);
 
         internal void SetValueCore(BindableProperty property, object value, bool toSource)
@@ -88,17 +86,6 @@ namespace Xamarin.Forms
             if (toSource && bindings.TryGetValue(property, out var b))
                 b.TargetChanged();
             OnPropertyChanged(property.PropertyName);
-        }
-
-        public void ClearValue(BindableProperty property)
-        {
-            var old = GetValue(property);
-            values.Remove(property);
-            if (!Equals(old, property.DefaultValue))
-            {
-                property.Changed?.Invoke(this, old, property.DefaultValue);
-                OnPropertyChanged(property.PropertyName);
-            }
         }
 
         public void SetBinding(BindableProperty targetProperty, BindingBase binding)
@@ -185,7 +172,7 @@ namespace Xamarin.Forms
         public object Source { get; set; }
     }
 
-    public enum RelativeBindingSourceMode { TemplatedParent, Self, FindAncestor, FindAncestorBindingContext }
+    public enum RelativeBindingSourceMode { TemplatedParent, Self, FindAncestorBindingContext }
 
     public sealed class RelativeBindingSource
     {
@@ -238,8 +225,6 @@ namespace Xamarin.Forms
                     {
                         if (relative.Mode == RelativeBindingSourceMode.FindAncestorBindingContext && relative.AncestorType.IsInstanceOfType(e.BindingContext))
                             return e.BindingContext;
-                        if (relative.Mode == RelativeBindingSourceMode.FindAncestor && relative.AncestorType.IsInstanceOfType(e))
-                            return e;
                     }
                     return null;
                 }

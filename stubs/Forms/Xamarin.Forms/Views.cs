@@ -39,7 +39,6 @@ namespace Xamarin.Forms
         public IList<Behavior> Behaviors { get; }
         public IList<TriggerBase> Triggers => triggers ?? (triggers = new TriggerCollection(this));
         public double Height => HeightRequest;
-        public double Width => WidthRequest;
 
         TriggerCollection triggers;
 
@@ -286,7 +285,7 @@ namespace Xamarin.Forms
     public class InputView : View
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(InputView), null, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)o, (string)n)));
+            propertyChanged: (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)n)));
         public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(InputView));
         public static readonly BindableProperty PlaceholderColorProperty = BindableProperty.Create(nameof(PlaceholderColor), typeof(Color), typeof(InputView), Color.Default);
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(InputView), Color.Default);
@@ -310,8 +309,7 @@ namespace Xamarin.Forms
 
     public class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(string oldTextValue, string newTextValue) { OldTextValue = oldTextValue; NewTextValue = newTextValue; }
-        public string OldTextValue { get; }
+        public TextChangedEventArgs(string newTextValue) => NewTextValue = newTextValue;
         public string NewTextValue { get; }
     }
 
@@ -336,10 +334,8 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty IsToggledProperty = BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(Switch), false, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((Switch)b).Toggled?.Invoke(b, new ToggledEventArgs((bool)n)));
-        public static readonly BindableProperty OnColorProperty = BindableProperty.Create(nameof(OnColor), typeof(Color), typeof(Switch), Color.Default);
         public static readonly BindableProperty ThumbColorProperty = BindableProperty.Create(nameof(ThumbColor), typeof(Color), typeof(Switch), Color.Default);
         public bool IsToggled { get => (bool)GetValue(IsToggledProperty); set => SetValue(IsToggledProperty, value); }
-        public Color OnColor { get => (Color)GetValue(OnColorProperty); set => SetValue(OnColorProperty, value); }
         public Color ThumbColor { get => (Color)GetValue(ThumbColorProperty); set => SetValue(ThumbColorProperty, value); }
         public event EventHandler<ToggledEventArgs> Toggled;
     }
@@ -354,11 +350,9 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IList), typeof(Picker));
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(Picker), null, BindingMode.TwoWay);
-        public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Picker));
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(Picker), Color.Default);
         public IList ItemsSource { get => (IList)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
-        public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
         public BindingBase ItemDisplayBinding { get; set; }
         public TextAlignment HorizontalTextAlignment { get; set; }
@@ -413,7 +407,6 @@ namespace Xamarin.Forms
         string html;
         // As in Xamarin.Forms, new Html makes the WebView that shows it load it again.
         public string Html { get => html; set { html = value; SourceChanged?.Invoke(this, EventArgs.Empty); } }
-        public string BaseUrl { get; set; }
         internal event EventHandler SourceChanged;
         public override string ToString() => Html;
     }
@@ -490,7 +483,6 @@ namespace Xamarin.Forms
 
         public Command(Action execute) : this(_ => execute()) { }
         public Command(Action<object> execute, Func<object, bool> canExecute = null) { this.execute = execute; this.canExecute = canExecute; }
-        public Command(Action execute, Func<bool> canExecute) : this(_ => execute(), _ => canExecute()) { }
 
         public event EventHandler CanExecuteChanged;
         public bool CanExecute(object parameter) => canExecute?.Invoke(parameter) ?? true;

@@ -100,9 +100,9 @@ namespace Prism.Ioc
     {
         public static T Resolve<T>(this IContainerProvider container) => (T)container.Resolve(typeof(T));
 
-        // Registers a page under its class name (or the given name) for navigation.
-        public static void RegisterForNavigation<TView>(this IContainerRegistry registry, string name = null) where TView : Page
-            => registry.Register(typeof(object), typeof(TView), name ?? typeof(TView).Name);
+        // Registers a page under its class name for navigation.
+        public static void RegisterForNavigation<TView>(this IContainerRegistry registry) where TView : Page
+            => registry.Register(typeof(object), typeof(TView), typeof(TView).Name);
     }
 }
 
@@ -123,7 +123,7 @@ namespace Prism.Mvvm
             if (EqualityComparer<T>.Default.Equals(storage, value))
                 return false;
             storage = value;
-            RaisePropertyChanged(propertyName);
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
             return true;
         }
 
@@ -134,10 +134,6 @@ namespace Prism.Mvvm
             onChanged?.Invoke();
             return true;
         }
-
-        protected void RaisePropertyChanged([CallerMemberName] string propertyName = null) => OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
-
-        protected virtual void OnPropertyChanged(PropertyChangedEventArgs args) => PropertyChanged?.Invoke(this, args);
     }
 
     public static class ViewModelLocator
@@ -255,24 +251,19 @@ namespace Prism.Navigation
     public interface INavigationResult
     {
         bool Success { get; }
-        Exception Exception { get; }
     }
 
     sealed class NavigationResult : INavigationResult
     {
         public bool Success { get; set; }
-        public Exception Exception { get; set; }
     }
 
     public interface INavigationParameters : IEnumerable<KeyValuePair<string, object>>
     {
         void Add(string key, object value);
         bool ContainsKey(string key);
-        int Count { get; }
-        IEnumerable<string> Keys { get; }
         object this[string key] { get; }
         T GetValue<T>(string key);
-        bool TryGetValue<T>(string key, out T value);
     }
 
     public class NavigationParameters : INavigationParameters
@@ -292,20 +283,9 @@ namespace Prism.Navigation
 
         public void Add(string key, object value) => entries.Add(new KeyValuePair<string, object>(key, value));
         public bool ContainsKey(string key) => entries.Any(e => e.Key == key);
-        public int Count => entries.Count;
-        public IEnumerable<string> Keys => entries.Select(e => e.Key);
         public object this[string key] => entries.FirstOrDefault(e => e.Key == key).Value;
 
-        public T GetValue<T>(string key) => TryGetValue<T>(key, out var value) ? value : default;
-
-        public bool TryGetValue<T>(string key, out T value)
-        {
-            value = default;
-            if (!ContainsKey(key))
-                return false;
-            value = (T)Xamarin.Forms.Xaml.ValueConverter.Convert(this[key], typeof(T), key);
-            return true;
-        }
+        public T GetValue<T>(string key) => ContainsKey(key) ? (T)Xamarin.Forms.Xaml.ValueConverter.Convert(this[key], typeof(T), key) : default;
 
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => entries.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => entries.GetEnumerator();
@@ -419,7 +399,7 @@ namespace Prism.Navigation
             catch (Exception ex)
             {
                 Console.Error.WriteLine("navigation to " + name + " failed: " + ex);
-                return new NavigationResult { Exception = ex };
+                return new NavigationResult();
             }
             finally
             {

@@ -25,12 +25,6 @@ namespace Xamarin.Forms.Xaml
     public interface IProvideValueTarget
     {
         object TargetObject { get; }
-        object TargetProperty { get; }
-    }
-
-    public interface IRootObjectProvider
-    {
-        object RootObject { get; }
     }
 
     public enum XamlCompilationOptions { Skip = 1, Compile = 2 }
@@ -83,11 +77,11 @@ namespace Xamarin.Forms.Xaml
 
     public class XamlParseException : Exception
     {
-        public XamlParseException(string message, Exception inner = null) : base(message, inner) { }
+        public XamlParseException(string message) : base(message) { }
     }
 
     // Walks one XAML tree: elements by namespace, attributes, property elements, content, resources, markup extensions.
-    sealed class XamlLoader : IServiceProvider, IProvideValueTarget, IRootObjectProvider
+    sealed class XamlLoader : IServiceProvider, IProvideValueTarget
     {
         const string X2009 = "http://schemas.microsoft.com/winfx/2009/xaml";
         static readonly Dictionary<string, string[]> Uris = new Dictionary<string, string[]>
@@ -102,7 +96,7 @@ namespace Xamarin.Forms.Xaml
         readonly object root;
         readonly INameScope nameScope;
         readonly List<object> scopes;
-        object targetObject, targetProperty;
+        object targetObject;
 
         public XamlLoader(object root, INameScope nameScope = null, List<object> scopes = null)
         {
@@ -120,8 +114,6 @@ namespace Xamarin.Forms.Xaml
 
         public object GetService(Type serviceType) => serviceType.IsInstanceOfType(this) ? this : null;
         public object TargetObject => targetObject;
-        public object TargetProperty => targetProperty;
-        public object RootObject => root;
 
         object Create(XElement element)
         {
@@ -195,7 +187,7 @@ namespace Xamarin.Forms.Xaml
                 }
                 if (instance is Setter valueSetter && attribute.Name.LocalName == "Value")
                 {
-                    var raw = ParseValue(attribute.Value, instance, "Value", element);
+                    var raw = ParseValue(attribute.Value, instance, element);
                     valueSetter.Value = raw is string s && valueSetter.Property != null ? ValueConverter.Convert(s, valueSetter.Property.ReturnType, valueSetter.Property.PropertyName) : raw;
                     continue;
                 }
@@ -243,7 +235,7 @@ namespace Xamarin.Forms.Xaml
                     return;
                 }
                 var attached = FindField(owner, propertyName) ?? throw new XamlParseException("No attached property " + name);
-                SetBindable((BindableObject)instance, attached, ParseValue(attribute.Value, instance, attached, element));
+                SetBindable((BindableObject)instance, attached, ParseValue(attribute.Value, instance, element));
                 return;
             }
             var evento = instance.GetType().GetEvent(name);
@@ -262,12 +254,12 @@ namespace Xamarin.Forms.Xaml
             var field = FindField(instance.GetType(), name);
             if (field != null && instance is BindableObject bindable)
             {
-                SetBindable(bindable, field, text is string s ? ParseValue(s, instance, field, element) : text);
+                SetBindable(bindable, field, text is string s ? ParseValue(s, instance, element) : text);
                 return;
             }
             var property = instance.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.FlattenHierarchy)
                 ?? throw new XamlParseException("No property " + name + " on " + instance.GetType().Name);
-            var value = text is string t ? ParseValue(t, instance, property, element) : text;
+            var value = text is string t ? ParseValue(t, instance, element) : text;
             if (!property.CanWrite && property.GetValue(instance) is IList list)
             {
                 foreach (var item in value as IEnumerable ?? new[] { value })
@@ -354,14 +346,13 @@ namespace Xamarin.Forms.Xaml
                 SetMember(instance, contentName, value, child);
         }
 
-        object ParseValue(string text, object target, object property, XElement element)
+        object ParseValue(string text, object target, XElement element)
         {
             if (text.StartsWith("{}"))
                 return text.Substring(2);
             if (!text.StartsWith("{"))
                 return text;
             targetObject = target;
-            targetProperty = property;
             return ParseMarkup(text, element);
         }
 
@@ -408,7 +399,6 @@ namespace Xamarin.Forms.Xaml
             var local = typeName.Substring(typeName.IndexOf(':') + 1);
             var type = TryResolveType(XName.Get(local + "Extension", ns.NamespaceName)) ?? ResolveType(XName.Get(local, ns.NamespaceName), null, element);
             var saveTarget = targetObject;
-            var saveProperty = targetProperty;
             var instance = Activator.CreateInstance(type);
             if (positional.Count > 0)
             {
@@ -422,7 +412,6 @@ namespace Xamarin.Forms.Xaml
                 property.SetValue(instance, ValueConverter.Convert(Arg(pair.Value), property.PropertyType, pair.Key));
             }
             targetObject = saveTarget;
-            targetProperty = saveProperty;
             return instance is IMarkupExtension extension ? extension.ProvideValue(this) : instance;
         }
 

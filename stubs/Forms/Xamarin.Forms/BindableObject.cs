@@ -23,7 +23,7 @@ namespace Xamarin.Forms
         internal BindingPropertyChangedDelegate Changed;
 
         public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-            BindingMode defaultBindingMode = BindingMode.OneWay, object validateValue = null, BindingPropertyChangedDelegate propertyChanged = null)
+            BindingMode defaultBindingMode = BindingMode.OneWay, BindingPropertyChangedDelegate propertyChanged = null)
         {
             if (defaultValue == null && returnType.IsValueType && Nullable.GetUnderlyingType(returnType) == null)
                 defaultValue = Activator.CreateInstance(returnType);
@@ -35,8 +35,8 @@ namespace Xamarin.Forms
         }
 
         public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-            BindingMode defaultBindingMode = BindingMode.OneWay, object validateValue = null, BindingPropertyChangedDelegate propertyChanged = null)
-            => Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged);
+            BindingMode defaultBindingMode = BindingMode.OneWay, BindingPropertyChangedDelegate propertyChanged = null)
+            => Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, propertyChanged);
 
         public override string ToString() => DeclaringType.Name + "." + PropertyName;
     }
@@ -176,7 +176,7 @@ namespace Xamarin.Forms
 
     public sealed class RelativeBindingSource
     {
-        public RelativeBindingSource(RelativeBindingSourceMode mode, Type ancestorType = null, int ancestorLevel = 1)
+        public RelativeBindingSource(RelativeBindingSourceMode mode, Type ancestorType = null)
         {
             Mode = mode; AncestorType = ancestorType;
         }

@@ -193,7 +193,6 @@ namespace Xamarin.Forms
     {
         public BindableProperty Property { get; set; }
         public object Value { get; set; }
-        public string TargetName { get; set; }
 
         internal void Apply(BindableObject target) => Apply(target, Property, Value);
 
@@ -233,7 +232,6 @@ namespace Xamarin.Forms
     }
 
     // Applies its setters while the binding's value equals Value, and puts the old values back when it no longer does.
-    [ContentProperty("Setters")]
     public sealed class DataTrigger : TriggerBase
     {
         public DataTrigger(Type targetType) : base(targetType) { }

@@ -16,7 +16,6 @@ namespace Xamarin.Forms
     {
         public DataTemplate() { }
         public DataTemplate(Func<object> loadTemplate) => LoadTemplate = loadTemplate;
-        public DataTemplate(Type type) => LoadTemplate = () => Activator.CreateInstance(type);
 
         public Func<object> LoadTemplate { get; set; }
 
@@ -65,7 +64,7 @@ namespace Xamarin.Forms
     public abstract class ItemsView : View
     {
         // Nothing is laid out here, so there is nothing to scroll.
-        public void ScrollTo(object item, object group = null, bool animate = true) { }
+        public void ScrollTo(object item) { }
 
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ItemsView),
             propertyChanged: (b, o, n) => ((ItemsView)b).ItemsChanged(o as INotifyCollectionChanged, n as INotifyCollectionChanged));

@@ -69,8 +69,6 @@ namespace Xamarin.Forms
         public object GetValue(BindableProperty property)
             => values.TryGetValue(property, out var v) ? v : property.DefaultValue;
 
-        internal bool IsSet(BindableProperty property) => values.ContainsKey(property);
-
         public void SetValue(BindableProperty property, object value) => SetValueCore(property, value, true);
 
         internal void SetValueCore(BindableProperty property, object value, bool toSource)

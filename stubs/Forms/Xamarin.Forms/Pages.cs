@@ -62,9 +62,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
         readonly List<Page> stack = new List<Page>();
 
-        public NavigationPage() { }
-        public NavigationPage(Page root) => PushPage(root);
-
         public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
 
         public Page CurrentPage => stack.LastOrDefault();

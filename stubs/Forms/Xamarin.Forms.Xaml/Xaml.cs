@@ -348,8 +348,6 @@ namespace Xamarin.Forms.Xaml
 
         object ParseValue(string text, object target, XElement element)
         {
-            if (text.StartsWith("{}"))
-                return text.Substring(2);
             if (!text.StartsWith("{"))
                 return text;
             targetObject = target;
@@ -364,7 +362,7 @@ namespace Xamarin.Forms.Xaml
             var args = space < 0 ? new List<string>() : SplitArgs(body.Substring(space + 1));
             var positional = args.Where(a => !IsNamed(a)).Select(Unquote).ToList();
             var named = args.Where(IsNamed).ToDictionary(a => a.Substring(0, a.IndexOf('=')).Trim(), a => a.Substring(a.IndexOf('=') + 1).Trim());
-            object Arg(string value) => value.StartsWith("{") && !value.StartsWith("{}") ? ParseMarkup(value, element) : Unquote(value);
+            object Arg(string value) => value.StartsWith("{") ? ParseMarkup(value, element) : Unquote(value);
             string First(string key) => positional.FirstOrDefault() ?? (named.TryGetValue(key, out var v) ? Unquote(v) : null);
 
             switch (typeName)
@@ -380,15 +378,8 @@ namespace Xamarin.Forms.Xaml
                     return new DynamicResource(First("Key"));
                 case "x:Type":
                     return ResolveTypeName(First("TypeName"), element);
-                case "x:Null":
-                    return null;
                 case "x:Reference":
                     return nameScope.FindByName(First("Name")) ?? throw new XamlParseException("No element named " + First("Name"));
-                case "x:Static":
-                    var member = First("Member");
-                    var staticType = ResolveTypeName(member.Substring(0, member.LastIndexOf('.')), element);
-                    var memberName = member.Substring(member.LastIndexOf('.') + 1);
-                    return (object)staticType.GetField(memberName)?.GetValue(null) ?? staticType.GetProperty(memberName).GetValue(null);
                 case "RelativeSource":
                     if (positional.FirstOrDefault() == "Self")
                         return RelativeBindingSource.Self;
@@ -595,8 +586,6 @@ namespace Xamarin.Forms.Xaml
                 return TimeSpan.Parse(text, inv);
             if (type == typeof(DateTime))
                 return DateTime.Parse(text, inv);
-            if (type == typeof(WebViewSource))
-                return new UrlWebViewSource { Url = text };
             if (type.IsAssignableFrom(typeof(List<string>)))
                 return text.Split(',').Select(s => s.Trim()).ToList();
             var implicitOp = FindImplicit(type, typeof(string), type);

@@ -53,11 +53,8 @@ namespace Xamarin.Forms
                     RefreshBindings();
                     ApplyDynamicResources();
                 }
-                OnParentSet();
             }
         }
-
-        protected virtual void OnParentSet() { }
 
         public ResourceDictionary Resources
         {
@@ -105,7 +102,7 @@ namespace Xamarin.Forms
         public static T FindByName<T>(this Element element, string name) => (T)element.FindByName(name);
     }
 
-    public class ResourceDictionary : IDictionary<string, object>
+    public class ResourceDictionary : IEnumerable<KeyValuePair<string, object>>
     {
         readonly Dictionary<string, object> own = new Dictionary<string, object>();
 
@@ -133,17 +130,6 @@ namespace Xamarin.Forms
             return false;
         }
 
-        public bool ContainsKey(string key) => TryGetValue(key, out _);
-        public bool Remove(string key) => own.Remove(key);
-        public ICollection<string> Keys => own.Keys;
-        public ICollection<object> Values => own.Values;
-        public int Count => own.Count;
-        public bool IsReadOnly => false;
-        public void Add(KeyValuePair<string, object> item) => own.Add(item.Key, item.Value);
-        public void Clear() => own.Clear();
-        public bool Contains(KeyValuePair<string, object> item) => own.ContainsKey(item.Key);
-        public void CopyTo(KeyValuePair<string, object>[] array, int arrayIndex) => ((IDictionary<string, object>)own).CopyTo(array, arrayIndex);
-        public bool Remove(KeyValuePair<string, object> item) => own.Remove(item.Key);
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => own.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => own.GetEnumerator();
     }

@@ -20,9 +20,7 @@ namespace Xamarin.Forms
     public class Page : VisualElement
     {
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page));
-        public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page));
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
-        public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
 
         public INavigation Navigation => (INavigation)(Parent as NavigationPage) ?? Application.Current?.Navigation;
 

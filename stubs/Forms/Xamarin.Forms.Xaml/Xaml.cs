@@ -235,7 +235,7 @@ namespace Xamarin.Forms.Xaml
                     return;
                 }
                 var attached = FindField(owner, propertyName) ?? throw new XamlParseException("No attached property " + name);
-                SetBindable((BindableObject)instance, attached, ParseValue(attribute.Value, instance, element));
+                Setter.Apply((BindableObject)instance, attached, ParseValue(attribute.Value, instance, element));
                 return;
             }
             var evento = instance.GetType().GetEvent(name);
@@ -254,7 +254,7 @@ namespace Xamarin.Forms.Xaml
             var field = FindField(instance.GetType(), name);
             if (field != null && instance is BindableObject bindable)
             {
-                SetBindable(bindable, field, text is string s ? ParseValue(s, instance, element) : text);
+                Setter.Apply(bindable, field, text is string s ? ParseValue(s, instance, element) : text);
                 return;
             }
             var property = instance.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.FlattenHierarchy)
@@ -268,8 +268,6 @@ namespace Xamarin.Forms.Xaml
             }
             property.SetValue(instance, ValueConverter.Convert(value, property.PropertyType, name));
         }
-
-        static void SetBindable(BindableObject bindable, BindableProperty property, object value) => Setter.Apply(bindable, property, value);
 
         static BindableProperty FindField(Type type, string name)
             => type.GetField(name + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)?.GetValue(null) as BindableProperty;
@@ -293,7 +291,7 @@ namespace Xamarin.Forms.Xaml
             if (!owner.IsInstanceOfType(instance))
             {
                 var attached = FindField(owner, propertyName) ?? throw new XamlParseException("No attached property " + name);
-                SetBindable((BindableObject)instance, attached, Create(children.Single()));
+                Setter.Apply((BindableObject)instance, attached, Create(children.Single()));
                 return;
             }
             var property = instance.GetType().GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.FlattenHierarchy)

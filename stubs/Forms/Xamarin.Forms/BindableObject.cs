@@ -23,7 +23,7 @@ namespace Xamarin.Forms
         internal BindingPropertyChangedDelegate Changed;
 
         public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-            BindingMode defaultBindingMode = BindingMode.OneWay, object validateValue = null, BindingPropertyChangedDelegate propertyChanged = null)
+            BindingMode defaultBindingMode = BindingMode.OneWay, BindingPropertyChangedDelegate propertyChanged = null)
         {
             if (defaultValue == null && returnType.IsValueType && Nullable.GetUnderlyingType(returnType) == null)
                 defaultValue = Activator.CreateInstance(returnType);
@@ -35,8 +35,8 @@ namespace Xamarin.Forms
         }
 
         public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-            BindingMode defaultBindingMode = BindingMode.OneWay, object validateValue = null, BindingPropertyChangedDelegate propertyChanged = null)
-            => Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged);
+            BindingMode defaultBindingMode = BindingMode.OneWay, BindingPropertyChangedDelegate propertyChanged = null)
+            => Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, propertyChanged);
 
         public override string ToString() => DeclaringType.Name + "." + PropertyName;
     }
@@ -69,10 +69,6 @@ namespace Xamarin.Forms
         public object GetValue(BindableProperty property)
             => values.TryGetValue(property, out var v) ? v : property.DefaultValue;
 
-        internal bool IsSet(BindableProperty property) => values.ContainsKey(property);
-
-        public IEnumerable<BindableProperty> SetProperties => values.Keys.ToList();
-
         public void SetValue(BindableProperty property, object value) => SetValueCore(property, value, true);
 
         internal void SetValueCore(BindableProperty property, object value, bool toSource)
@@ -88,17 +84,6 @@ namespace Xamarin.Forms
             if (toSource && bindings.TryGetValue(property, out var b))
                 b.TargetChanged();
             OnPropertyChanged(property.PropertyName);
-        }
-
-        public void ClearValue(BindableProperty property)
-        {
-            var old = GetValue(property);
-            values.Remove(property);
-            if (!Equals(old, property.DefaultValue))
-            {
-                property.Changed?.Invoke(this, old, property.DefaultValue);
-                OnPropertyChanged(property.PropertyName);
-            }
         }
 
         public void SetBinding(BindableProperty targetProperty, BindingBase binding)
@@ -185,11 +170,11 @@ namespace Xamarin.Forms
         public object Source { get; set; }
     }
 
-    public enum RelativeBindingSourceMode { TemplatedParent, Self, FindAncestor, FindAncestorBindingContext }
+    public enum RelativeBindingSourceMode { TemplatedParent, Self, FindAncestorBindingContext }
 
     public sealed class RelativeBindingSource
     {
-        public RelativeBindingSource(RelativeBindingSourceMode mode, Type ancestorType = null, int ancestorLevel = 1)
+        public RelativeBindingSource(RelativeBindingSourceMode mode, Type ancestorType = null)
         {
             Mode = mode; AncestorType = ancestorType;
         }
@@ -238,8 +223,6 @@ namespace Xamarin.Forms
                     {
                         if (relative.Mode == RelativeBindingSourceMode.FindAncestorBindingContext && relative.AncestorType.IsInstanceOfType(e.BindingContext))
                             return e.BindingContext;
-                        if (relative.Mode == RelativeBindingSourceMode.FindAncestor && relative.AncestorType.IsInstanceOfType(e))
-                            return e;
                     }
                     return null;
                 }

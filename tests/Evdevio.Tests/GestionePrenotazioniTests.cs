@@ -12,25 +12,12 @@ namespace Evdevio.Tests
     [Collection("Telefono")]
     public class GestionePrenotazioniTests
     {
-        // The customer of the data file logs in: his bookings are 1 (past, not rated), 2 and 3 (locked by the shop).
-        static Telefono AccediMario(Server server)
-        {
-            var telefono = new Telefono(server: server).Avvia();
-            var vm = telefono.ViewModel<FirstPageViewModel>();
-            vm.Prefisso = "+39";
-            vm.NCellulare = "3331234567";
-            vm.Password = "123456";
-            vm.LoginCommand.Execute();
-            telefono.Attendi();
-            return telefono;
-        }
-
         [Fact]
         public void UnaPrenotazioneSiCancellaQuellaBloccataNo()
         {
             var server = new Server(dati => dati.Replace("2027-03-16", DateTime.Today.AddDays(30).ToString("yyyy-MM-dd"))
                 .Replace("2027-03-20", DateTime.Today.AddDays(40).ToString("yyyy-MM-dd")));
-            var telefono = AccediMario(server);
+            var telefono = HomeTests.AccediMario(server);
             telefono.ViewModel<MainPageViewModel>().MiePrenotazioniCommand.Execute();
             telefono.Attendi();
             var vm = telefono.ViewModel<GestionePrenotazioniViewModel>();
@@ -55,7 +42,7 @@ namespace Evdevio.Tests
         {
             var domani = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
             var server = new Server(dati => dati.Replace("2027-03-16T15", domani + "T07"));
-            var telefono = AccediMario(server);
+            var telefono = HomeTests.AccediMario(server);
             var home = telefono.ViewModel<MainPageViewModel>();
             home.SelectVoceMenuCommand.Execute(home.VociMenuDrawer.First(v => v.Descrizione == "ChatBot"));
             telefono.Attendi();
@@ -91,7 +78,7 @@ namespace Evdevio.Tests
         public void IlRatingVaNelServerEIlBannerSparisce()
         {
             var server = new Server(null);
-            var telefono = AccediMario(server);
+            var telefono = HomeTests.AccediMario(server);
             Assert.True(telefono.ViewModel<MainPageViewModel>().IsVisibleRating);
 
             telefono.ViewModel<MainPageViewModel>().RatingCommand.Execute();
@@ -112,7 +99,7 @@ namespace Evdevio.Tests
         public void UnRatingSaltatoNonVieneChiestoDiNuovo()
         {
             var server = new Server(dati => dati.Replace("\"Prenotazioni\": [", "\"Prenotazioni\": [ { \"ID\": 9, \"ID_Barbiere\": 271, \"ID_Cliente\": 1, \"ID_Postazione\": 2, \"DataOra\": \"2026-11-03T10:00:00\", \"DataOraFine\": \"2026-11-03T10:30:00\", \"Prestazioni\": [ 2 ] },"));
-            var telefono = AccediMario(server);
+            var telefono = HomeTests.AccediMario(server);
             telefono.ViewModel<MainPageViewModel>().RatingCommand.Execute();
             telefono.Attendi();
             telefono.ViewModel<RatingPrenotazioneViewModel>().AnnullaCommand.Execute();

@@ -15,6 +15,19 @@ namespace Evdevio.Tests
     [Collection("Telefono")]
     public class HomeTests
     {
+        // The customer of the data file logs in: his bookings are 1 (past, not rated), 2 and 3 (locked by the shop).
+        internal static Telefono AccediMario(Server server)
+        {
+            var telefono = new Telefono(server: server).Avvia();
+            var vm = telefono.ViewModel<FirstPageViewModel>();
+            vm.Prefisso = "+39";
+            vm.NCellulare = "3331234567";
+            vm.Password = "123456";
+            vm.LoginCommand.Execute();
+            telefono.Attendi();
+            return telefono;
+        }
+
         // A new client who registers and logs in with the PIN of the SMS: the app opens its home.
         internal static Telefono Accedi(Server server = null, bool notifiche = true)
         {

@@ -66,13 +66,7 @@ namespace Evdevio.Tests
                 dati["Prenotazioni"] = JsonNode.Parse("[" + Prenotazione(1, "2025-01-07T10:00:00", 2) + "," + Prenotazione(2, "2025-03-04T10:00:00", 2) + "," + Prenotazione(3, "2025-02-05T10:00:00", 1) + "]");
                 return dati.ToJsonString();
             });
-            var telefono = new Telefono(server: server).Avvia();
-            var accesso = telefono.ViewModel<FirstPageViewModel>();
-            accesso.Prefisso = "+39";
-            accesso.NCellulare = "3331234567";
-            accesso.Password = "123456";
-            accesso.LoginCommand.Execute();
-            telefono.Attendi();
+            var telefono = HomeTests.AccediMario(server);
             telefono.ViewModel<MainPageViewModel>().Command1.Execute();
             telefono.Attendi();
 

@@ -11,16 +11,6 @@ namespace Evdevio.Tests
     [Collection("Telefono")]
     public class NegozioTests
     {
-        static Telefono Accedi()
-        {
-            var telefono = new Telefono().Avvia();
-            var vm = telefono.ViewModel<FirstPageViewModel>();
-            vm.Password = AccountTests.Registra(telefono, AccountTests.NuovoCellulare());
-            vm.LoginCommand.Execute();
-            telefono.Attendi();
-            return telefono;
-        }
-
         static T Esegui<T>(Telefono telefono, System.Action azione)
         {
             azione();
@@ -51,7 +41,7 @@ namespace Evdevio.Tests
         [Fact]
         public void UnOrdineDalCarrelloArrivaPerEmailEFraIMieiOrdini()
         {
-            var telefono = Accedi();
+            var telefono = HomeTests.Accedi();
             var listino = Menu<ListinoArticoliViewModel>(telefono, "e-commerce");
             Assert.Equal(3, listino.ListaDaVisualizzare.Count);
             Aggiungi(telefono, listino, 0, 0);
@@ -90,7 +80,7 @@ namespace Evdevio.Tests
         [Fact]
         public void LArticoloSuggeritoDopoUnaPrenotazioneSiCompra()
         {
-            var telefono = Accedi();
+            var telefono = HomeTests.Accedi();
             var articolo = telefono.Attendi(LeggiInformazioniMancanti.LeggiArticoloSuggerito("2|9"));
             var vm = Vai<ArticoloSuggeritoViewModel>(telefono, "ArticoloSuggerito", new NavigationParameters { { "Scheda", articolo } });
             Esegui<ArticoloSuggeritoViewModel>(telefono, vm.PlusCommand.Execute);
@@ -103,7 +93,7 @@ namespace Evdevio.Tests
         [Fact]
         public void LaQuantitaNonSuperaLaGiacenza()
         {
-            var telefono = Accedi();
+            var telefono = HomeTests.Accedi();
             var listino = Menu<ListinoArticoliViewModel>(telefono, "e-commerce");
             var dettaglio = Esegui<DettaglioArticoloViewModel>(telefono, () => listino.SelectItemCommand.Execute(listino.ListaDaVisualizzare[1]));
             for (var i = 0; i <= dettaglio.Disponibilita; i++)
@@ -114,7 +104,7 @@ namespace Evdevio.Tests
         [Fact]
         public void IMieiDocumentiSiSfoglianoESiAprono()
         {
-            var telefono = Accedi();
+            var telefono = HomeTests.Accedi();
             var sas = telefono.Server.Chiama("ChiediSAS", "{\"tipo\":\"W\"}");
             new Azure.Storage.Blobs.BlobContainerClient(new System.Uri(sas)).UploadBlob("0/0/Fatture/f1.pdf", new System.BinaryData("pdf"), default);
             var vm = Vai<MieiDocumentiViewModel>(telefono, "MieiDocumenti");

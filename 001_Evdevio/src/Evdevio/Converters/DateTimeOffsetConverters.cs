@@ -4,7 +4,7 @@ using Xamarin.Forms;
 
 namespace Evdevio.Converters
 {
-    // The parts of a booking's DataOra shown in the lists: short weekday, day, month name, time.
+    // The parts of a DataOra shown in the lists: short weekday, day, month name, time, date.
     public abstract class DateTimeOffsetToStringConverter : IValueConverter
     {
         protected abstract string Formato { get; }
@@ -33,5 +33,10 @@ namespace Evdevio.Converters
     public class DateTimeOffsetToTimeStringConverter : DateTimeOffsetToStringConverter
     {
         protected override string Formato => "HH:mm";
+    }
+
+    public class DateTimeOffsetToDateStringConverter : DateTimeOffsetToStringConverter
+    {
+        protected override string Formato => "dd/MM/yyyy";
     }
 }

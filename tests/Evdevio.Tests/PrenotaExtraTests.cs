@@ -1,6 +1,8 @@
+using System;
 using System.Linq;
 using System.Text.Json;
 using System.Text.RegularExpressions;
+using Evdevio.Resources;
 using Evdevio.ViewModels;
 using Evdevio.Views;
 using StandIn;
@@ -67,6 +69,17 @@ namespace Evdevio.Tests
             t.ViewModel<ArticoloSuggeritoViewModel>().AnnullaCommand.Execute();
             t.Attendi();
             Assert.Equal(45, Conferma(t, 1).NMinutiNotifica);
+        }
+
+        // Bookings only for the next 3 days: the days up to then, then the tile of another date.
+        [Fact]
+        public void OltreIGiorniPrenotabiliIGiorniFinisconoConUnAltraData()
+        {
+            var t = HomeTests.Accedi(new Server(d => d.Replace("\"COCHQUOR\"", "\"COQU\"").Replace("\"GiorniPrenotabili\": 60", "\"GiorniPrenotabili\": 3")));
+            var tessere = Quando(t, 1).PostazioniDaVisualizzare;
+
+            Assert.All(tessere.Where(p => p.ID > 0), p => Assert.True(p.Giorno <= DateTime.Today.AddDays(3)));
+            Assert.Equal(AppResources.AltraData, tessere.Last().DescrizioneGiorno);
         }
 
         [Fact]

@@ -506,10 +506,13 @@ namespace Evdevio.ViewModels
                 PostazioniDaVisualizzare.Clear();
                 var giornoRiferimento = (DateTime)parameters["Data"];
                 int nGiorniInseriti = 0;
+                int nGiorniVuoti = 0;
                 do
                 {
+                    nGiorniVuoti++;
                     if (await ContaDisponibilita(giornoRiferimento))
                     {
+                        nGiorniVuoti = 0;
                         nGiorniInseriti++;
                         foreach (var item in App.ElencoPostazioni)
                         {
@@ -528,7 +531,7 @@ namespace Evdevio.ViewModels
                         }
                     }
                     giornoRiferimento = giornoRiferimento.AddDays(1);
-                } while (nGiorniInseriti < 7);
+                } while (nGiorniInseriti < 7 && nGiorniVuoti < 7);
                 PostazioniDaVisualizzare.Add(new Postazione()
                 {
                     Descrizione = "",
@@ -548,11 +551,14 @@ namespace Evdevio.ViewModels
                 List<string> _temp = new List<string>() { "Oggi", "Domani", "DopoDomani" };
                 int i = 0;
                 int nGiorniInseriti = -1;
+                int nGiorniVuoti = 0;
                 do
                 {
                     nGiorniInseriti++;
+                    nGiorniVuoti++;
                     if (await ContaDisponibilita(giornoRiferimento))
                     {
+                        nGiorniVuoti = 0;
                         i++;
                         foreach (var item in App.ElencoPostazioni)
                         {
@@ -575,7 +581,7 @@ namespace Evdevio.ViewModels
                         }
                     }
                     giornoRiferimento = giornoRiferimento.AddDays(1);
-                } while (i < 7);
+                } while (i < 7 && nGiorniVuoti < 7);
                 PostazioniDaVisualizzare.Add(new Postazione()
                 {
                     Descrizione = "",

@@ -224,7 +224,8 @@ namespace Evdevio.ViewModels
             });
             var listaDaAggiungere = listaPrestazioniPostazioniDaVisualizzare;
 
-            MonkeyCache.FileStore.Barrel.Current.Add(key, listaDaAggiungere, TimeSpan.FromMinutes(10));
+            if (listaDaAggiungere != null)
+                MonkeyCache.FileStore.Barrel.Current.Add(key, listaDaAggiungere, TimeSpan.FromMinutes(10));
             return listaDaAggiungere;
 
         }
@@ -303,7 +304,8 @@ namespace Evdevio.ViewModels
             {
                 return await LeggiPrePosPacchetto2(id_Prestazione);
             });
-            MonkeyCache.FileStore.Barrel.Current.Add(key, listaPrestazioniPostazioniDaVisualizzare, TimeSpan.FromDays(1));
+            if (listaPrestazioniPostazioniDaVisualizzare != null)
+                MonkeyCache.FileStore.Barrel.Current.Add(key, listaPrestazioniPostazioniDaVisualizzare, TimeSpan.FromDays(1));
             return listaPrestazioniPostazioniDaVisualizzare;
         }
 
@@ -426,13 +428,13 @@ namespace Evdevio.ViewModels
                     case "Regular":
                         ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderBy(item => item.NProg).ThenBy(item => item.Descrizione));
                         break;
-                    case "Più Recente":
-                    case "Most Recent":
-                        ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderBy(item => item.DataUltimaPrenotazione).ThenBy(item => item.Descrizione));
+                    case "Più recente":
+                    case "Most recent":
+                        ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderByDescending(item => item.DataUltimaPrenotazione).ThenBy(item => item.Descrizione));
                         break;
-                    case "Più Usato":
-                    case "Most Used":
-                        ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderBy(item => item.Numero).ThenBy(item => item.Descrizione));
+                    case "Più usato":
+                    case "Most used":
+                        ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderByDescending(item => item.Numero).ThenBy(item => item.Descrizione));
                         break;
                 }
 
@@ -454,6 +456,7 @@ namespace Evdevio.ViewModels
                     if (_listadavisualizzareCompleta.FirstOrDefault(s => s.Gruppo != "") != null)
                     {
                         _listaGruppi = new ObservableCollection<GruppoPrestazione>();
+                        ListaDaVisualizzare = new ObservableCollection<Prestazione>(_listadavisualizzareCompleta.OrderBy(item => item.NProg));
                         IsWaiting = true;
                         _listaGruppi = await LeggiInformazioniMancanti.LeggiGruppiPrestazioni(App.ID_Barbiere);
                         IsWaiting = false;
@@ -816,7 +819,7 @@ namespace Evdevio.ViewModels
                                 ObservableCollection<Prestazione> _listaRighePerPrestazioniPacchetto = new ObservableCollection<Prestazione>();
 
                                 _listaRighePerPrestazioniPacchetto = await LeggiPrestazioni(id_prestazioneRiga);
-                                prestazioneDaInserireDaRiga = _listaRighePerPrestazioniPacchetto.FirstOrDefault(s => s.ID == id_prestazioneRiga);
+                                prestazioneDaInserireDaRiga = _listaRighePerPrestazioniPacchetto?.FirstOrDefault(s => s.ID == id_prestazioneRiga);
                             }
                             if (prestazioneDaInserireDaRiga != null)
                             {
@@ -1069,7 +1072,8 @@ namespace Evdevio.ViewModels
                 return await ChiediSceltaPostazioneBarbiere2();
             });
 
-            MonkeyCache.FileStore.Barrel.Current.Add(key, risultato, TimeSpan.FromDays(7));
+            if (!string.IsNullOrEmpty(risultato))
+                MonkeyCache.FileStore.Barrel.Current.Add(key, risultato, TimeSpan.FromDays(7));
             return risultato;
         }
         private async Task<string> ChiediSceltaPostazioneBarbiere2()
@@ -1253,7 +1257,7 @@ namespace Evdevio.ViewModels
                                 }
                             }
                         }
-                        else
+                        else if (listaPrePos.Count == 1)
                         {
                             ListaStepsDaVisualizzare[App.NStepPrenotazione].Descrizione = listaPrePos[0].Descrizione;
                             ListaStepsDaVisualizzare[App.NStepPrenotazione].Colore = (System.Drawing.Color)(Color)Application.Current.Resources["PrimaryColor"];
@@ -1346,7 +1350,7 @@ namespace Evdevio.ViewModels
                         int _tempID_Prestazione = 0;
                         _tempID_Prestazione = (int)parameters["id_prestazione"];
 
-                        var p = ListaDaVisualizzare.FirstOrDefault(x => x.ID == _tempID_Prestazione);
+                        var p = ListaDaVisualizzare?.FirstOrDefault(x => x.ID == _tempID_Prestazione);
                         if (p != null)
                         {
                             SceltaEffettuata(p);

@@ -324,7 +324,7 @@ namespace Evdevio.ViewModels
         {
             Analytics.TrackEvent("ListinoArticoli | CreateList");
 
-            ListaDaVisualizzareCompleta = await LeggiArticoli();
+            ListaDaVisualizzareCompleta = await LeggiArticoli() ?? new ObservableCollection<Articolo>();
 
 
             if (ListaDaVisualizzareCompleta != null)
@@ -519,11 +519,11 @@ namespace Evdevio.ViewModels
                                         }
                             );
 
-            _risultato = await retryPolicy.ExecuteAsync(async () =>
+            _risultato = (await retryPolicy.ExecuteAndCaptureAsync(async () =>
             {
                 return await LeggiArticoli2();
 
-            });
+            })).Result;
 
             return _risultato;
         }
@@ -564,6 +564,8 @@ namespace Evdevio.ViewModels
             {
                 Analytics.TrackEvent("ListinoArticoli | CreateList | KO");
                 Vibration.Vibrate();
+                if (error is HttpRequestException || error is WebException || error is TimeoutException)
+                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
                 return null;
             }
             else

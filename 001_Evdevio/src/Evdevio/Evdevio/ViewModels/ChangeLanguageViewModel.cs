@@ -72,6 +72,9 @@ namespace Evdevio.ViewModels
 
         private void ChangeLanguge()
         {
+            if (SelectedLanguage == null)
+                return;
+
             // Setta il SEME della lingua
             LocalizationResourceManager.Instance.SetCulture(CultureInfo.GetCultureInfo(SelectedLanguage.CI));
 

@@ -215,7 +215,7 @@ namespace Evdevio.ViewModels
                     ListaVuota = true;
             }
             else
-                ListaVuota = true;
+                ListaVuota = false;
         }
 
         private async Task<List<PrenotazioneInChiaro>> LeggiPrenotazioni()
@@ -227,7 +227,17 @@ namespace Evdevio.ViewModels
                .WaitAndRetryAsync(5, //try 5 times
                    retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))
                );
-            return await policy.ExecuteAsync(async () => await LeggiPrenotazioni2());
+            try
+            {
+                return await policy.ExecuteAsync(async () => await LeggiPrenotazioni2());
+            }
+            catch (Exception)
+            {
+                IsWaiting = false;
+                Analytics.TrackEvent("GestionePrenotazioni | CreateList | KO");
+                Vibration.Vibrate();
+                return null;
+            }
         }
 
         private async Task<List<PrenotazioneInChiaro>> LeggiPrenotazioni2()
@@ -256,7 +266,7 @@ namespace Evdevio.ViewModels
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is HttpRequestException || ex is System.Net.WebException || ex is TimeoutException))
             {
                 error = ex;
             }

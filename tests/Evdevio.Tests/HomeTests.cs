@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -6,6 +7,7 @@ using Evdevio.Helpers;
 using Evdevio.ViewModels;
 using Evdevio.Views;
 using Microsoft.AppCenter.Analytics;
+using MonkeyCache.FileStore;
 using Plugin.FirebasePushNotification;
 using Xamarin.Forms;
 using Xunit;
@@ -68,6 +70,20 @@ namespace Evdevio.Tests
 
             Assert.IsType<MainPage>(riavviato.Pagina);
             Assert.Equal("Mario Rossi", riavviato.ViewModel<MainPageViewModel>().NomeCliente.Trim());
+        }
+
+        // Online, the bar kept in the cache past its day is read again from the server when the home opens again.
+        [Fact]
+        public void UnaVoceScadutaDellaCacheSiRileggeDalServer()
+        {
+            var telefono = Accedi();
+            Barrel.Current.Add("ListaPosizioniBarra|" + App.ID_Barbiere, new ObservableCollection<Models.PosizioneBarraCliente>(), TimeSpan.FromDays(-1));
+            telefono.ViewModel<MainPageViewModel>().Command1.Execute();
+            telefono.Attendi();
+            telefono.ViewModel<ListinoPrestazioniViewModel>().BackCommand.Execute();
+            telefono.Attendi();
+
+            Assert.Equal("Listino", telefono.ViewModel<MainPageViewModel>().Testo1);
         }
 
         [Fact]

@@ -937,7 +937,7 @@ namespace Evdevio.ViewModels
             Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Menu | LeggiProssimePrenotazioni");
             var key = "ContaProssimePrenotazioni|" + App.ID_Cliente.ToString();
             int risultato = 0;
-            if (Connectivity.NetworkAccess != NetworkAccess.None)
+            if (Connectivity.NetworkAccess == NetworkAccess.None)
             {
                 if (Barrel.Current.Exists(key))
                 {
@@ -1106,7 +1106,7 @@ namespace Evdevio.ViewModels
             var key = "LeggiProssima|" + App.ID_Cliente.ToString();
             List<PrenotazioneInChiaro> risultato = new List<PrenotazioneInChiaro>();
 
-            if (Connectivity.NetworkAccess != NetworkAccess.None)
+            if (Connectivity.NetworkAccess == NetworkAccess.None)
             {
                 if (Barrel.Current.Exists(key))
                 {
@@ -1227,7 +1227,7 @@ namespace Evdevio.ViewModels
             var key = "LeggiProssimoR|" + App.ID_Cliente.ToString();
             List<PrenotazioneInChiaro> risultato = new List<PrenotazioneInChiaro>();
 
-            if (Connectivity.NetworkAccess != NetworkAccess.None)
+            if (Connectivity.NetworkAccess == NetworkAccess.None)
             {
                 if (Barrel.Current.Exists(key))
                 {
@@ -1343,7 +1343,7 @@ namespace Evdevio.ViewModels
                     var json = JsonConvert.SerializeObject(post);
                     var stringContent = new StringContent(json, Encoding.UTF8, "application/json");
                     var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
-                    risultato = await response.Content.ReadAsStringAsync();
+                    risultato = response.IsSuccessStatusCode ? await response.Content.ReadAsStringAsync() : "";
                 }
                 catch (Exception ex)
                 {
@@ -1629,7 +1629,7 @@ namespace Evdevio.ViewModels
             var key = "Sfondo|" + App.ID_Barbiere.ToString();
             string risultato = "";
 
-            if (Connectivity.NetworkAccess != NetworkAccess.None)
+            if (Connectivity.NetworkAccess == NetworkAccess.None)
             {
                 if (Barrel.Current.Exists(key))
                 {
@@ -1747,7 +1747,7 @@ namespace Evdevio.ViewModels
             Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Menu | BuonCompleanno");
             var key = "BuonCompleannoAttivo|" + App.ID_Cliente.ToString();
             string risultato = "";
-            if (Connectivity.NetworkAccess != NetworkAccess.None)
+            if (Connectivity.NetworkAccess == NetworkAccess.None)
             {
                 if (Barrel.Current.Exists(key))
                 {
@@ -1855,7 +1855,7 @@ namespace Evdevio.ViewModels
             var key = "ListaPrenotazioni|" + App.ID_Cliente.ToString();
             List<PrenotazioneInChiaro> risultato = new List<PrenotazioneInChiaro>();
 
-            if (Connectivity.NetworkAccess != NetworkAccess.None)
+            if (Connectivity.NetworkAccess == NetworkAccess.None)
             {
                 if (Barrel.Current.Exists(key))
                 {
@@ -2041,7 +2041,7 @@ namespace Evdevio.ViewModels
             var key = "ListaPosizioniBarra|" + App.ID_Barbiere.ToString();
             ObservableCollection<Models.PosizioneBarraCliente> risultato = new ObservableCollection<Models.PosizioneBarraCliente>();
 
-            if (Connectivity.NetworkAccess != NetworkAccess.None)
+            if (Connectivity.NetworkAccess == NetworkAccess.None)
             {
                 if (Barrel.Current.Exists(key))
                 {
@@ -2063,6 +2063,10 @@ namespace Evdevio.ViewModels
                                     return await LeggiPosizioni2();
                                 });
 
+            if (risultato == null)
+            {
+                return new ObservableCollection<Models.PosizioneBarraCliente>();
+            }
             Barrel.Current.Add(key: key, data: risultato, expireIn: TimeSpan.FromDays(1));
             return risultato;
         }
@@ -2166,7 +2170,7 @@ namespace Evdevio.ViewModels
             var key = "LeggiVersioneMinima";
             string risultato = "";
 
-            if (Connectivity.NetworkAccess != NetworkAccess.None)
+            if (Connectivity.NetworkAccess == NetworkAccess.None)
             {
                 if (Barrel.Current.Exists(key))
                 {

@@ -172,6 +172,7 @@ namespace Evdevio.ViewModels
             {
                 Vibration.Vibrate();
 
+                Hide();
                 await App.Current.MainPage.DisplayAlert(AppResources.VerificaDati, AppResources.DataNonMaggioreDallUltimaDisponibile, AppResources.AlertOK);
             }
             else
@@ -354,12 +355,19 @@ namespace Evdevio.ViewModels
             Microsoft.AppCenter.Analytics.Analytics.TrackEvent("PrenotaData | LeggiDateDisponibili");
 
             int retryCount = 5;
-            return await Policy.Handle<System.Net.WebException>()
-                               .Or<HttpRequestException>()
-                               .Or<TimeoutException>().WaitAndRetryAsync(retryCount, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAsync(async () =>
-                               {
-                                   return await LeggiDateDisponibili2();
-                               });
+            try
+            {
+                return await Policy.Handle<System.Net.WebException>()
+                                   .Or<HttpRequestException>()
+                                   .Or<TimeoutException>().WaitAndRetryAsync(retryCount, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAsync(async () =>
+                                   {
+                                       return await LeggiDateDisponibili2();
+                                   });
+            }
+            catch (Exception)
+            {
+                return "";
+            }
         }
         async Task<string> LeggiDateDisponibili2()
         {
@@ -407,6 +415,7 @@ namespace Evdevio.ViewModels
 
                     var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
                     var response = await client.PostAsync(Settings.Indirizzo(string.Format(url)), content);
+                    response.EnsureSuccessStatusCode();
 
                     sresult = await response.Content.ReadAsStringAsync();
 
@@ -424,6 +433,7 @@ namespace Evdevio.ViewModels
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("PrenotaData | ChiediDateDisponibili | KO");
 
                 Vibration.Vibrate();
+                if (error is HttpRequestException || error is System.Net.WebException || error is TimeoutException) throw error;
                 return "";
             }
             else
@@ -436,7 +446,8 @@ namespace Evdevio.ViewModels
             DateTime giornoRiferimento = DateTime.Today;
 
             int nGiorniInseriti = 0;
-            for (int i = 0; ; i++)
+            DateTime dataUltimaDisponibilita = await LeggiInformazioniMancanti.LeggiDataUltimaDisponibilita(""); // imposta data ultima disponibilità
+            for (int i = 0; giornoRiferimento <= dataUltimaDisponibilita.Date; i++)
             {
                 if (await ContaDisponibilita(giornoRiferimento))
                 {
@@ -457,12 +468,11 @@ namespace Evdevio.ViewModels
 
                 giornoRiferimento = giornoRiferimento.AddDays(1);
                 if (nGiorniInseriti >= 3) break;
+                if (!NetworkCheck.IsInternet()) break;
             }
 
             // scelta personalizzata
             ListaGiorni.Add(new Giorno() { Descrizione = "Scegli un'altra data", ColoreDescrizione = Color.White, ColoreBoxView = Color.White });
-
-            DateTime dataUltimaDisponibilita = await LeggiInformazioniMancanti.LeggiDataUltimaDisponibilita(""); // imposta data ultima disponibilità
 
             UltimaDisponibilita = "Puoi prenotare fino a " + dataUltimaDisponibilita.ToString("ddd dd MMMM yyyy");
 
@@ -541,12 +551,16 @@ namespace Evdevio.ViewModels
 
                 if (ElencoPrestazioni.Count == 0)
                 {
+                    this.Hide();
                     _navigationService.GoBackAsync();
+                    return;
                 }
             }
             else
             {
+                this.Hide();
                 _navigationService.GoBackAsync();
+                return;
             }
             if (parameters.ContainsKey("ID_ClienteCheStaPrenotando")) _ID_ClienteCheStaPrenotando = (int)parameters["ID_ClienteCheStaPrenotando"];
             else

@@ -53,6 +53,7 @@ namespace Evdevio.Views
 
             var pagamentoPicker = new Picker();
             pagamentoPicker.SetBinding(Picker.ItemsSourceProperty, "ListaPagamentoMerce");
+            pagamentoPicker.SetBinding(Picker.SelectedItemProperty, "PagamentoMerceSelezionato", BindingMode.TwoWay);
 
             var saveButton = new Button { Text = "Salva" };
             saveButton.SetBinding(Button.CommandProperty, "SaveCommand");

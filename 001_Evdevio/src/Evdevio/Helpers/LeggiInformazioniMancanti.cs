@@ -20,6 +20,8 @@ namespace Evdevio.Helpers
 {
     public static class LeggiInformazioniMancanti
     {
+        private static bool letturaFallita;
+
         public static async Task LeggiNomeBarbiere()
         {
             if (NetworkCheck.IsInternet())
@@ -135,7 +137,10 @@ namespace Evdevio.Helpers
                     return await LeggiDataUltimaDisponibile2(Postazioni);
                 });
 
-            Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(7));
+            if (risultato != "")
+            {
+                Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(7));
+            }
 
             return risultato;
         }
@@ -210,7 +215,14 @@ namespace Evdevio.Helpers
                     {
                         int.TryParse(time[2], out giorno);
                     }
-                    return new DateTime(anno, mese, giorno);
+                    try
+                    {
+                        return new DateTime(anno, mese, giorno);
+                    }
+                    catch (ArgumentOutOfRangeException)
+                    {
+                        return new DateTime(1, 1, 1);
+                    }
                 }
             }
             else
@@ -534,7 +546,10 @@ namespace Evdevio.Helpers
                     return await LeggiEcommerceB2(_id_barbiere);
                 });
 
-            Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            if (!letturaFallita)
+            {
+                Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            }
 
             return risultato;
         }
@@ -542,6 +557,7 @@ namespace Evdevio.Helpers
         private static async Task<bool> LeggiEcommerceB2(int _id_barbiere)
         {
             Analytics.TrackEvent("LeggiEcommerceB2");
+            letturaFallita = false;
 
             var risultato = "";
             Exception error = null;
@@ -555,7 +571,7 @@ namespace Evdevio.Helpers
 
                     var json = new Dictionary<string, string>
                     {
-                        { "id", App.ID_Barbiere.ToString()},
+                        { "id", _id_barbiere.ToString()},
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
@@ -572,6 +588,7 @@ namespace Evdevio.Helpers
             if (error != null)
             {
                 Analytics.TrackEvent("LeggiEcommerceB2 | KO");
+                letturaFallita = true;
                 Vibration.Vibrate();
                 return false;
             }
@@ -771,7 +788,10 @@ namespace Evdevio.Helpers
                     return await LeggiFEB2(_id_barbiere);
                 });
 
-            Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            if (!letturaFallita)
+            {
+                Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            }
 
             return risultato;
         }
@@ -779,6 +799,7 @@ namespace Evdevio.Helpers
         private static async Task<bool> LeggiFEB2(int _id_barbiere)
         {
             Analytics.TrackEvent("LeggiFEB2");
+            letturaFallita = false;
 
             var risultato = "";
             Exception error = null;
@@ -792,7 +813,7 @@ namespace Evdevio.Helpers
 
                     var json = new Dictionary<string, string>
                     {
-                        { "id", App.ID_Barbiere.ToString()},
+                        { "id", _id_barbiere.ToString()},
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
@@ -809,6 +830,7 @@ namespace Evdevio.Helpers
             if (error != null)
             {
                 Analytics.TrackEvent("LeggiFEB2 | KO");
+                letturaFallita = true;
                 Vibration.Vibrate();
                 return false;
             }
@@ -861,7 +883,10 @@ namespace Evdevio.Helpers
                     return await LeggiSceltaPostazioneConFoto2();
                 });
 
-            Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            if (!letturaFallita)
+            {
+                Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            }
 
             return risultato;
         }
@@ -869,6 +894,7 @@ namespace Evdevio.Helpers
         private static async Task<bool> LeggiSceltaPostazioneConFoto2()
         {
             Analytics.TrackEvent("LeggiSceltaPostazioneConFoto2");
+            letturaFallita = false;
 
             var risultato = "";
             Exception error = null;
@@ -899,6 +925,7 @@ namespace Evdevio.Helpers
             if (error != null)
             {
                 Analytics.TrackEvent("LeggiSceltaPostazioneConFoto2 | KO");
+                letturaFallita = true;
                 Vibration.Vibrate();
                 return false;
             }
@@ -1022,7 +1049,7 @@ namespace Evdevio.Helpers
 
                         var response = await client.PostAsync(Settings.Indirizzo(string.Format(baseURL)), content);
 
-                        risultato = await response.Content.ReadAsStringAsync();
+                        risultato = response.IsSuccessStatusCode ? await response.Content.ReadAsStringAsync() : "";
                     }
                 }
                 catch (Exception ex)
@@ -1077,7 +1104,10 @@ namespace Evdevio.Helpers
                     return await LeggiConGalleriaFotoBarbiere2();
                 });
 
-            Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            if (!letturaFallita)
+            {
+                Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            }
 
             return risultato;
         }
@@ -1085,6 +1115,7 @@ namespace Evdevio.Helpers
         private static async Task<bool> LeggiConGalleriaFotoBarbiere2()
         {
             Analytics.TrackEvent("LeggiConGalleriaFotoBarbiere2");
+            letturaFallita = false;
 
             var risultato = "";
             Exception error = null;
@@ -1115,6 +1146,7 @@ namespace Evdevio.Helpers
             if (error != null)
             {
                 Analytics.TrackEvent("LeggiConGalleriaFotoBarbiere2 | KO");
+                letturaFallita = true;
                 Vibration.Vibrate();
                 return false;
             }
@@ -1282,7 +1314,10 @@ namespace Evdevio.Helpers
                     return await LeggiMultiSelezione2();
                 });
 
-            Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            if (!letturaFallita)
+            {
+                Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            }
 
             return risultato;
         }
@@ -1290,6 +1325,7 @@ namespace Evdevio.Helpers
         private static async Task<bool> LeggiMultiSelezione2()
         {
             Analytics.TrackEvent("LeggiMultiSelezione2");
+            letturaFallita = false;
 
             var risultato = "";
             Exception error = null;
@@ -1320,6 +1356,7 @@ namespace Evdevio.Helpers
             if (error != null)
             {
                 Analytics.TrackEvent("LeggiMultiSelezione2 | KO");
+                letturaFallita = true;
                 Vibration.Vibrate();
                 return false;
             }
@@ -1582,7 +1619,10 @@ namespace Evdevio.Helpers
                     return await LeggiAppPersonalizzata2();
                 });
 
-            Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(7));
+            if (!letturaFallita)
+            {
+                Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(7));
+            }
 
             return risultato;
         }
@@ -1590,6 +1630,7 @@ namespace Evdevio.Helpers
         private static async Task<bool> LeggiAppPersonalizzata2()
         {
             Analytics.TrackEvent("LeggiAppPersonalizzata2");
+            letturaFallita = false;
 
             var risultato = "";
             Exception error = null;
@@ -1620,6 +1661,7 @@ namespace Evdevio.Helpers
             if (error != null)
             {
                 Analytics.TrackEvent("LeggiAppPersonalizzata2 | KO");
+                letturaFallita = true;
                 Vibration.Vibrate();
                 return false;
             }
@@ -1868,7 +1910,10 @@ namespace Evdevio.Helpers
                     return await CreaListaPostazioni2();
                 });
 
-            Barrel.Current.Add(key, data: elenco, expireIn: TimeSpan.FromDays(30));
+            if (elenco != null)
+            {
+                Barrel.Current.Add(key, data: elenco, expireIn: TimeSpan.FromDays(30));
+            }
 
             return elenco;
         }
@@ -2068,7 +2113,10 @@ namespace Evdevio.Helpers
                     return await LeggiPayPalB2(_id_barbiere);
                 });
 
-            Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            if (!letturaFallita)
+            {
+                Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            }
 
             return risultato;
         }
@@ -2076,6 +2124,7 @@ namespace Evdevio.Helpers
         private static async Task<bool> LeggiPayPalB2(int _id_barbiere)
         {
             Analytics.TrackEvent("LeggiPayPalB2");
+            letturaFallita = false;
 
             var risultato = "";
             Exception error = null;
@@ -2089,7 +2138,7 @@ namespace Evdevio.Helpers
 
                     var json = new Dictionary<string, string>
                     {
-                        { "id", App.ID_Barbiere.ToString()},
+                        { "id", _id_barbiere.ToString()},
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
@@ -2106,6 +2155,7 @@ namespace Evdevio.Helpers
             if (error != null)
             {
                 Analytics.TrackEvent("LeggiPayPalB2 | KO");
+                letturaFallita = true;
                 Vibration.Vibrate();
                 return false;
             }
@@ -2158,7 +2208,10 @@ namespace Evdevio.Helpers
                     return await LeggiRitiroInNegozioB2(_id_barbiere);
                 });
 
-            Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            if (!letturaFallita)
+            {
+                Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            }
 
             return risultato;
         }
@@ -2166,6 +2219,7 @@ namespace Evdevio.Helpers
         private static async Task<bool> LeggiRitiroInNegozioB2(int _id_barbiere)
         {
             Analytics.TrackEvent("LeggiRitiroInNegozioB2");
+            letturaFallita = false;
 
             var risultato = "";
             Exception error = null;
@@ -2179,7 +2233,7 @@ namespace Evdevio.Helpers
 
                     var json = new Dictionary<string, string>
                     {
-                        { "id", App.ID_Barbiere.ToString()},
+                        { "id", _id_barbiere.ToString()},
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
@@ -2196,6 +2250,7 @@ namespace Evdevio.Helpers
             if (error != null)
             {
                 Analytics.TrackEvent("LeggiRitiroInNegozioB2 | KO");
+                letturaFallita = true;
                 Vibration.Vibrate();
                 return false;
             }

@@ -305,6 +305,8 @@ namespace Evdevio.ViewModels
 
         public void DoMinus()
         {
+            if (ListaDaVisualizzare == null)
+                return;
             int.TryParse(Quantita, out int numero);
             numero--;
             if (numero < 1)
@@ -319,6 +321,8 @@ namespace Evdevio.ViewModels
 
         public void DoPlus()
         {
+            if (ListaDaVisualizzare == null)
+                return;
             int.TryParse(Quantita, out int numero);
             numero++;
             if (numero > 99)

@@ -275,11 +275,11 @@ namespace Evdevio.ViewModels
                   .WaitAndRetryAsync(5, pow => TimeSpan.FromSeconds(Math.Pow(2, pow)));
 
             // faccio un controllo di sicurezza esterno
-            return await policy.ExecuteAsync(async () =>
+            return (await policy.ExecuteAndCaptureAsync(async () =>
             {
                 // chiamo la funzione e l'array torna all'assegnamento
                 return await LeggiDisponibilitaArticoli2();
-            });
+            })).Result;
         }
         private async Task<List<Models.ArticoloVerificato>> LeggiDisponibilitaArticoli2()
         {
@@ -302,11 +302,14 @@ namespace Evdevio.ViewModels
                     risultato = await (await client.PostAsync(Settings.Indirizzo(string.Format(posturi)), content)).Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
-            IsWaiting = false;
+            finally
+            {
+                IsWaiting = false;
+            }
 
             if (error != null)
             {
@@ -315,7 +318,14 @@ namespace Evdevio.ViewModels
                 return null;
             }
 
-            return (JsonConvert.DeserializeObject<List<Models.ArticoloVerificato>>(risultato));
+            try
+            {
+                return (JsonConvert.DeserializeObject<List<Models.ArticoloVerificato>>(risultato));
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
         }
 
         public void OnNavigatedFrom(INavigationParameters parameters)

@@ -90,10 +90,10 @@ namespace Evdevio.ViewModels
 		private async Task<string> ScriviDati()
 		{
 			Analytics.TrackEvent("Feedback | ScriviDati");
-			var response = await Policy.Handle<WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAsync(async () => {
+			var response = await Policy.Handle<WebException>().Or<HttpRequestException>().Or<TimeoutException>().Or<TaskCanceledException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAndCaptureAsync(async () => {
 				return await ScriviDati2();
 			});
-			return response;
+			return response.Outcome == OutcomeType.Successful ? response.Result : "";
 		}
 
 		private async Task<string> ScriviDati2()
@@ -130,6 +130,8 @@ namespace Evdevio.ViewModels
 			if (error != null)
 			{
 				Analytics.TrackEvent("Feedback | Invia | KO");
+				if (error is WebException || error is HttpRequestException || error is TimeoutException || error is TaskCanceledException)
+					throw error;
 				await App.Current.MainPage.DisplayAlert(AppResources.Invio + _tipo, AppResources.InvioNonRiuscito, AppResources.AlertOK);
 				return "";
 			}

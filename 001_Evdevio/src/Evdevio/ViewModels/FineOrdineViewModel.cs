@@ -67,7 +67,8 @@ namespace Evdevio.ViewModels
         async Task<string> InviaEmailOrdine()
         {
             Analytics.TrackEvent("InviaEmailOrdine");
-            string result = await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAsync((async () => await InviaEmailOrdine2()));
+            var esito = await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAndCaptureAsync((async () => await InviaEmailOrdine2()));
+            string result = esito.Result ?? "";
             return result;
 
         }
@@ -106,7 +107,7 @@ namespace Evdevio.ViewModels
 
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
 

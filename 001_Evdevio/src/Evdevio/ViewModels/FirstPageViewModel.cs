@@ -391,6 +391,7 @@ namespace Evdevio.ViewModels
                             if (errore != null)
                             {
                                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Login | RecuperaPassword | KO");
+                                await Application.Current.MainPage.DisplayAlert(AppResources.Internet, AppResources.AlertMsgInternet, AppResources.AlertOK);
                             }
                             else
                             {
@@ -482,6 +483,11 @@ namespace Evdevio.ViewModels
                 return;
             }
             string risultato = await Login();
+            if (risultato == "")
+            {
+                await Application.Current.MainPage.DisplayAlert(AppResources.Internet, AppResources.AlertMsgInternet, AppResources.AlertOK);
+                return;
+            }
             if (risultato.Contains("OK"))
             {
                 string[] risultatodiviso = risultato.Split('|');
@@ -641,7 +647,14 @@ namespace Evdevio.ViewModels
             .Or<HttpRequestException>()
             .Or<TimeoutException>()
             .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
-            return await retryPolicy.ExecuteAsync(async () => await Login2());
+            try
+            {
+                return await retryPolicy.ExecuteAsync(async () => await Login2());
+            }
+            catch (Exception)
+            {
+                return "";
+            }
         }
 
         async Task<string> Login2()
@@ -678,6 +691,10 @@ namespace Evdevio.ViewModels
             if (errore != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Login2 | Login | KO");
+                if (errore is WebException || errore is HttpRequestException || errore is TimeoutException)
+                {
+                    throw errore;
+                }
                 return "";
             }
             return risultato;
@@ -794,6 +811,10 @@ namespace Evdevio.ViewModels
                     await Application.Current.MainPage.DisplayAlert(AppResources.Registrazione, risultatocreaclienteneutro, AppResources.AlertOK);
                 }
             }
+            else
+            {
+                await Application.Current.MainPage.DisplayAlert(AppResources.Internet, AppResources.AlertMsgInternet, AppResources.AlertOK);
+            }
         }
 
         async Task<string> CreaClienteN()
@@ -804,7 +825,14 @@ namespace Evdevio.ViewModels
             .Or<HttpRequestException>()
             .Or<TimeoutException>()
             .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
-            return await retryPolicy.ExecuteAsync(async () => await CreaClienteN2());
+            try
+            {
+                return await retryPolicy.ExecuteAsync(async () => await CreaClienteN2());
+            }
+            catch (Exception)
+            {
+                return "";
+            }
         }
 
         async Task<string> CreaClienteN2()
@@ -846,6 +874,10 @@ namespace Evdevio.ViewModels
             if (errore != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Registra | CreaClienteN2 | KO");
+                if (errore is WebException || errore is HttpRequestException || errore is TimeoutException)
+                {
+                    throw errore;
+                }
                 return "";
             }
             return risultato;

@@ -190,7 +190,14 @@ namespace Evdevio.ViewModels
 
         public async void Initialize(INavigationParameters parameters)
         {
-            await LeggiDati();
+            try
+            {
+                await LeggiDati();
+            }
+            catch (RequestFailedException e)
+            {
+                Console.WriteLine(e.Message);
+            }
         }
 
         private async Task LeggiDati()
@@ -243,7 +250,7 @@ namespace Evdevio.ViewModels
 
                         var responseBody = await response.Content.ReadAsStringAsync();
 
-                        risultato = responseBody;
+                        risultato = response.IsSuccessStatusCode ? responseBody : "";
                     }
                 }
                 catch (Exception e)

@@ -60,7 +60,16 @@ namespace Evdevio.ViewModels
         private async Task SeSiLibera(FasciaConNPostazioni FasciaRichiesta)
         {
             Analytics.TrackEvent("PopUpSeSiLibera | SeSiLibera");
-            if (await ScriviSeSiLibera(FasciaRichiesta) != "")
+            string esito = "";
+            try
+            {
+                esito = await ScriviSeSiLibera(FasciaRichiesta);
+            }
+            catch (Exception)
+            {
+                await Application.Current.MainPage.DisplayAlert("Se si libera...", "Non è stato possibile registrare la richiesta. Riprova più tardi.", "OK");
+            }
+            if (esito != "")
             {
                 await Application.Current.MainPage.DisplayAlert("Se si libera...", "Sarai avvisato con un SMS nel caso in cui si liberasse l'orario da te scelto.", "OK");
             }
@@ -104,7 +113,7 @@ namespace Evdevio.ViewModels
                     FastListObject.Add("id_disponibilita", sb.ToString());
                     var data = new StringContent(JsonConvert.SerializeObject(FastListObject), Encoding.UTF8, "application/json");
                     HttpResponseMessage response = await client.PostAsync(Helpers.Settings.Indirizzo($"{url}"), data);
-                    risultato = await response.Content.ReadAsStringAsync();
+                    risultato = response.IsSuccessStatusCode ? await response.Content.ReadAsStringAsync() : "";
                 }
             }
             catch (Exception ex)
@@ -115,7 +124,7 @@ namespace Evdevio.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PopUpSeSiLibera | ScriviSeSiLibera | KO");
-                return "";
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
             }
             return risultato;
         }

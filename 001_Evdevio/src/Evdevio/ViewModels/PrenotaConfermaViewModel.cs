@@ -344,7 +344,7 @@ namespace Evdevio.ViewModels
         }
         public void GoCalendario()
         {
-            if (ElencoNomiCalendari.Count > 0)
+            if (ElencoNomiCalendari != null && ElencoNomiCalendari.Count > 0)
             {
                 NavigationParameters param = new NavigationParameters
                 {
@@ -566,7 +566,7 @@ namespace Evdevio.ViewModels
                     {
                         if (ElencoPrestazioni[i].ID > 0)
                         {
-                            if (i == 1)
+                            if (i == 0 && ElencoPrestazioni.Count > 1)
                             {
                                 //scrivere se ci sono più prestazioni  $ ID_PrestazionePacchetto della prima
                                 string c = await ScriviPrenotazionePacchetto(ElencoPrestazioni[i].ID_PrestazionePacchetto);
@@ -735,6 +735,10 @@ namespace Evdevio.ViewModels
                             {
                                 await _navigationService.NavigateAsync("/MainPage");
                             }
+                        }
+                        else
+                        {
+                            await _navigationService.NavigateAsync("/MainPage");
                         }
                     }
                     else
@@ -1401,7 +1405,7 @@ namespace Evdevio.ViewModels
                         ColoreTestoTimer = Color.White;
                         IsVisibleClockBlack = false;
                     }
-                    if (Time == 0)
+                    if (Time <= 0)
                     {
                         Stopwatch.Reset();
                         GoBack();

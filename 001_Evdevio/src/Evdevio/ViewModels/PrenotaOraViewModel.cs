@@ -469,7 +469,7 @@ namespace Evdevio.ViewModels
         public async Task ChiediFasceDisponibiliPacchetto()
         {
             Analytics.TrackEvent("PrenotaOra | ChiediFasceDisponibiliPacchetto");
-            ListaDaVisualizzareCompleta = await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[0].ID, ElencoPrestazioni[0].ID_PostazionePerRiga);
+            ListaDaVisualizzareCompleta = await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[0].ID, ElencoPrestazioni[0].ID_PostazionePerRiga) ?? new ObservableCollection<FasciaConNPostazioni>();
             foreach (var item in  ListaDaVisualizzareCompleta)
             {
                 item.Attiva = true;
@@ -489,7 +489,7 @@ namespace Evdevio.ViewModels
                     {
                         ObservableCollection<FasciaConNPostazioni> lista = new ObservableCollection<FasciaConNPostazioni>();
                         lista = await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[iPrestazione].ID, ElencoPrestazioni[iPrestazione].ID_PostazionePerRiga);
-                        FasciaConNPostazioni FasciaPostazioneSiLega = lista.FirstOrDefault(s => s.Inizio == fineFasciaPrecedente);
+                        FasciaConNPostazioni FasciaPostazioneSiLega = lista?.FirstOrDefault(s => s.Inizio == fineFasciaPrecedente);
                         if (FasciaPostazioneSiLega == null)
                         {
                             itemF.Attiva = false;
@@ -604,7 +604,7 @@ namespace Evdevio.ViewModels
                           )
                        .ExecuteAsync(async () =>
                          await LeggiFasceDisponibiliPacchetto2(id_prestazione, id_postazione));
-            MonkeyCache.FileStore.Barrel.Current.Add(key: key, data: lista, expireIn: TimeSpan.FromMinutes(5));
+            if (lista != null) MonkeyCache.FileStore.Barrel.Current.Add(key: key, data: lista, expireIn: TimeSpan.FromMinutes(5));
             if (!_elencoKeyPacchettoDaCancellare.Contains(key))
             {
                 _elencoKeyPacchettoDaCancellare.Add(key);
@@ -761,6 +761,7 @@ namespace Evdevio.ViewModels
             }
             else
             {
+                if (risultato.Contains("Ci sono stati dei problemi")) return null;
                 ObservableCollection<FasciaConNPostazioni> lista = JsonConvert.DeserializeObject<ObservableCollection<FasciaConNPostazioni>>(risultato);
                 return lista;
             }
@@ -889,7 +890,7 @@ namespace Evdevio.ViewModels
                         ColoreTestoTimer = Xamarin.Forms.Color.White;
                         IsVisibleClockBlack = false;
                     }
-                    if (Time == 0)
+                    if (Time <= 0)
                     {
                         Stopwatch.Stop();
                         GoBack();

@@ -232,7 +232,7 @@ namespace Evdevio.ViewModels
         #region Public Methods
         public void GoCalendario()
         {
-            if (ElencoNomiCalendari.Count > 0)
+            if (ElencoNomiCalendari != null && ElencoNomiCalendari.Count > 0)
             {
                 var parametri = new NavigationParameters();
                 parametri.Add("Prestazioni", ElencoPrestazioni);
@@ -393,6 +393,7 @@ namespace Evdevio.ViewModels
                         JsonConvert.SerializeObject(data), Encoding.UTF8, "application/json");
                     var result = await client.PostAsync(Settings.Indirizzo($"{uri}"), content);
                     risultato = await result.Content.ReadAsStringAsync();
+                    if (!result.IsSuccessStatusCode) error = new HttpRequestException(risultato);
                 }
             }
             catch (Exception ex)
@@ -436,8 +437,10 @@ namespace Evdevio.ViewModels
                     return TimeSpan.FromSeconds(Math.Pow(2, retryAttempt));
                 });
 
-            var policyResult = await policyLeggiPossibiliPrenotazioni.ExecuteAsync(async () => await LeggiPossibiliPrenotazioni2());
-            return policyResult;
+            var policyResult = await policyLeggiPossibiliPrenotazioni.ExecuteAndCaptureAsync(async () => await LeggiPossibiliPrenotazioni2());
+            IsWaiting = false;
+            if (policyResult.Outcome == OutcomeType.Failure) Vibration.Vibrate();
+            return policyResult.Result ?? "";
         }
 
         private async Task<string> LeggiPossibiliPrenotazioni2()
@@ -485,7 +488,7 @@ namespace Evdevio.ViewModels
                     risultato = await result2.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }

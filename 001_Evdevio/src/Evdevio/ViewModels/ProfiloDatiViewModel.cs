@@ -598,7 +598,7 @@ namespace Evdevio.ViewModels
                     DateTime.TryParse(DataNascitaGiorno.ToString() + "/"
                         + DataNascitaMese.ToString() + "/"
                         + DataNascitaAnno.ToString()
-                        , out DateTime ret);
+                        , new System.Globalization.CultureInfo("it-IT"), System.Globalization.DateTimeStyles.None, out DateTime ret);
 
                     if (ret.Year > 1)
                         DataNascita = ret;
@@ -692,7 +692,7 @@ namespace Evdevio.ViewModels
                 DateTime.TryParse(DataNascitaGiorno.ToString() + "/"
                         + DataNascitaMese.ToString() + "/"
                         + DataNascitaAnno.ToString()
-                        , out DateTime ret);
+                        , new System.Globalization.CultureInfo("it-IT"), System.Globalization.DateTimeStyles.None, out DateTime ret);
 
                 if (ret.Year > 1)
                     DataNascita = ret;
@@ -1103,7 +1103,7 @@ namespace Evdevio.ViewModels
                         var content = new System.Net.Http.StringContent(json, System.Text.Encoding.UTF8, "application/json");
 
                         var response = await client.PostAsync(Settings.Indirizzo(String.Format(URI)), content);
-                        risultato = await response.Content.ReadAsStringAsync();
+                        risultato = response.IsSuccessStatusCode ? await response.Content.ReadAsStringAsync() : "";
                     }
                 }
                 catch (Exception ex)
@@ -1157,7 +1157,8 @@ namespace Evdevio.ViewModels
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
                 .ExecuteAsync(async () => await ChiediDati2());
 
-            Barrel.Current.Add(key, risultato, TimeSpan.FromDays(30));
+            if (risultato != "")
+                Barrel.Current.Add(key, risultato, TimeSpan.FromDays(30));
             return risultato;
         }
         async Task<string> ChiediDati2()

@@ -160,9 +160,9 @@ namespace Evdevio.ViewModels
         {
             if (IsVisibleConferma)
             {
-                if (Destinatario != "" || DestinatarioCAP != ""
-                                       || DestinatarioComune != ""
-                                       || DestinatarioIndirizzo != "" || DestinatarioProvincia != "")
+                if (!string.IsNullOrEmpty(Destinatario) || !string.IsNullOrEmpty(DestinatarioCAP)
+                                       || !string.IsNullOrEmpty(DestinatarioComune)
+                                       || !string.IsNullOrEmpty(DestinatarioIndirizzo) || !string.IsNullOrEmpty(DestinatarioProvincia))
                 {
                     var controllo = true;
 
@@ -278,7 +278,7 @@ namespace Evdevio.ViewModels
                         App.nuovoOrdine.cliente.DestinatarioComune = DestinatarioComune;
                         App.nuovoOrdine.cliente.DestinatarioIndirizzo = DestinatarioIndirizzo;
                         App.nuovoOrdine.cliente.DestinatarioProvincia = DestinatarioProvincia;
-                        if (PagamentoMerceSelezionato.Descrizione ==
+                        if (PagamentoMerceSelezionato?.Descrizione ==
                             AppResources.PagamentoElettronico)
                         {
                             App.nuovoOrdine.cliente.RitiroInNegozio = false;
@@ -301,7 +301,7 @@ namespace Evdevio.ViewModels
                     App.nuovoOrdine.cliente.DestinatarioComune = "";
                     App.nuovoOrdine.cliente.DestinatarioIndirizzo = "";
                     App.nuovoOrdine.cliente.DestinatarioProvincia = "";
-                    if (PagamentoMerceSelezionato.Descrizione ==
+                    if (PagamentoMerceSelezionato?.Descrizione ==
                         AppResources.PagamentoElettronico)
                     {
                         App.nuovoOrdine.cliente.RitiroInNegozio = false;
@@ -502,7 +502,8 @@ namespace Evdevio.ViewModels
 
             dati = await retryPolicyExponentialBackoff.ExecuteAsync(async () => { return await ChiediDati2(); });
 
-            Barrel.Current.Add(idmemoria, dati, TimeSpan.FromDays(30));
+            if (dati != null)
+                Barrel.Current.Add(idmemoria, dati, TimeSpan.FromDays(30));
             return dati;
         }
 

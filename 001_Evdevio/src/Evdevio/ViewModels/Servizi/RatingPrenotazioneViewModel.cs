@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
+using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -184,7 +185,15 @@ namespace Evdevio.ViewModels
             string key = $"LeggiProssimoR|{App.ID_Cliente}";
             Barrel.Current.Empty(key);
             //1. scrivere i dati su db
-            string risultato = await ScriviDati(ratingigiene, ratingrispettoappuntamenti, ratingdisponibilitacortesia, ratingattenzioneesigenzecliente);
+            string risultato;
+            try
+            {
+                risultato = await ScriviDati(ratingigiene, ratingrispettoappuntamenti, ratingdisponibilitacortesia, ratingattenzioneesigenzecliente);
+            }
+            catch (Exception ex)
+            {
+                risultato = ex.Message;
+            }
 
             if (risultato != "")
             {
@@ -261,7 +270,11 @@ namespace Evdevio.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("RatingPrenotazione | ScriviDati2 | KO");
-                return "";
+                if (error is WebException || error is HttpRequestException || error is TimeoutException)
+                {
+                    ExceptionDispatchInfo.Capture(error).Throw();
+                }
+                return error.Message;
             }
             return risultato;
         }
@@ -321,7 +334,10 @@ namespace Evdevio.ViewModels
                         return await LeggiProssimoR2();
                     });
 
-            Barrel.Current.Add(key, prenotazioneentry, expireIn: TimeSpan.FromHours(1));
+            if (prenotazioneentry != null)
+            {
+                Barrel.Current.Add(key, prenotazioneentry, expireIn: TimeSpan.FromHours(1));
+            }
 
             return prenotazioneentry;
         }

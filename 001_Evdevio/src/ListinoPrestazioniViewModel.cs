@@ -336,6 +336,7 @@ namespace Evdevio.ViewModels
                         IsWaiting = false;
 
 
+                        ListaDaVisualizzare = new ObservableCollection<Prestazione>(_listadavisualizzareCompleta.OrderBy(item => item.NProg).ThenBy(item => item.Descrizione));
                         if (_listaGruppi != null)
                         {
                             if (_listaGruppi.Count > 0)
@@ -444,16 +445,19 @@ namespace Evdevio.ViewModels
 
             //Se la chiave non esiste o è scaduta, chiamo il servizio
             //leggo dal DB
-            listVisualizzate = await Policy.Handle<WebException>()
+            listVisualizzate = (await Policy.Handle<WebException>()
             .Or<HttpRequestException>()
             .Or<TimeoutException>()
             .WaitAndRetryAsync(5, retryAttempt =>
              //Dopo 5 tentativi rilascia errore
              TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).//penso di attendere 2^retrytimes secondi
-             ExecuteAsync<ObservableCollection<Prestazione>>(async () => await LeggiPrestazioni2());
+             ExecuteAndCaptureAsync<ObservableCollection<Prestazione>>(async () => await LeggiPrestazioni2())).Result;
 
             //SCRIVO NELLA CACHE
-            Barrel.Current.Add(key, listVisualizzate, TimeSpan.FromMinutes(10));
+            if (listVisualizzate != null)
+            {
+                Barrel.Current.Add(key, listVisualizzate, TimeSpan.FromMinutes(10));
+            }
 
             return listVisualizzate;
         }
@@ -475,6 +479,7 @@ namespace Evdevio.ViewModels
 
                     var content = new StringContent(JsonConvert.SerializeObject(Data), Encoding.UTF8, "application/json");
                     var response = await client.PostAsync(Settings.Indirizzo(String.Format(url)), content);
+                    response.EnsureSuccessStatusCode();
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
@@ -489,7 +494,7 @@ namespace Evdevio.ViewModels
                 Analytics.TrackEvent("ListinoPrestazioni | CreateList | KO");
 
                 Vibration.Vibrate();
-                return null;
+                throw error;
             }
 
             return JsonConvert.DeserializeObject<ObservableCollection<Prestazione>>(risultato);
@@ -511,12 +516,12 @@ namespace Evdevio.ViewModels
 
                     case "Più recente":
                     case "Most recent":
-                        ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderBy(item => item.DataUltimaPrenotazione).ThenBy(item => item.Descrizione));
+                        ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderByDescending(item => item.DataUltimaPrenotazione).ThenBy(item => item.Descrizione));
                         break;
 
                     case "Più usato":
                     case "Most used":
-                        ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderBy(item => item.Numero).ThenBy(item => item.Descrizione));
+                        ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderByDescending(item => item.Numero).ThenBy(item => item.Descrizione));
                         break;
 
                     default:

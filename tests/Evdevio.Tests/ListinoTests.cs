@@ -73,7 +73,7 @@ namespace Evdevio.Tests
             var vm = telefono.ViewModel<ListinoPrestazioniViewModel>();
             Assert.Equal(new[] { AppResources.Normale, AppResources.PiuRecente, AppResources.PiuUsato }, vm.ListaOrdinamenti.Select(o => o.descrizione));
             Assert.Same(vm.ListaOrdinamenti[2], vm.OrdinamentoSelezionato);
-            Assert.Equal(new[] { 5, 6, 4, 3, 1, 2 }, vm.ListaDaVisualizzare.Select(p => p.ID));
+            Assert.Equal(new[] { 2, 1, 5, 6, 4, 3 }, vm.ListaDaVisualizzare.Select(p => p.ID));
             var barba = vm.ListaDaVisualizzare.Single(p => p.ID == 2);
             Assert.Equal((2, new DateTime(2025, 3, 4, 10, 0, 0)), (barba.Numero, barba.DataUltimaPrenotazione.DateTime));
             vm.SelectOrdinamentoCommand.Execute(vm.ListaOrdinamenti[0]);

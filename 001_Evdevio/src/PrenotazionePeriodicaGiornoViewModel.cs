@@ -256,7 +256,7 @@ namespace Evdevio.ViewModels
                 if (!_isVisibleLunedi)
                 {
                     TimeSpan.TryParse(Impostazioni.LunPomeriggioInizio, out TimeSpan PomeriggioInizio);
-                    _isVisibleLunedi &= (PomeriggioInizio.Hours != 0);
+                    _isVisibleLunedi |= (PomeriggioInizio.Hours != 0);
                 }
 
                 if (_isVisibleLunedi)
@@ -279,7 +279,7 @@ namespace Evdevio.ViewModels
                 if (!_isVisibleMartedi)
                 {
                     TimeSpan.TryParse(Impostazioni.MarPomeriggioInizio, out TimeSpan PomeriggioInizio2);
-                    _isVisibleMartedi &= (PomeriggioInizio2.Hours != 0);
+                    _isVisibleMartedi |= (PomeriggioInizio2.Hours != 0);
                 }
 
                 if (_isVisibleMartedi)
@@ -302,7 +302,7 @@ namespace Evdevio.ViewModels
                 if (!_isVisibleMercoledi)
                 {
                     TimeSpan.TryParse(Impostazioni.MerPomeriggioInizio, out TimeSpan PomeriggioInizio3);
-                    _isVisibleMercoledi &= (PomeriggioInizio3.Hours != 0);
+                    _isVisibleMercoledi |= (PomeriggioInizio3.Hours != 0);
                 }
 
                 if (_isVisibleMercoledi)
@@ -325,7 +325,7 @@ namespace Evdevio.ViewModels
                 if (!_isVisibleGiovedi)
                 {
                     TimeSpan.TryParse(Impostazioni.GioPomeriggioInizio, out TimeSpan PomeriggioInizio4);
-                    _isVisibleGiovedi &= (PomeriggioInizio4.Hours != 0);
+                    _isVisibleGiovedi |= (PomeriggioInizio4.Hours != 0);
                 }
 
                 if (_isVisibleGiovedi)
@@ -349,7 +349,7 @@ namespace Evdevio.ViewModels
                 if (!_isVisibleVenerdi)
                 {
                     TimeSpan.TryParse(Impostazioni.VenPomeriggioInizio, out TimeSpan PomeriggioInizio5);
-                    _isVisibleVenerdi &= (PomeriggioInizio5.Hours != 0);
+                    _isVisibleVenerdi |= (PomeriggioInizio5.Hours != 0);
                 }
 
                 if (_isVisibleVenerdi)
@@ -372,7 +372,7 @@ namespace Evdevio.ViewModels
                 if (!_isVisibleSabato)
                 {
                     TimeSpan.TryParse(Impostazioni.SabPomeriggioInizio, out TimeSpan PomeriggioInizio6);
-                    _isVisibleSabato &= (PomeriggioInizio6.Hours != 0);
+                    _isVisibleSabato |= (PomeriggioInizio6.Hours != 0);
                 }
 
                 if (_isVisibleSabato)
@@ -395,7 +395,7 @@ namespace Evdevio.ViewModels
                 if (!_isVisibleDomenica)
                 {
                     TimeSpan.TryParse(Impostazioni.DomPomeriggioInizio, out TimeSpan PomeriggioInizio7);
-                    _isVisibleDomenica &= (PomeriggioInizio7.Hours != 0);
+                    _isVisibleDomenica |= (PomeriggioInizio7.Hours != 0);
                 }
 
                 if (_isVisibleDomenica)
@@ -447,7 +447,10 @@ namespace Evdevio.ViewModels
             .WaitAndRetryAsync(retryCount: 5, sleepDurationProvider: retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
             .ExecuteAsync(async () => await ChiediOrari2());
 
-            Barrel.Current.Add(key, _impostazioni, TimeSpan.FromDays(7));
+            if (_impostazioni != null)
+            {
+                Barrel.Current.Add(key, _impostazioni, TimeSpan.FromDays(7));
+            }
 
             return _impostazioni;
         }
@@ -472,6 +475,7 @@ namespace Evdevio.ViewModels
 
                     System.Net.Http.StringContent content = new System.Net.Http.StringContent(JsonConvert.SerializeObject(par), System.Text.Encoding.UTF8, "application/json");
                     var res = await client.PostAsync(Settings.Indirizzo(string.Format(LeggiBarbiereOrari)), content);
+                    res.EnsureSuccessStatusCode();
 
                     risultato = await res.Content.ReadAsStringAsync();
                 }

@@ -10,10 +10,11 @@ namespace Evdevio.Tests
     public class PeriodicaTests
     {
         // From the drawer: Taglio with the first workstation, every 14 days on Saturday at 10:00, the range proposed.
+        // Monday opens only in the afternoon.
         [Fact]
         public void LaSerieDalMenuVienePrenotataEConfermata()
         {
-            var telefono = HomeTests.Accedi();
+            var telefono = HomeTests.Accedi(new Server(d => d.Replace("\"LunPomeriggioInizio\": \"00:00\", \"LunPomeriggioFine\": \"00:00\"", "\"LunPomeriggioInizio\": \"15:00\", \"LunPomeriggioFine\": \"19:30\"")));
             var home = telefono.ViewModel<MainPageViewModel>();
             home.SelectVoceMenuCommand.Execute(home.VociMenuDrawer.First(v => v.Descrizione == "Periodica"));
             telefono.Attendi();
@@ -25,7 +26,7 @@ namespace Evdevio.Tests
             telefono.Attendi();
 
             var giorno = telefono.ViewModel<PrenotazionePeriodicaGiornoViewModel>();
-            Assert.Equal(new[] { "Martedì", "Mercoledì", "Giovedì", "Venerdì", "Sabato" }, giorno.ListaGiorniDaVisualizzare.Select(g => g.Descrizione));
+            Assert.Equal(new[] { "Lunedì", "Martedì", "Mercoledì", "Giovedì", "Venerdì", "Sabato" }, giorno.ListaGiorniDaVisualizzare.Select(g => g.Descrizione));
             giorno.FrequenzaCommand.Execute(giorno.ListaFrequenze[1]);
             giorno.SelectItemCommand.Execute(giorno.ListaGiorniDaVisualizzare.Last());
             telefono.Attendi();

@@ -61,6 +61,9 @@ namespace Android.Content
         public const string AlarmService = "alarm";
 
         public Java.Lang.Object GetSystemService(string name) => name == AlarmService ? new Android.App.AlarmManager() : null;
+
+        // The stand-in app has no icon.
+        public Android.Content.PM.ApplicationInfo ApplicationInfo { get; } = new Android.Content.PM.ApplicationInfo();
     }
 
     public class Intent
@@ -68,6 +71,14 @@ namespace Android.Content
         public Intent(Context context, Type type) { }
         public Intent SetAction(string action) => this;
         public Intent PutExtra(string name, string value) => this;
+    }
+}
+
+namespace Android.Content.PM
+{
+    public class ApplicationInfo
+    {
+        public int Icon { get; }
     }
 }
 

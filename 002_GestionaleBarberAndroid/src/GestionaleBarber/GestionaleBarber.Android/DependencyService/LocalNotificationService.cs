@@ -21,11 +21,11 @@ namespace Evdevio.Droid.DependencyService
             var localNotification = new LocalNotification();
             localNotification.Title = title;
             localNotification.Body = body;
-            localNotification.IconId = 2131231205;
+            localNotification.IconId = NotificationIconId != 0 ? NotificationIconId : Application.Context.ApplicationInfo.Icon;
             string serializedNotification = SerializeNotification(localNotification);
             intent.PutExtra("LocalNotification", serializedNotification);
 
-            var pendingIntent = PendingIntent.GetBroadcast(Application.Context, 0, intent, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetBroadcast(Application.Context, Guid.NewGuid().GetHashCode(), intent, PendingIntentFlags.UpdateCurrent);
             long triggerTimeInMilliseconds = NotifyTimeInMilliseconds(DataOraNotifica);
             var alarmManager = GetAlarmManager();
             alarmManager.SetExact(AlarmType.Rtc, triggerTimeInMilliseconds, pendingIntent);

@@ -257,7 +257,7 @@ namespace Evdevio.ViewModels
 
 
                         var result = await client.PostAsync(Settings.Indirizzo(string.Format(endpoint)), content);
-                        risultato = await result.Content.ReadAsStringAsync();
+                        risultato = result.IsSuccessStatusCode ? await result.Content.ReadAsStringAsync() : "";
 
                     }
 

@@ -69,7 +69,7 @@ namespace Evdevio.Tests
             for (var giorno = DateTime.Today.AddDays(2); ; giorno = giorno.AddDays(1))
             {
                 var fascia = JArray.Parse(server.Chiama("ChiediFascieDisponibili", $"{{\"id_cliente\":\"1\",\"prestazioni\":\"1\",\"giornoscelto\":\"{giorno.Day}\",\"mesescelto\":\"{giorno.Month}\",\"annoscelto\":\"{giorno.Year}\"}}"))[0];
-                if (fascia["ID_Disponibilita"] is JArray celle)
+                if (fascia["ID_Disponibilita"] is JArray celle && celle.Count > 0)
                     return server.Chiama("CreaPrenotazione", $"{{\"tipo\":\"S\",\"creatore\":\"C\",\"id_cliente\":\"1\",\"prestazioni\":\"1\",\"id_disponibilita\":\"{celle[0]}\"}}").Split('|')[1];
             }
         }

@@ -479,7 +479,8 @@ namespace Evdevio.ViewModels
               .Or<System.TimeoutException>()
               .WaitAndRetryAsync(5, retryAttempt => System.TimeSpan.FromSeconds(System.Math.Pow(2, retryAttempt)))
               .ExecuteAsync(async () => await ChiediDati2());
-            Barrel.Current.Add<ClienteFatturazione>(key, dati, System.TimeSpan.FromDays(30));
+            if (dati != null)
+                Barrel.Current.Add<ClienteFatturazione>(key, dati, System.TimeSpan.FromDays(30));
 
 
             return dati;

@@ -1,8 +1,0 @@
-using Xamarin.Forms;
-
-namespace Evdevio.Views
-{
-    public partial class ListinoPrestazioni : ContentPage
-    {
-    }
-}

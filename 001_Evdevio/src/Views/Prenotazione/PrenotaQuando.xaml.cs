@@ -69,7 +69,7 @@ namespace Evdevio.Views
 			Grid.SetColumnSpan (steps, 5);
 			steps.SetBinding (BindableLayout.ItemsSourceProperty, "ListaStepsDaVisualizzare");
 			steps.Orientation = StackOrientation.Horizontal;
-			var stepsLoader = new aw { root = this };
+			var stepsLoader = new StepTemplateLoader { root = this };
 			var stepsTemplate = new DataTemplate (stepsLoader.LoadDataTemplate);
 			stepsLoader.parentValues = new object[] { stepsTemplate, steps, mainGrid, rootGrid, this };
 			BindableLayout.SetItemTemplate (steps, stepsTemplate);
@@ -85,7 +85,7 @@ namespace Evdevio.Views
 			postazioni.SetBinding (CollectionViewEx.ScrollToItemProperty, "PostazioneDaRendereVisibile");
 			postazioni.SetBinding (ItemsView.ItemsSourceProperty, "PostazioniDaVisualizzare");
 			postazioni.ItemsLayout = new GridItemsLayout (ItemsLayoutOrientation.Horizontal);
-			var postazioniLoader = new ax { root = this };
+			var postazioniLoader = new PostazioneTemplateLoader { root = this };
 			var postazioniTemplate = new DataTemplate (postazioniLoader.LoadDataTemplate);
 			postazioniLoader.parentValues = new object[] { postazioniTemplate, postazioni, content, scroll, mainGrid, rootGrid, this };
 			postazioni.ItemTemplate = postazioniTemplate;
@@ -195,7 +195,7 @@ namespace Evdevio.Views
 			Content = rootGrid;
 		}
 
-		private sealed partial class aw
+		private sealed partial class StepTemplateLoader
 		{
 			internal PrenotaQuando root;
 			internal object[] parentValues;
@@ -203,7 +203,7 @@ namespace Evdevio.Views
 			internal object LoadDataTemplate () => root.CreateStepTemplate ().CreateContent ();
 		}
 
-		private sealed partial class ax
+		private sealed partial class PostazioneTemplateLoader
 		{
 			internal PrenotaQuando root;
 			internal object[] parentValues;

@@ -12,7 +12,7 @@ namespace Evdevio.Views;
 [XamlFilePath("Views\\ecommerce\\ListinoArticoli.xaml")]
 public partial class ListinoArticoli : ContentPage
 {
-	private sealed partial class ab
+	private sealed partial class ArticoloTemplateLoader
 	{
 		internal object[] parentValues;
 

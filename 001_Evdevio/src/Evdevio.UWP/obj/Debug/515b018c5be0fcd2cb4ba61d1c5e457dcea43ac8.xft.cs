@@ -5,7 +5,7 @@ namespace Evdevio.Views {
 
     [global::Xamarin.Forms.Xaml.XamlFilePath("Views\\Prenotazione\\PrenotaQuando.xaml")]
     public partial class PrenotaQuando : global::Xamarin.Forms.ContentPage {
-        private sealed partial class ax {
+        private sealed partial class PostazioneTemplateLoader {
             internal object LoadDataTemplate() {
                 var scrollView = new ScrollView();
                 scrollView.HorizontalScrollBarVisibility = ScrollBarVisibility.Never;

@@ -141,123 +141,123 @@ namespace Evdevio.ViewModels
             {
                 if (String.IsNullOrEmpty(Cognome))
                 {
-                    await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CognomeObbligatorio, AppResources.AlertOK);
+                    await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CognomeObbligatorio, AppResources.AlertOK);
                 }
                 else
                 {
                     Cognome = Cognome.Trim();
                     if (Cognome.Length < 3)
                     {
-                        await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CaratteriMinimiPerCognome, AppResources.AlertOK);
+                        await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CaratteriMinimiPerCognome, AppResources.AlertOK);
                     }
                     else
                     {
                         if (String.IsNullOrEmpty(Nome))
                         {
-                            await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.NomeObbligatorio, AppResources.AlertOK);
+                            await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.NomeObbligatorio, AppResources.AlertOK);
                         }
                         else
                         {
                             Nome = Nome.Trim();
                             if (Nome.Length < 3)
                             {
-                                await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CaratteriMinimiPerNome, AppResources.AlertOK);
+                                await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CaratteriMinimiPerNome, AppResources.AlertOK);
                             }
                             else
                             {
                                 if (String.IsNullOrEmpty(Indirizzo))
                                 {
-                                    await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.IndirizzoObbligatorio, AppResources.AlertOK);
+                                    await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.IndirizzoObbligatorio, AppResources.AlertOK);
                                 }
                                 else
                                 {
                                     Indirizzo = Indirizzo.Trim();
                                     if (Indirizzo.Length < 3)
                                     {
-                                        await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CaratteriMinimiPerIndirizzo, AppResources.AlertOK);
+                                        await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CaratteriMinimiPerIndirizzo, AppResources.AlertOK);
                                     }
                                     else
                                     {
                                         if (String.IsNullOrEmpty(Comune))
                                         {
-                                            await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.ComuneObbligatorio, AppResources.AlertOK);
+                                            await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.ComuneObbligatorio, AppResources.AlertOK);
                                         }
                                         else
                                         {
                                             Comune = Comune.Trim();
                                             if (Comune.Length < 3)
                                             {
-                                                await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CaratteriMinimiPerComune, AppResources.AlertOK);
+                                                await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CaratteriMinimiPerComune, AppResources.AlertOK);
                                             }
                                             else
                                             {
                                                 if (String.IsNullOrEmpty(CAP))
                                                 {
-                                                    await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CAPPresente, AppResources.AlertOK);
+                                                    await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CAPPresente, AppResources.AlertOK);
                                                 }
                                                 else
                                                 {
                                                     CAP = CAP.Trim();
                                                     if (CAP.Length < 5)
                                                     {
-                                                        await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CaratteriMinimiPerCAP, AppResources.AlertOK);
+                                                        await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CaratteriMinimiPerCAP, AppResources.AlertOK);
                                                     }
                                                     else
                                                     {
                                                         if (!CAP.All(char.IsDigit))
                                                         {
-                                                            await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CapDiSoleCifre, AppResources.AlertOK);
+                                                            await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CapDiSoleCifre, AppResources.AlertOK);
                                                         }
                                                         else
                                                         {
                                                             if (String.IsNullOrEmpty(Provincia))
                                                             {
-                                                                await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.ProvinciaObbligatoria, AppResources.AlertOK);
+                                                                await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.ProvinciaObbligatoria, AppResources.AlertOK);
                                                             }
                                                             else
                                                             {
                                                                 Provincia = Provincia.Trim();
                                                                 if (Provincia.Length < 2)
                                                                 {
-                                                                    await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CaratteriMinimiPerProvincia, AppResources.AlertOK);
+                                                                    await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CaratteriMinimiPerProvincia, AppResources.AlertOK);
                                                                 }
                                                                 else
                                                                 {
                                                                     if (String.IsNullOrEmpty(CodiceFiscale))
                                                                     {
-                                                                        await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CodiceFiscaleObbligatorio, AppResources.AlertOK);
+                                                                        await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CodiceFiscaleObbligatorio, AppResources.AlertOK);
                                                                     }
                                                                     else
                                                                     {
                                                                         CodiceFiscale = CodiceFiscale.Trim();
                                                                         if (CodiceFiscale.Length != 16)
                                                                         {
-                                                                            await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CaratteriNecessariCodiceFiscale, AppResources.AlertOK);
+                                                                            await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CaratteriNecessariCodiceFiscale, AppResources.AlertOK);
                                                                         }
                                                                         else
                                                                         {
                                                                             if (!CheckCodiceFiscale.VerificaCodiceFiscale(CodiceFiscale))
                                                                             {
-                                                                                await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.ValiditaCodiceFiscale, AppResources.AlertOK);
+                                                                                await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.ValiditaCodiceFiscale, AppResources.AlertOK);
                                                                             }
                                                                             else
                                                                             {
                                                                                 if (String.IsNullOrEmpty(Email))
                                                                                 {
-                                                                                    await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.EmailObbligatoria, AppResources.AlertOK);
+                                                                                    await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.EmailObbligatoria, AppResources.AlertOK);
                                                                                 }
                                                                                 else
                                                                                 {
                                                                                     Email = Email.Trim();
                                                                                     if (Email.Length < 5)
                                                                                     {
-                                                                                        await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CaratteriMinimiPerEmail, AppResources.AlertOK);
+                                                                                        await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CaratteriMinimiPerEmail, AppResources.AlertOK);
                                                                                     }
                                                                                     else
                                                                                     {
                                                                                         if (!IsValidEmail(Email))
                                                                                         {
-                                                                                            await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.ValiditaEmail, AppResources.AlertOK);
+                                                                                            await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.ValiditaEmail, AppResources.AlertOK);
                                                                                         }
                                                                                         else
                                                                                         {
@@ -298,7 +298,7 @@ namespace Evdevio.ViewModels
             {
                 if (String.IsNullOrEmpty(CodiceFiscale))
                 {
-                    await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CodiceFiscaleObbligatorio, AppResources.AlertOK);
+                    await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CodiceFiscaleObbligatorio, AppResources.AlertOK);
                 }
                 else
                 {
@@ -306,13 +306,13 @@ namespace Evdevio.ViewModels
                     CodiceFiscale = CodiceFiscale.ToUpper();
                     if (CodiceFiscale.Length != 16)
                     {
-                        await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CaratteriNecessariCodiceFiscale, AppResources.AlertOK);
+                        await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CaratteriNecessariCodiceFiscale, AppResources.AlertOK);
                     }
                     else
                     {
                         if (!CheckCodiceFiscale.VerificaCodiceFiscale(CodiceFiscale))
                         {
-                            await ((Application)Prism.PrismApplicationBase.Current).MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CodiceFiscaleValido, AppResources.AlertOK);
+                            await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.DatiFatturazione, AppResources.CodiceFiscaleValido, AppResources.AlertOK);
                         }
                         else
                         {

@@ -78,7 +78,7 @@ namespace Xamarin.CommunityToolkit.Markup
         public FuncConverter(Func<TSource, TDest> convert) => this.convert = convert;
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-            => convert == null ? value : (object)convert((TSource)Xamarin.Forms.Xaml.ValueConverter.Convert(value, typeof(TSource), null));
+            => convert == null ? value : convert((TSource)Xamarin.Forms.Xaml.ValueConverter.Convert(value, typeof(TSource), null));
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
             => value;

@@ -290,7 +290,7 @@ namespace Xamarin.Forms
                     var indexer = current.GetType().GetProperties().FirstOrDefault(p => p.GetIndexParameters().Length == 1);
                     if (indexer == null) { found = false; return null; }
                     var indexType = indexer.GetIndexParameters()[0].ParameterType;
-                    index = new[] { indexType == typeof(string) ? (object)key : System.Convert.ChangeType(key, indexType, CultureInfo.InvariantCulture) };
+                    index = new[] { indexType == typeof(string) ? key : System.Convert.ChangeType(key, indexType, CultureInfo.InvariantCulture) };
                     leaf = current; leafProperty = indexer; leafIndex = index;
                     current = indexer.GetValue(current, index);
                     continue;

@@ -389,7 +389,7 @@ namespace Xamarin.Forms
         public static implicit operator ImageSource(Uri uri) => uri == null ? null : new UriImageSource { Uri = uri };
         public static implicit operator ImageSource(string source)
             => source == null ? null : Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file"
-                ? new UriImageSource { Uri = uri } : (ImageSource)new FileImageSource { File = source };
+                ? new UriImageSource { Uri = uri } : new FileImageSource { File = source };
     }
 
     public sealed class FileImageSource : ImageSource { public string File { get; set; } public override string ToString() => File; }

@@ -35,8 +35,8 @@ namespace Evdevio.Droid.CustomControls
                 searchView.Iconified = true;
                 searchView.SetIconifiedByDefault(false);
 
-                int mSearchCloseBtnId = Resources.GetIdentifier("android:id/search_mag_icon", null, null);
-                ImageView magImage = searchView.FindViewById(mSearchCloseBtnId) as ImageView;
+                int searchMagIconId = Resources.GetIdentifier("android:id/search_mag_icon", null, null);
+                ImageView magImage = searchView.FindViewById(searchMagIconId) as ImageView;
 
                 magImage.SetImageResource(2131231084);
             }

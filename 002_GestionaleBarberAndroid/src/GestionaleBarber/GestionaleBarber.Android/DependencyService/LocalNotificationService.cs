@@ -51,14 +51,12 @@ namespace Evdevio.Droid.DependencyService
         {
             var utcTime = TimeZoneInfo.ConvertTimeToUtc(notifyTime);
             var epochDifference = (new DateTime(1970, 1, 1) - DateTime.MinValue).TotalSeconds;
-            var utcAlarmTimeInMillis = utcTime.AddSeconds(-epochDifference).Ticks / TimeSpan.TicksPerMillisecond;
-            return utcAlarmTimeInMillis;
+            return utcTime.AddSeconds(-epochDifference).Ticks / TimeSpan.TicksPerMillisecond;
         }
 
         private AlarmManager GetAlarmManager()
         {
-            var alarmManager = Application.Context.GetSystemService(Context.AlarmService) as AlarmManager;
-            return alarmManager;
+            return Application.Context.GetSystemService(Context.AlarmService) as AlarmManager;
         }
     }
 }

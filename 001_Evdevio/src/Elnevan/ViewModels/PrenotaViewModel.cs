@@ -278,8 +278,7 @@ namespace Evdevio.ViewModels
             }
             else
             {
-                ObservableCollection<PostazionePrestazione> listaPrestazioniPostazioniDaVisualizzare = JsonConvert.DeserializeObject<ObservableCollection<PostazionePrestazione>>(risultato);
-                return listaPrestazioniPostazioniDaVisualizzare;
+                return JsonConvert.DeserializeObject<ObservableCollection<PostazionePrestazione>>(risultato);
             }
         }
 
@@ -360,8 +359,7 @@ namespace Evdevio.ViewModels
             }
             else
             {
-                ObservableCollection<PostazionePrestazione> listaPrestazioniPostazioniDaVisualizzare = JsonConvert.DeserializeObject<ObservableCollection<PostazionePrestazione>>(risultato);
-                return listaPrestazioniPostazioniDaVisualizzare;
+                return JsonConvert.DeserializeObject<ObservableCollection<PostazionePrestazione>>(risultato);
             }
         }
 
@@ -652,8 +650,7 @@ namespace Evdevio.ViewModels
             }
             else
             {
-                ObservableCollection<Prestazione> listaPrestazioniDaVisualizzare = JsonConvert.DeserializeObject<ObservableCollection<Prestazione>>(risultato);
-                return listaPrestazioniDaVisualizzare;
+                return JsonConvert.DeserializeObject<ObservableCollection<Prestazione>>(risultato);
             }
         }
         public async void SceltaEffettuata(Prestazione paramData)

@@ -751,8 +751,7 @@ namespace Evdevio.Helpers
             }
             else
             {
-                var cliente = JsonConvert.DeserializeObject<Cliente>(risultato);
-                return cliente;
+                return JsonConvert.DeserializeObject<Cliente>(risultato);
             }
         }
 
@@ -1539,8 +1538,7 @@ namespace Evdevio.Helpers
             }
             else
             {
-                var Dati = JsonConvert.DeserializeObject<ClienteFatturazione>(risultato);
-                return Dati;
+                return JsonConvert.DeserializeObject<ClienteFatturazione>(risultato);
             }
         }
 
@@ -1957,8 +1955,7 @@ namespace Evdevio.Helpers
             }
             else
             {
-                var elenco = JsonConvert.DeserializeObject<ObservableCollection<Postazione>>(risultato);
-                return elenco;
+                return JsonConvert.DeserializeObject<ObservableCollection<Postazione>>(risultato);
             }
         }
 
@@ -2342,8 +2339,7 @@ namespace Evdevio.Helpers
             }
             else
             {
-                var elenco = JsonConvert.DeserializeObject<ObservableCollection<GruppoPrestazione>>(risultato);
-                return elenco;
+                return JsonConvert.DeserializeObject<ObservableCollection<GruppoPrestazione>>(risultato);
             }
         }
 
@@ -2409,8 +2405,7 @@ namespace Evdevio.Helpers
             }
             else
             {
-                var Articolo = JsonConvert.DeserializeObject<Articolo>(risultato);
-                return Articolo;
+                return JsonConvert.DeserializeObject<Articolo>(risultato);
             }
         }
 
@@ -2486,8 +2481,7 @@ namespace Evdevio.Helpers
             }
             else
             {
-                var barbiere = JsonConvert.DeserializeObject<BarbiereImpostazioni>(risultato);
-                return barbiere;
+                return JsonConvert.DeserializeObject<BarbiereImpostazioni>(risultato);
             }
         }
 

@@ -68,8 +68,7 @@ namespace Evdevio.ViewModels
         {
             Analytics.TrackEvent("InviaEmailOrdine");
             var esito = await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAndCaptureAsync((async () => await InviaEmailOrdine2()));
-            string result = esito.Result ?? "";
-            return result;
+            return esito.Result ?? "";
 
         }
 

@@ -134,8 +134,7 @@ namespace Evdevio.ViewModels
         {
             Analytics.TrackEvent("GestioneDocumenti | LeggiDocumenti");
 
-            var result = await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAsync((async () => await LeggiDocumenti2()));
-            return result;
+            return await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAsync((async () => await LeggiDocumenti2()));
         }
 
         async Task<ObservableCollection<DocumentoPerElenco>> LeggiDocumenti2()

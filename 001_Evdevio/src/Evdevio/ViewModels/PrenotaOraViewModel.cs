@@ -461,8 +461,7 @@ namespace Evdevio.ViewModels
                 else
                 {
                     IsVisibleRileggi = false;
-                    ObservableCollection < FasciaConNPostazioni > lista = JsonConvert.DeserializeObject<ObservableCollection<FasciaConNPostazioni>>(risultato);
-                    return lista;
+                    return JsonConvert.DeserializeObject<ObservableCollection<FasciaConNPostazioni>>(risultato);
                 }
             }
         }
@@ -660,8 +659,7 @@ namespace Evdevio.ViewModels
                 else
                 {
                     IsVisibleRileggi = false;
-                    ObservableCollection<FasciaConNPostazioni> lista = JsonConvert.DeserializeObject<ObservableCollection<FasciaConNPostazioni>>(risultato);
-                    return lista;
+                    return JsonConvert.DeserializeObject<ObservableCollection<FasciaConNPostazioni>>(risultato);
                 }
             }
         }
@@ -762,8 +760,7 @@ namespace Evdevio.ViewModels
             else
             {
                 if (risultato.Contains("Ci sono stati dei problemi")) return null;
-                ObservableCollection<FasciaConNPostazioni> lista = JsonConvert.DeserializeObject<ObservableCollection<FasciaConNPostazioni>>(risultato);
-                return lista;
+                return JsonConvert.DeserializeObject<ObservableCollection<FasciaConNPostazioni>>(risultato);
             }
         }
 

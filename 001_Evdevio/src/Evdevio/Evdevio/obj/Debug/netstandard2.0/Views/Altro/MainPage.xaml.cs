@@ -10,7 +10,6 @@ namespace Evdevio.Views
 		{
 			InitializeComponent();
 
-			var vm = BindingContext;
 			Execute = true;
 			ImageNuovaPrenotazioneIsEnabled.IsEnabled = true;
 			ImageCommand1IsEnabled.IsEnabled = true;
@@ -31,8 +30,6 @@ namespace Evdevio.Views
 
 		protected override void OnAppearing()
 		{
-			var vm = BindingContext;
-
 			base.OnAppearing();
 		}
 

@@ -119,7 +119,7 @@ namespace Evdevio.ViewModels
 					post_data.Add("id_barbiere", App.ID_Barbiere.ToString());
 
 					var json = new StringContent(JsonConvert.SerializeObject(post_data), Encoding.UTF8, "application/json");
-					risultato = await (await client.PostAsync(Settings.Indirizzo(string.Format(url, Array.Empty<object>())), json)).Content.ReadAsStringAsync();
+					risultato = await (await client.PostAsync(Settings.Indirizzo(string.Format(url)), json)).Content.ReadAsStringAsync();
 				}
 			}
 			catch (Exception ex)

@@ -327,12 +327,9 @@ namespace Evdevio.ViewModels
             ListaDaVisualizzareCompleta = await LeggiArticoli() ?? new ObservableCollection<Articolo>();
 
 
-            if (ListaDaVisualizzareCompleta != null)
+            if (ListaDaVisualizzareCompleta.Count > 0)
             {
-                if (ListaDaVisualizzareCompleta.Count > 0)
-                {
-                    FiltraEOrdina("");
-                }
+                FiltraEOrdina("");
             }
         }
 

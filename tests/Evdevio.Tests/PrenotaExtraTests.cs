@@ -29,11 +29,14 @@ namespace Evdevio.Tests
             return t.ViewModel<PrenotaQuandoViewModel>();
         }
 
-        // tessera: the day and workstation tile, 1 = the second workstation of the first day.
+        // The tile of the first workstation on the first day from the third day on (today may have no free time left).
+        static int Lontana(PrenotaQuandoViewModel quando) => quando.PostazioniDaVisualizzare.ToList().FindIndex(p => p.Giorno.Date > DateTime.Today.AddDays(2));
+
+        // tessera: the workstation tile of that day, 1 = the second workstation.
         static PrenotaConfermaViewModel Conferma(Telefono t, int servizio, int tessera = 0)
         {
             var quando = Quando(t, servizio);
-            quando.SelectPostazioneCommand.Execute(quando.PostazioniDaVisualizzare[tessera]);
+            quando.SelectPostazioneCommand.Execute(quando.PostazioniDaVisualizzare[Lontana(quando) + tessera]);
             t.Attendi();
             quando.ChipsCommand.Execute(quando.ListaDisponibili[0]);
             t.Attendi();
@@ -48,8 +51,11 @@ namespace Evdevio.Tests
             var tessere = quando.PostazioniDaVisualizzare;
             Assert.Equal(7 * 2 + 1, tessere.Count);
             Assert.Equal(7, tessere.Where(p => p.ID > 0).Select(p => p.Giorno).Distinct().Count());
+            var lontana = Lontana(quando);
+            quando.SelectPostazioneCommand.Execute(tessere[lontana]);
+            t.Attendi();
             var fascia = quando.ListaDisponibili[0];
-            var inizio = tessere[0].Giorno.Date + fascia.Inizio;
+            var inizio = tessere[lontana].Giorno.Date + fascia.Inizio;
             quando.ChipsCommand.Execute(fascia);
             t.Attendi();
             t.ViewModel<PrenotaConfermaViewModel>().CalendarioCommand.Execute();
@@ -87,14 +93,17 @@ namespace Evdevio.Tests
         {
             var t = HomeTests.Accedi(Coqu);
             var quando = Quando(t, 1);
+            var lontana = Lontana(quando);
+            quando.SelectPostazioneCommand.Execute(quando.PostazioniDaVisualizzare[lontana]);
+            t.Attendi();
             var fascia = quando.ListaDisponibili[0];
             var celle = fascia.ID_Disponibilita.ToList();
-            quando.SelectPostazioneCommand.Execute(quando.PostazioniDaVisualizzare[1]);
+            quando.SelectPostazioneCommand.Execute(quando.PostazioniDaVisualizzare[lontana + 1]);
             t.Attendi();
             celle.AddRange(quando.ListaDisponibili.First(f => f.Descrizione == fascia.Descrizione).ID_Disponibilita);
             var prese = celle.Select(cella => Coqu.Chiama("CreaPrenotazione", $"{{\"tipo\":\"S\",\"id_cliente\":\"{App.ID_Cliente}\",\"prestazioni\":\"1\",\"id_disponibilita\":\"{cella}\"}}")).ToList();
             Assert.All(prese, p => Assert.StartsWith("OK|", p));
-            quando.SelectPostazioneCommand.Execute(quando.PostazioniDaVisualizzare[0]);
+            quando.SelectPostazioneCommand.Execute(quando.PostazioniDaVisualizzare[lontana]);
             t.Attendi();
             quando.SeSiLiberaCommand.Execute();
             t.Attendi();

@@ -11,11 +11,10 @@ namespace Evdevio.Tests
     [Collection("Telefono")]
     public class PrenotazioneTests
     {
-        // From the home page to the times of the first day offered (or the one that giorno picks): the services
-        // (their index in the list), the first workstation where the shop asks for one. The pages passed, in order.
-        static List<Type> FinoAllOra(Telefono t, params int[] servizi) => FinoAllOra(t, giorni => giorni[0], servizi);
-
-        static List<Type> FinoAllOra(Telefono t, Func<IList<Giorno>, Giorno> giorno, params int[] servizi)
+        // From the home page to the times of the first date offered from the third day on (today may have no free
+        // time left), else of the first day: the services (their index in the list), the first workstation where the
+        // shop asks for one. The pages passed, in order.
+        static List<Type> FinoAllOra(Telefono t, params int[] servizi)
         {
             t.ViewModel<MainPageViewModel>().NuovaPrenotazioneCommand.Execute();
             t.Attendi();
@@ -31,7 +30,10 @@ namespace Evdevio.Tests
                 if (t.Pagina.BindingContext is PrenotaSceltaPostazioneViewModel postazione)
                     postazione.SelectItemCommand.Execute(postazione.ListaDaVisualizzare[0]);
                 else
-                    t.ViewModel<PrenotaDataViewModel>().SelectItemCommand.Execute(giorno(t.ViewModel<PrenotaDataViewModel>().ListaGiorni));
+                {
+                    var giorni = t.ViewModel<PrenotaDataViewModel>().ListaGiorni;
+                    t.ViewModel<PrenotaDataViewModel>().SelectItemCommand.Execute(giorni.FirstOrDefault(g => g.Data.Date > DateTime.Today.AddDays(2)) ?? giorni[0]);
+                }
                 t.Attendi();
             }
             return pagine;
@@ -61,10 +63,8 @@ namespace Evdevio.Tests
         public void UnaPrenotazioneVaSulServerENellaHomeEQuellOrarioNonEPiuOfferto()
         {
             var t = HomeTests.Accedi();
-            // The first date from the third day on, the same in both passes (today may have its last free time).
-            Giorno Lontano(IList<Giorno> giorni) => giorni.First(g => g.Data.Date > DateTime.Today.AddDays(2));
 
-            Assert.Equal(new[] { typeof(PrenotaSceltaPostazioneViewModel), typeof(PrenotaDataViewModel) }, FinoAllOra(t, Lontano, 0));
+            Assert.Equal(new[] { typeof(PrenotaSceltaPostazioneViewModel), typeof(PrenotaDataViewModel) }, FinoAllOra(t, 0));
             var fascia = ScegliLaPrima(t);
             Conferma(t);
 
@@ -72,7 +72,7 @@ namespace Evdevio.Tests
             Assert.True(home.IsVisibleNextBooking);
             Assert.Equal("Taglio", home.ProssimaPrenotazionePrestazione);
             Assert.Equal(fascia.Inizio, home.ProssimaPrenotazioneDataOra.TimeOfDay);
-            FinoAllOra(t, Lontano, 0);
+            FinoAllOra(t, 0);
             Assert.DoesNotContain(t.ViewModel<PrenotaOraViewModel>().ListaDisponibili, f => f.Inizio == fascia.Inizio);
         }
 

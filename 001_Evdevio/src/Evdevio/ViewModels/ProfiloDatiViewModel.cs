@@ -722,12 +722,14 @@ namespace Evdevio.ViewModels
         async Task<string> ScriviDataNascita(int _giorno, int _mese, int _anno)
         {
             Analytics.TrackEvent("Profilo | ScriviDataNascita");
-            return await Policy
+            var esito = await Policy
                 .Handle<System.Net.WebException>() // Wi-Fi is connected but login is pending in a captive portal
                 .Or<System.Net.Http.HttpRequestException>() // Cannot connect at all
                 .Or<System.TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () => await ScriviDataNascita2(_giorno, _mese, _anno));
+                .ExecuteAndCaptureAsync(async () => await ScriviDataNascita2(_giorno, _mese, _anno));
+            IsWaiting = false;
+            return esito.Result ?? "";
         }
         async Task<string> ScriviDataNascita2(int _giorno, int _mese, int _anno)
         {
@@ -759,7 +761,7 @@ namespace Evdevio.ViewModels
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is System.Net.Http.HttpRequestException || ex is System.TimeoutException))
             {
                 error = ex;
             }
@@ -784,7 +786,8 @@ namespace Evdevio.ViewModels
                 .Or<System.Net.Http.HttpRequestException>() // Cannot connect at all
                 .Or<System.TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () => await ScriviDatiCliente2());
+                .ExecuteAndCaptureAsync(async () => await ScriviDatiCliente2());
+            IsWaiting = false;
         }
         async Task<string> ScriviDatiCliente2()
         {
@@ -820,7 +823,7 @@ namespace Evdevio.ViewModels
                     await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is System.Net.Http.HttpRequestException || ex is System.TimeoutException))
             {
                 error = ex;
             }
@@ -1150,12 +1153,13 @@ namespace Evdevio.ViewModels
                 return Barrel.Current.Get<string>(key);
             }
 
-            risultato = await Policy
+            risultato = (await Policy
                 .Handle<System.Net.WebException>() // Wi-Fi is connected but login is pending in a captive portal
                 .Or<System.Net.Http.HttpRequestException>() // Cannot connect at all
                 .Or<System.TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () => await ChiediDati2());
+                .ExecuteAndCaptureAsync(async () => await ChiediDati2())).Result ?? "";
+            IsWaiting = false;
 
             if (risultato != "")
                 Barrel.Current.Add(key, risultato, TimeSpan.FromDays(30));
@@ -1189,7 +1193,7 @@ namespace Evdevio.ViewModels
 
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is System.Net.Http.HttpRequestException || ex is System.TimeoutException))
             {
                 error = ex;
             }

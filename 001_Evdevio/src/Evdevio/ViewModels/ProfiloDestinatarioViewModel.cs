@@ -500,7 +500,8 @@ namespace Evdevio.ViewModels
                 .WaitAndRetryAsync(5, retryAttempt =>
                     TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
 
-            dati = await retryPolicyExponentialBackoff.ExecuteAsync(async () => { return await ChiediDati2(); });
+            dati = (await retryPolicyExponentialBackoff.ExecuteAndCaptureAsync(async () => { return await ChiediDati2(); })).Result;
+            IsWaiting = false;
 
             if (dati != null)
                 Barrel.Current.Add(idmemoria, dati, TimeSpan.FromDays(30));
@@ -533,7 +534,7 @@ namespace Evdevio.ViewModels
                         .ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }

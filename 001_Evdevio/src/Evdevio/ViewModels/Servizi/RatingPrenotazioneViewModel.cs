@@ -322,17 +322,20 @@ namespace Evdevio.ViewModels
                 return Barrel.Current.Get<List<PrenotazioneInChiaro>>(key);
             }
 
-            prenotazioneentry = await Policy
+            var esito = await Policy
                     .Handle<WebException>()
                     .Or<HttpRequestException>()
                     .Or<TimeoutException>()
                     .WaitAndRetryAsync(5, retryAttempt =>
                         TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))
                     )
-                    .ExecuteAsync(async () =>
+                    .ExecuteAndCaptureAsync(async () =>
                     {
                         return await LeggiProssimoR2();
                     });
+            prenotazioneentry = esito.Result;
+            IsWaiting = false;
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
             if (prenotazioneentry != null)
             {
@@ -373,7 +376,7 @@ namespace Evdevio.ViewModels
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }

@@ -950,16 +950,19 @@ namespace Evdevio.ViewModels
                 return Barrel.Current.Get<int>(key);
             }
 
-            risultato = await Policy.Handle<System.Net.WebException>()
+            var esito = await Policy.Handle<System.Net.WebException>()
                                .Or<HttpRequestException>()
                                .Or<TimeoutException>()
                                .WaitAndRetryAsync(5,
                                        retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))
-                               ).ExecuteAsync(async () =>
+                               ).ExecuteAndCaptureAsync(async () =>
                                {
                                    return await ContaProssimePrenotazioni2();
                                });
-            Barrel.Current.Add(key: key, data: risultato, expireIn: TimeSpan.FromDays(7));
+            risultato = esito.Result;
+            IsWaiting = false;
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
+            if (esito.Outcome == OutcomeType.Successful) Barrel.Current.Add(key: key, data: risultato, expireIn: TimeSpan.FromDays(7));
             return risultato;
         }
         public async Task<int> ContaProssimePrenotazioni2()
@@ -982,7 +985,7 @@ namespace Evdevio.ViewModels
                 var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                 risultato = await response.Content.ReadAsStringAsync();
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -1015,15 +1018,18 @@ namespace Evdevio.ViewModels
         public async Task<bool> PossoPrenotarePeriodica()
         {
             Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Menu | PossoPrenotarePeriodica");
-            return await Policy.Handle<System.Net.WebException>()
+            var esito = await Policy.Handle<System.Net.WebException>()
                                .Or<HttpRequestException>()
                                .Or<TimeoutException>()
                                .WaitAndRetryAsync(5,
                                        retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))
-                               ).ExecuteAsync(async () =>
+                               ).ExecuteAndCaptureAsync(async () =>
                                {
                                    return await PossoPrenotarePeriodica2();
                                });
+            IsWaiting = false;
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
+            return esito.Result;
         }
         public async Task<bool> PossoPrenotarePeriodica2()
         {
@@ -1045,7 +1051,7 @@ namespace Evdevio.ViewModels
                 var risultato = await response.Content.ReadAsStringAsync();
                 bool.TryParse(risultato, out Posso);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -1118,15 +1124,22 @@ namespace Evdevio.ViewModels
                 return Barrel.Current.Get<List<PrenotazioneInChiaro>>(key);
             }
 
-            risultato = await Policy.Handle<System.Net.WebException>()
+            var esito = await Policy.Handle<System.Net.WebException>()
                                 .Or<HttpRequestException>()
                                 .Or<TimeoutException>()
                                 .WaitAndRetryAsync(5,
                                         retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))
-                                ).ExecuteAsync(async () =>
+                                ).ExecuteAndCaptureAsync(async () =>
                                 {
                                     return await LeggiProssima2();
                                 });
+            risultato = esito.Result;
+            IsWaiting = false;
+            if (esito.Outcome == OutcomeType.Failure)
+            {
+                Vibration.Vibrate();
+                return risultato;
+            }
             if (risultato != null)
             {
                 if (risultato.Count > 0)
@@ -1172,7 +1185,7 @@ namespace Evdevio.ViewModels
                 var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                 risultato = await response.Content.ReadAsStringAsync();
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -1240,17 +1253,20 @@ namespace Evdevio.ViewModels
                 return Barrel.Current.Get<List<PrenotazioneInChiaro>>(key);
             }
 
-            risultato = await Policy.Handle<System.Net.WebException>()
+            var esito = await Policy.Handle<System.Net.WebException>()
                                .Or<HttpRequestException>()
                                .Or<TimeoutException>()
                                .WaitAndRetryAsync(5,
                                        retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))
-                               ).ExecuteAsync(async () =>
+                               ).ExecuteAndCaptureAsync(async () =>
                                {
                                    return await LeggiProssimoR2();
                                });
+            risultato = esito.Result;
+            IsWaiting = false;
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
-            Barrel.Current.Add(key: key, data: risultato, expireIn: TimeSpan.FromHours(1));
+            if (esito.Outcome == OutcomeType.Successful) Barrel.Current.Add(key: key, data: risultato, expireIn: TimeSpan.FromHours(1));
             return risultato;
         }
         public async Task<List<PrenotazioneInChiaro>> LeggiProssimoR2()
@@ -1279,7 +1295,7 @@ namespace Evdevio.ViewModels
                 var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                 risultato = await response.Content.ReadAsStringAsync();
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -1345,7 +1361,7 @@ namespace Evdevio.ViewModels
                     var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                     risultato = response.IsSuccessStatusCode ? await response.Content.ReadAsStringAsync() : "";
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (!(ex is System.Net.WebException || ex is HttpRequestException || ex is TimeoutException))
                 {
                     error = ex;
                 }
@@ -1642,17 +1658,19 @@ namespace Evdevio.ViewModels
                 return Barrel.Current.Get<string>(key);
             }
 
-            risultato = await Policy.Handle<System.Net.WebException>()
+            var esito = await Policy.Handle<System.Net.WebException>()
                                .Or<HttpRequestException>()
                                .Or<TimeoutException>()
                                .WaitAndRetryAsync(5,
                                        retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))
-                               ).ExecuteAsync(async () =>
+                               ).ExecuteAndCaptureAsync(async () =>
                                {
                                    return await ChiediSfondo2();
                                });
+            risultato = esito.Result ?? "";
+            IsWaiting = false;
 
-            Barrel.Current.Add(key: key, data: risultato, expireIn: TimeSpan.FromDays(7));
+            if (esito.Outcome == OutcomeType.Successful) Barrel.Current.Add(key: key, data: risultato, expireIn: TimeSpan.FromDays(7));
             return risultato;
         }
         private async Task<string> ChiediSfondo2()
@@ -1759,17 +1777,20 @@ namespace Evdevio.ViewModels
                 return Barrel.Current.Get<string>(key);
             }
 
-            risultato = await Policy.Handle<System.Net.WebException>()
+            var esito = await Policy.Handle<System.Net.WebException>()
                                 .Or<HttpRequestException>()
                                 .Or<TimeoutException>()
                                 .WaitAndRetryAsync(5,
                                         retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))
-                                ).ExecuteAsync(async () =>
+                                ).ExecuteAndCaptureAsync(async () =>
                                 {
                                     return await BuonCompleanno2();
                                 });
+            risultato = esito.Result ?? "";
+            IsWaiting = false;
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
-            Barrel.Current.Add(key: key, data: risultato, expireIn: TimeSpan.FromDays(7));
+            if (esito.Outcome == OutcomeType.Successful) Barrel.Current.Add(key: key, data: risultato, expireIn: TimeSpan.FromDays(7));
             return risultato;
         }
         public async Task<string> BuonCompleanno2()
@@ -1792,7 +1813,7 @@ namespace Evdevio.ViewModels
                 var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                 risultato = await response.Content.ReadAsStringAsync();
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -1867,17 +1888,20 @@ namespace Evdevio.ViewModels
                 return Barrel.Current.Get<List<PrenotazioneInChiaro>>(key);
             }
 
-            risultato = await Policy.Handle<System.Net.WebException>()
+            var esito = await Policy.Handle<System.Net.WebException>()
                                 .Or<HttpRequestException>()
                                 .Or<TimeoutException>()
                                 .WaitAndRetryAsync(5,
                                         retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))
-                                ).ExecuteAsync(async () =>
+                                ).ExecuteAndCaptureAsync(async () =>
                                 {
                                     return await LeggiPrenotazioni2();
                                 });
+            risultato = esito.Result;
+            IsWaiting = false;
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
-            Barrel.Current.Add(key: key, data: risultato, expireIn: TimeSpan.FromDays(7));
+            if (esito.Outcome == OutcomeType.Successful) Barrel.Current.Add(key: key, data: risultato, expireIn: TimeSpan.FromDays(7));
             return risultato;
         }
         private async Task<List<PrenotazioneInChiaro>> LeggiPrenotazioni2()
@@ -1907,7 +1931,7 @@ namespace Evdevio.ViewModels
                 var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                 risultato = await response.Content.ReadAsStringAsync();
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -2053,15 +2077,22 @@ namespace Evdevio.ViewModels
                 return Barrel.Current.Get<ObservableCollection<Models.PosizioneBarraCliente>>(key);
             }
 
-            risultato = await Policy.Handle<System.Net.WebException>()
+            var esito = await Policy.Handle<System.Net.WebException>()
                                 .Or<HttpRequestException>()
                                 .Or<TimeoutException>()
                                 .WaitAndRetryAsync(5,
                                         retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))
-                                ).ExecuteAsync(async () =>
+                                ).ExecuteAndCaptureAsync(async () =>
                                 {
                                     return await LeggiPosizioni2();
                                 });
+            risultato = esito.Result;
+            IsWaiting = false;
+            if (esito.Outcome == OutcomeType.Failure)
+            {
+                Vibration.Vibrate();
+                await Application.Current.MainPage.DisplayAlert(AppResources.ElencoPosizioni, AppResources.ElencoPosizioniMsg, AppResources.AlertOK);
+            }
 
             if (risultato == null)
             {
@@ -2089,7 +2120,7 @@ namespace Evdevio.ViewModels
                 var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                 risultato = await response.Content.ReadAsStringAsync();
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -2182,17 +2213,19 @@ namespace Evdevio.ViewModels
                 return Barrel.Current.Get<string>(key);
             }
 
-            risultato = await Policy.Handle<System.Net.WebException>()
+            var esito = await Policy.Handle<System.Net.WebException>()
                         .Or<HttpRequestException>()
                         .Or<TimeoutException>()
                         .WaitAndRetryAsync(5,
                                 retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))
-                        ).ExecuteAsync(async () =>
+                        ).ExecuteAndCaptureAsync(async () =>
                         {
                             return await LeggiVersioneMinima2();
                         });
+            risultato = esito.Result ?? "";
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
-            Barrel.Current.Add(key: key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            if (esito.Outcome == OutcomeType.Successful) Barrel.Current.Add(key: key, data: risultato, expireIn: TimeSpan.FromDays(1));
             return risultato;
         }
         private async Task<string> LeggiVersioneMinima2()
@@ -2219,7 +2252,7 @@ namespace Evdevio.ViewModels
                 var response = await client.PostAsync(Settings.Indirizzo(string.Format(azureFunctionUrl)), stringContent);
                 risultato = await response.Content.ReadAsStringAsync();
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }

@@ -599,7 +599,10 @@ namespace Evdevio.ViewModels
             .Or<HttpRequestException>()
             .Or<TimeoutException>()
             .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
-            return await retryPolicy.ExecuteAsync(async () => await AssociaBarbiereCliente2(id_barbiere));
+            var esito = await retryPolicy.ExecuteAndCaptureAsync(async () => await AssociaBarbiereCliente2(id_barbiere));
+            IsWaiting = false;
+            if (esito.Outcome == OutcomeType.Failure) await Application.Current.MainPage.DisplayAlert(AppResources.AssociaCliente, AppResources.AssociaClienteMsg, AppResources.AlertOK);
+            return esito.Result ?? "";
         }
 
         async Task<string> AssociaBarbiereCliente2(int id_barbiere)
@@ -625,7 +628,7 @@ namespace Evdevio.ViewModels
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 errore = ex;
             }

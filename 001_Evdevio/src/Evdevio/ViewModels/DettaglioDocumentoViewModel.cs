@@ -117,11 +117,18 @@ namespace Evdevio.ViewModels
                   .WaitAndRetryAsync(5, pow => TimeSpan.FromSeconds(Math.Pow(2, pow)));
 
             // faccio un controllo di sicurezza esterno
-            return await policy.ExecuteAsync(async () =>
+            var esito = await policy.ExecuteAndCaptureAsync(async () =>
             {
                 // chiamo la funzione e l'array torna all'assegnamento
                 return await LeggiRigaDocumento2();
             });
+            IsWaiting = false;
+            if (esito.Outcome == OutcomeType.Failure)
+            {
+                Vibration.Vibrate();
+                await App.Current.MainPage.DisplayAlert("Documenti", "Ci sono stati dei problemi nella creazione dell'elenco, riprova per favore", "OK");
+            }
+            return esito.Result;
         }
         private async Task<ObservableCollection<Models.RigaDocumento>> LeggiRigaDocumento2()
         {
@@ -144,7 +151,7 @@ namespace Evdevio.ViewModels
                     risultato = await (await client.PostAsync(Helpers.Settings.Indirizzo(string.Format(posturi)), content)).Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }

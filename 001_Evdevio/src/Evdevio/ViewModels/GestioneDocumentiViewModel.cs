@@ -134,7 +134,14 @@ namespace Evdevio.ViewModels
         {
             Analytics.TrackEvent("GestioneDocumenti | LeggiDocumenti");
 
-            return await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAsync((async () => await LeggiDocumenti2()));
+            var esito = await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAndCaptureAsync((async () => await LeggiDocumenti2()));
+            IsWaiting = false;
+            if (esito.Outcome == OutcomeType.Failure)
+            {
+                Vibration.Vibrate();
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Documenti", "Ci sono stati dei problemi nella creazione dell'elenco, riprova per favore", "OK");
+            }
+            return esito.Result;
         }
 
         async Task<ObservableCollection<DocumentoPerElenco>> LeggiDocumenti2()
@@ -177,7 +184,7 @@ namespace Evdevio.ViewModels
 
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }

@@ -168,7 +168,10 @@ namespace Evdevio.ViewModels
                .WaitAndRetryAsync(5, //try 5 times
                    retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))
                );
-            return await policy.ExecuteAsync(async () => await CancellaPrenotazione2(ID));
+            var esito = await policy.ExecuteAndCaptureAsync(async () => await CancellaPrenotazione2(ID));
+            IsWaiting = false;
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
+            return esito.Result ?? "";
         }
         private async Task<string> CancellaPrenotazione2(int ID)
         {
@@ -189,7 +192,7 @@ namespace Evdevio.ViewModels
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }

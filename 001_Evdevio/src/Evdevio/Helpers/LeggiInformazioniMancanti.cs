@@ -127,15 +127,17 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<string>(key);
             }
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiDataUltimaDisponibile2(Postazioni);
                 });
+            risultato = esito.Result ?? "";
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
             if (risultato != "")
             {
@@ -171,7 +173,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -248,17 +250,19 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<string>(key);
             }
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiDataPrimaDisponibile2(Postazioni);
                 });
+            risultato = esito.Result ?? "";
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
-            Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(30));
+            if (esito.Outcome == OutcomeType.Successful) Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(30));
 
             return risultato;
         }
@@ -289,7 +293,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -341,17 +345,19 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<string>(key);
             }
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiSocialB2();
                 });
+            risultato = esito.Result ?? "";
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
-            Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(30));
+            if (esito.Outcome == OutcomeType.Successful) Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(30));
 
             return risultato;
         }
@@ -381,7 +387,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -457,17 +463,19 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<string>(key);
             }
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiRatingB2();
                 });
+            risultato = esito.Result ?? "";
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
-            Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            if (esito.Outcome == OutcomeType.Successful) Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
 
             return risultato;
         }
@@ -497,7 +505,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -536,15 +544,17 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<bool>(key);
             }
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiEcommerceB2(_id_barbiere);
                 });
+            risultato = esito.Result;
+            if (esito.Outcome == OutcomeType.Failure) { letturaFallita = true; Vibration.Vibrate(); }
 
             if (!letturaFallita)
             {
@@ -580,7 +590,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -618,17 +628,18 @@ namespace Evdevio.Helpers
         {
             Analytics.TrackEvent("LeggiNCellulareConfermato1");
 
-            var risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiNCellulareConfermato2(ncellulare);
                 });
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
-            return risultato;
+            return esito.Result;
         }
 
         private static async Task<bool> LeggiNCellulareConfermato2(string ncellulare)
@@ -656,7 +667,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -701,17 +712,19 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<Cliente>(key);
             }
 
-            prestazioneDisponibile = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiDatiCliente2();
                 });
+            prestazioneDisponibile = esito.Result;
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
-            Barrel.Current.Add(key, data: prestazioneDisponibile, expireIn: TimeSpan.FromMinutes(10));
+            if (esito.Outcome == OutcomeType.Successful) Barrel.Current.Add(key, data: prestazioneDisponibile, expireIn: TimeSpan.FromMinutes(10));
 
             return prestazioneDisponibile;
         }
@@ -738,7 +751,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -777,15 +790,17 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<bool>(key);
             }
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiFEB2(_id_barbiere);
                 });
+            risultato = esito.Result;
+            if (esito.Outcome == OutcomeType.Failure) { letturaFallita = true; Vibration.Vibrate(); }
 
             if (!letturaFallita)
             {
@@ -821,7 +836,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -872,15 +887,17 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<bool>(key);
             }
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiSceltaPostazioneConFoto2();
                 });
+            risultato = esito.Result;
+            if (esito.Outcome == OutcomeType.Failure) { letturaFallita = true; Vibration.Vibrate(); }
 
             if (!letturaFallita)
             {
@@ -916,7 +933,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -968,17 +985,19 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<string>(key);
             }
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiTestoAggiuntivoLocalNotification2();
                 });
+            risultato = esito.Result ?? "";
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
-            Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            if (esito.Outcome == OutcomeType.Successful) Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
 
             return risultato;
         }
@@ -1008,7 +1027,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -1093,15 +1112,17 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<bool>(key);
             }
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiConGalleriaFotoBarbiere2();
                 });
+            risultato = esito.Result;
+            if (esito.Outcome == OutcomeType.Failure) { letturaFallita = true; Vibration.Vibrate(); }
 
             if (!letturaFallita)
             {
@@ -1137,7 +1158,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -1170,17 +1191,18 @@ namespace Evdevio.Helpers
         {
             Analytics.TrackEvent("PossoPrenotare");
 
-            var risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await PossoPrenotare2();
                 });
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
-            return risultato;
+            return esito.Result;
         }
 
         private static async Task<bool> PossoPrenotare2()
@@ -1207,7 +1229,7 @@ namespace Evdevio.Helpers
                     Boolean.TryParse(risultato, out Posso);
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -1303,15 +1325,17 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<bool>(key);
             }
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiMultiSelezione2();
                 });
+            risultato = esito.Result;
+            if (esito.Outcome == OutcomeType.Failure) { letturaFallita = true; Vibration.Vibrate(); }
 
             if (!letturaFallita)
             {
@@ -1347,7 +1371,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -1398,17 +1422,19 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<string>(key);
             }
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiOrdinePrenotazione2();
                 });
+            risultato = esito.Result ?? "";
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
-            Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            if (esito.Outcome == OutcomeType.Successful) Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
 
             return risultato;
         }
@@ -1438,7 +1464,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -1487,17 +1513,18 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<ClienteFatturazione>(key);
             }
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiCodiceFiscale2();
                 });
+            risultato = esito.Result;
 
-            Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(7));
+            if (esito.Outcome == OutcomeType.Successful) Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(7));
 
             return risultato;
         }
@@ -1526,7 +1553,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -1607,15 +1634,17 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<bool>(key);
             }
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiAppPersonalizzata2();
                 });
+            risultato = esito.Result;
+            if (esito.Outcome == OutcomeType.Failure) { letturaFallita = true; Vibration.Vibrate(); }
 
             if (!letturaFallita)
             {
@@ -1651,7 +1680,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -1684,17 +1713,18 @@ namespace Evdevio.Helpers
         {
             Analytics.TrackEvent("LeggiBacheca");
 
-            var risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiBacheca2();
                 });
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
-            return risultato;
+            return esito.Result ?? "";
         }
 
         private static async Task<string> LeggiBacheca2()
@@ -1722,7 +1752,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -1743,17 +1773,18 @@ namespace Evdevio.Helpers
         {
             Analytics.TrackEvent("LeggiUltimoIDNotifica");
 
-            var risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiUltimoIDNotifica2();
                 });
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
-            return risultato;
+            return esito.Result;
         }
 
         private static async Task<int> LeggiUltimoIDNotifica2()
@@ -1781,7 +1812,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -1816,17 +1847,19 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<string>(key);
             }
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiGUIDBarbiere2();
                 });
+            risultato = esito.Result ?? "";
+            if (esito.Outcome == OutcomeType.Failure) { Vibration.Vibrate(); await Application.Current.MainPage.DisplayAlert("Lettura Dati GUID B", "Ci sono stati dei problemi nella lettura dati", "OK"); }
 
-            Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(30));
+            if (esito.Outcome == OutcomeType.Successful) Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(30));
 
             return risultato;
         }
@@ -1858,7 +1891,7 @@ namespace Evdevio.Helpers
                         risultato = await response.Content.ReadAsStringAsync();
                     }
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
                 {
                     error = ex;
                 }
@@ -1898,15 +1931,17 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<ObservableCollection<Postazione>>(key);
             }
 
-            elenco = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await CreaListaPostazioni2();
                 });
+            elenco = esito.Result;
+            if (esito.Outcome == OutcomeType.Failure) { Vibration.Vibrate(); await Application.Current.MainPage.DisplayAlert("Elenco", "Ci sono stati dei problemi nella creazione dell'elenco, riprova per favore", "OK"); }
 
             if (elenco != null)
             {
@@ -1941,7 +1976,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -1963,17 +1998,18 @@ namespace Evdevio.Helpers
         {
             Analytics.TrackEvent("LeggiPassword");
 
-            var risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiPassword2();
                 });
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
-            return risultato;
+            return esito.Result ?? "";
         }
 
         private static async Task<string> LeggiPassword2()
@@ -2001,7 +2037,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -2022,17 +2058,18 @@ namespace Evdevio.Helpers
         {
             Analytics.TrackEvent("LeggiUltimoIDNotifica");
 
-            var risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiBarbiereTimerPrenotazione2();
                 });
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
-            return risultato;
+            return esito.Result;
         }
 
         private static async Task<int> LeggiBarbiereTimerPrenotazione2()
@@ -2060,7 +2097,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -2100,15 +2137,17 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<bool>(key);
             }
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiPayPalB2(_id_barbiere);
                 });
+            risultato = esito.Result;
+            if (esito.Outcome == OutcomeType.Failure) { letturaFallita = true; Vibration.Vibrate(); }
 
             if (!letturaFallita)
             {
@@ -2144,7 +2183,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -2195,15 +2234,17 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<bool>(key);
             }
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiRitiroInNegozioB2(_id_barbiere);
                 });
+            risultato = esito.Result;
+            if (esito.Outcome == OutcomeType.Failure) { letturaFallita = true; Vibration.Vibrate(); }
 
             if (!letturaFallita)
             {
@@ -2239,7 +2280,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -2285,17 +2326,19 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<ObservableCollection<GruppoPrestazione>>(key);
             }
 
-            elenco = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiGruppiPrestazioni2(id_barbiere);
                 });
+            elenco = esito.Result;
+            if (esito.Outcome == OutcomeType.Failure) { Vibration.Vibrate(); await Application.Current.MainPage.DisplayAlert("Elenco", "Ci sono stati dei problemi nella creazione dell'elenco, riprova per favore", "OK"); }
 
-            Barrel.Current.Add(key, data: elenco, expireIn: TimeSpan.FromDays(1));
+            if (esito.Outcome == OutcomeType.Successful) Barrel.Current.Add(key, data: elenco, expireIn: TimeSpan.FromDays(1));
 
             return elenco;
         }
@@ -2325,7 +2368,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -2354,15 +2397,17 @@ namespace Evdevio.Helpers
 
             Articolo risultato = new Articolo();
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiArticoloSuggerito2(_elencoprestazioni);
                 });
+            risultato = esito.Result;
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
             return risultato;
         }
@@ -2392,7 +2437,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -2431,17 +2476,19 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<BarbiereImpostazioni>(key);
             }
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiDatiEcommerceBarbiere2();
                 });
+            risultato = esito.Result;
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
-            Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromMinutes(10));
+            if (esito.Outcome == OutcomeType.Successful) Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromMinutes(10));
 
             return risultato;
         }
@@ -2468,7 +2515,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -2508,17 +2555,19 @@ namespace Evdevio.Helpers
                 return Barrel.Current.Get<string>(key);
             }
 
-            risultato = await Policy
+            var esito = await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiPayPalBusinessBarbiere2();
                 });
+            risultato = esito.Result ?? "";
+            if (esito.Outcome == OutcomeType.Failure) Vibration.Vibrate();
 
-            Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
+            if (esito.Outcome == OutcomeType.Successful) Barrel.Current.Add(key, data: risultato, expireIn: TimeSpan.FromDays(1));
 
             return risultato;
         }
@@ -2548,7 +2597,7 @@ namespace Evdevio.Helpers
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }

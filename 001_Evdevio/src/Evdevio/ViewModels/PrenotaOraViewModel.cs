@@ -396,15 +396,18 @@ namespace Evdevio.ViewModels
         {
             Analytics.TrackEvent("PrenotaOra | LeggiFasceDisponibili");
             ObservableCollection<FasciaConNPostazioni> lista = new ObservableCollection<FasciaConNPostazioni>();
-            return await Policy
+            var policyResult = await Policy
                          .Handle<System.Net.WebException>()
                          .Or<System.Net.Http.HttpRequestException>()
                          .Or<System.TimeoutException>()
                          .WaitAndRetryAsync(5, retryAttempt =>
                               TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))
                           )
-                       .ExecuteAsync(async () =>
+                       .ExecuteAndCaptureAsync(async () =>
                          await LeggiFasceDisponibili2());
+            IsWaiting = false;
+            if (policyResult.Outcome == OutcomeType.Failure) Vibration.Vibrate();
+            return policyResult.Result;
         }
         private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceDisponibili2()
         {
@@ -439,7 +442,7 @@ namespace Evdevio.ViewModels
                         risultato = await response.Content.ReadAsStringAsync();
                     }
             }
-            catch (Exception exc)
+            catch (Exception exc) when (!(exc is System.Net.WebException || exc is HttpRequestException || exc is TimeoutException))
             {
                 error = exc;
             }
@@ -594,15 +597,17 @@ namespace Evdevio.ViewModels
                     return MonkeyCache.FileStore.Barrel.Current.Get<ObservableCollection<FasciaConNPostazioni>>(key: key);
                 }
             }
-            lista = await Policy
+            var policyResult = await Policy
                          .Handle<System.Net.WebException>()
                          .Or<System.Net.Http.HttpRequestException>()
                          .Or<System.TimeoutException>()
                          .WaitAndRetryAsync(5, retryAttempt =>
                               TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))
                           )
-                       .ExecuteAsync(async () =>
+                       .ExecuteAndCaptureAsync(async () =>
                          await LeggiFasceDisponibiliPacchetto2(id_prestazione, id_postazione));
+            if (policyResult.Outcome == OutcomeType.Failure) { Vibration.Vibrate(); IsVisibleRileggi = true; }
+            lista = policyResult.Result;
             if (lista != null) MonkeyCache.FileStore.Barrel.Current.Add(key: key, data: lista, expireIn: TimeSpan.FromMinutes(5));
             if (!_elencoKeyPacchettoDaCancellare.Contains(key))
             {
@@ -638,7 +643,7 @@ namespace Evdevio.ViewModels
                 risultato = await response.Content.ReadAsStringAsync();
              }
             }
-            catch (Exception exc)
+            catch (Exception exc) when (!(exc is System.Net.WebException || exc is HttpRequestException || exc is TimeoutException))
             {
                 error = exc;
             }
@@ -703,15 +708,18 @@ namespace Evdevio.ViewModels
         {
             Analytics.TrackEvent("PrenotaOra | LeggiFasceOccupate");
             ObservableCollection<FasciaConNPostazioni> lista = new ObservableCollection<FasciaConNPostazioni>();
-            return await Policy
+            var policyResult = await Policy
                          .Handle<System.Net.WebException>()
                          .Or<System.Net.Http.HttpRequestException>()
                          .Or<System.TimeoutException>()
                          .WaitAndRetryAsync(5, retryAttempt =>
                               TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))
                           )
-                       .ExecuteAsync(async () =>
+                       .ExecuteAndCaptureAsync(async () =>
                          await LeggiFasceOccupate2());
+            IsWaiting = false;
+            if (policyResult.Outcome == OutcomeType.Failure) Vibration.Vibrate();
+            return policyResult.Result;
         }
         private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceOccupate2()
         {
@@ -745,7 +753,7 @@ namespace Evdevio.ViewModels
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception exc)
+            catch (Exception exc) when (!(exc is System.Net.WebException || exc is HttpRequestException || exc is TimeoutException))
             {
                 error = exc;
             }

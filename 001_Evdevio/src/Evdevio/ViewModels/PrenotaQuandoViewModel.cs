@@ -246,12 +246,15 @@ namespace Evdevio.ViewModels
         {
             Analytics.TrackEvent("PrenotaQuando | LeggiFasceDisponibili");
             ObservableCollection<FasciaConNPostazioni> risultato = new ObservableCollection<FasciaConNPostazioni>();
-            return await Policy
+            var policyResult = await Policy
               .Handle<WebException>() // exceptions handled by this policy
               .Or<HttpRequestException>()
               .Or<TimeoutException>()
               .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-              .ExecuteAsync(async () => await LeggiFasceDisponibili2());
+              .ExecuteAndCaptureAsync(async () => await LeggiFasceDisponibili2());
+            IsWaiting = false;
+            if (policyResult.Outcome == OutcomeType.Failure) Vibration.Vibrate();
+            return policyResult.Result;
         }
 
         private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceDisponibili2()
@@ -291,7 +294,7 @@ namespace Evdevio.ViewModels
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
@@ -355,12 +358,15 @@ namespace Evdevio.ViewModels
         {
             Analytics.TrackEvent("PrenotaQuando | LeggiFasceOccupate");
             ObservableCollection<FasciaConNPostazioni> risultato = new ObservableCollection<FasciaConNPostazioni>();
-            return await Policy
+            var policyResult = await Policy
               .Handle<WebException>() // exceptions handled by this policy
               .Or<HttpRequestException>()
               .Or<TimeoutException>()
               .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-              .ExecuteAsync(async () => await LeggiFasceOccupate2());
+              .ExecuteAndCaptureAsync(async () => await LeggiFasceOccupate2());
+            IsWaiting = false;
+            if (policyResult.Outcome == OutcomeType.Failure) Vibration.Vibrate();
+            return policyResult.Result;
         }
 
         private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceOccupate2()
@@ -399,7 +405,7 @@ namespace Evdevio.ViewModels
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }

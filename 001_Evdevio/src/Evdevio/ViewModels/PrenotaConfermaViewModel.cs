@@ -760,12 +760,16 @@ namespace Evdevio.ViewModels
         private async Task<string> ScriviConferma(string nomeChiave, string valoreCampo, string elencoDisponibilita, bool InizioMezzaFascia, int ID_PrenotazionePacchetto)
         {
             Analytics.TrackEvent("PrenotaConferma | ScriviConferma");
-            return await Policy
+            var policyResult = await Policy
               .Handle<WebException>()
               .Or<HttpRequestException>()
               .Or<TimeoutException>()
               .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-              .ExecuteAsync(async () => await ScriviConferma2(nomeChiave, valoreCampo, elencoDisponibilita, InizioMezzaFascia, ID_PrenotazionePacchetto));
+              .ExecuteAndCaptureAsync(async () => await ScriviConferma2(nomeChiave, valoreCampo, elencoDisponibilita, InizioMezzaFascia, ID_PrenotazionePacchetto));
+            IsWaiting = false;
+            IsEnabledAnnulla = true;
+            if (policyResult.Outcome == OutcomeType.Failure) Vibration.Vibrate();
+            return policyResult.Result ?? "";
         }
         private async Task<string> ScriviConferma2(string nomeChiave, string valoreCampo, string elencoDisponibilita, bool inizioMezzaFascia, int ID_PrenotazionePacchetto)
         {
@@ -809,7 +813,7 @@ namespace Evdevio.ViewModels
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is WebException || e is HttpRequestException || e is TimeoutException))
             {
                 error = e;
             }
@@ -833,12 +837,16 @@ namespace Evdevio.ViewModels
         private async Task<string> ScriviPrenotazionePacchetto(int ID_PrestazionePacchetto)
         {
             Analytics.TrackEvent("PrenotaConferma | ScriviPrenotazionePacchetto");
-            return await Policy
+            var policyResult = await Policy
               .Handle<WebException>()
               .Or<HttpRequestException>()
               .Or<TimeoutException>()
               .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-              .ExecuteAsync(async () => await ScriviPrenotazionePacchetto2(ID_PrestazionePacchetto));
+              .ExecuteAndCaptureAsync(async () => await ScriviPrenotazionePacchetto2(ID_PrestazionePacchetto));
+            IsWaiting = false;
+            IsEnabledAnnulla = true;
+            if (policyResult.Outcome == OutcomeType.Failure) Vibration.Vibrate();
+            return policyResult.Result ?? "";
         }
         private async Task<string> ScriviPrenotazionePacchetto2(int ID_PrestazionePacchetto)
         {
@@ -874,7 +882,7 @@ namespace Evdevio.ViewModels
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is WebException || e is HttpRequestException || e is TimeoutException))
             {
                 error = e;
             }
@@ -908,12 +916,15 @@ namespace Evdevio.ViewModels
         private async Task<string> ScriviPrenotazionePagata()
         {
             Analytics.TrackEvent("PrenotaConferma | ScriviPrenotazionePagata");
-            return await Policy
+            var policyResult = await Policy
               .Handle<WebException>()
               .Or<HttpRequestException>()
               .Or<TimeoutException>()
               .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-              .ExecuteAsync(async () => await ScriviPrenotazionePagata2());
+              .ExecuteAndCaptureAsync(async () => await ScriviPrenotazionePagata2());
+            IsWaiting = false;
+            if (policyResult.Outcome == OutcomeType.Failure) Vibration.Vibrate();
+            return policyResult.Result ?? "";
         }
         private async Task<string> ScriviPrenotazionePagata2()
         {
@@ -941,7 +952,7 @@ namespace Evdevio.ViewModels
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is WebException || e is HttpRequestException || e is TimeoutException))
             {
                 error = e;
             }

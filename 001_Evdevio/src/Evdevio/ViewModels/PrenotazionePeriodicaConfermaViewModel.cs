@@ -344,7 +344,10 @@ namespace Evdevio.ViewModels
                 });
 
             List<PrenotazioneSemplice> _prenotazioni = new List<PrenotazioneSemplice>();
-            return await policyCreaPrenotazione.ExecuteAsync(async () => await CreaPrenotazioni2());
+            var policyResult = await policyCreaPrenotazione.ExecuteAndCaptureAsync(async () => await CreaPrenotazioni2());
+            IsWaiting = false;
+            if (policyResult.Outcome == OutcomeType.Failure) Vibration.Vibrate();
+            return policyResult.Result;
         }
         private async Task<List<PrenotazioneSemplice>> CreaPrenotazioni2()
         {
@@ -396,7 +399,7 @@ namespace Evdevio.ViewModels
                     if (!result.IsSuccessStatusCode) error = new HttpRequestException(risultato);
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }

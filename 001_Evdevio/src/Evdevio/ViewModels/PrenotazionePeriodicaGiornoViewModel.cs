@@ -440,12 +440,15 @@ namespace Evdevio.ViewModels
             }
             #endregion
 
-            _impostazioni = await
+            var policyResult = await
             Polly.Policy.Handle<WebException>()
             .Or<HttpRequestException>()
             .Or<TimeoutException>()
             .WaitAndRetryAsync(retryCount: 5, sleepDurationProvider: retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-            .ExecuteAsync(async () => await ChiediOrari2());
+            .ExecuteAndCaptureAsync(async () => await ChiediOrari2());
+            IsWaiting = false;
+            if (policyResult.Outcome == OutcomeType.Failure) await App.Current.MainPage.DisplayAlert(Resources.AppResources.LetturaImpostazioni, Resources.AppResources.AssociaClienteMsg, Resources.AppResources.AlertOK);
+            _impostazioni = policyResult.Result;
 
             if (_impostazioni != null)
             {
@@ -480,7 +483,7 @@ namespace Evdevio.ViewModels
                     risultato = await res.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is WebException || e is HttpRequestException || e is TimeoutException))
             {
                 error = e;
             }

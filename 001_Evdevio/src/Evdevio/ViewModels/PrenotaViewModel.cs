@@ -213,15 +213,15 @@ namespace Evdevio.ViewModels
             if (!MonkeyCache.FileStore.Barrel.Current.IsExpired(key) && MonkeyCache.FileStore.Barrel.Current.Exists(key))
                 return MonkeyCache.FileStore.Barrel.Current.Get<ObservableCollection<PostazionePrestazione>>(key);
 
-            listaPrestazioniPostazioniDaVisualizzare = await Policy
+            listaPrestazioniPostazioniDaVisualizzare = (await Policy
             .Handle<System.Net.WebException>()
             .Or<System.Net.Http.HttpRequestException>()
             .Or<TimeoutException>()
             .WaitAndRetryAsync(retryCount: 5, sleepDurationProvider: retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-            .ExecuteAsync(async () =>
+            .ExecuteAndCaptureAsync(async () =>
             {
                 return await LeggiPrePos2();
-            });
+            })).Result;
             var listaDaAggiungere = listaPrestazioniPostazioniDaVisualizzare;
 
             if (listaDaAggiungere != null)
@@ -274,6 +274,7 @@ namespace Evdevio.ViewModels
             {
                 Analytics.TrackEvent("Prenota | LeggiPrePos2 | KO", null);
                 Vibration.Vibrate();
+                if (error is System.Net.WebException || error is System.Net.Http.HttpRequestException || error is TimeoutException) throw error;
                 return null;
             }
             else
@@ -294,15 +295,17 @@ namespace Evdevio.ViewModels
             if (!MonkeyCache.FileStore.Barrel.Current.IsExpired(key) && MonkeyCache.FileStore.Barrel.Current.Exists(key))
                 return MonkeyCache.FileStore.Barrel.Current.Get<ObservableCollection<PostazionePrestazione>>(key);
 
-            listaPrestazioniPostazioniDaVisualizzare = await Policy
+            var esito = await Policy
             .Handle<System.Net.WebException>()
             .Or<System.Net.Http.HttpRequestException>()
             .Or<TimeoutException>()
             .WaitAndRetryAsync(retryCount: 5, sleepDurationProvider: retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-            .ExecuteAsync(async () =>
+            .ExecuteAndCaptureAsync(async () =>
             {
                 return await LeggiPrePosPacchetto2(id_Prestazione);
             });
+            if (esito.Outcome == OutcomeType.Failure) await Application.Current.MainPage.DisplayAlert("Leggi Postazioni per Prestazione", "Ci sono stati dei problemi nella creazione dell'elenco, riprova per favore", "OK");
+            listaPrestazioniPostazioniDaVisualizzare = esito.Result;
             if (listaPrestazioniPostazioniDaVisualizzare != null)
                 MonkeyCache.FileStore.Barrel.Current.Add(key, listaPrestazioniPostazioniDaVisualizzare, TimeSpan.FromDays(1));
             return listaPrestazioniPostazioniDaVisualizzare;
@@ -354,6 +357,7 @@ namespace Evdevio.ViewModels
             {
                 Analytics.TrackEvent("Prenota | LeggiPrePosPacchetto2 | KO", null);
             Vibration.Vibrate();
+                if (error is System.Net.WebException || error is System.Net.Http.HttpRequestException || error is TimeoutException) throw error;
                 await Application.Current.MainPage.DisplayAlert("Leggi Postazioni per Prestazione", "Ci sono stati dei problemi nella creazione dell'elenco, riprova per favore", "OK");
                 return null;
             }
@@ -589,15 +593,15 @@ namespace Evdevio.ViewModels
 
             ObservableCollection<Prestazione> _result = new ObservableCollection<Prestazione>();
 
-            _result = await Policy
+            _result = (await Policy
             .Handle<System.Net.WebException>()
             .Or<System.Net.Http.HttpRequestException>()
             .Or<TimeoutException>()
             .WaitAndRetryAsync(retryCount: 5, sleepDurationProvider: retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-            .ExecuteAsync(async () =>
+            .ExecuteAndCaptureAsync(async () =>
             {
                 return await LeggiPrestazioni2(id_PrestazioneSingola);
-            });
+            })).Result;
             return _result;
         }
         public async Task<ObservableCollection<Prestazione>> LeggiPrestazioni2(int id_PrestazioneSingola)
@@ -646,6 +650,7 @@ namespace Evdevio.ViewModels
             {
                 Analytics.TrackEvent("Prenota | CreateList | KO", null);
            Vibration.Vibrate();
+                if (error is System.Net.WebException || error is System.Net.Http.HttpRequestException || error is TimeoutException) throw error;
                 return null;
             }
             else
@@ -1059,15 +1064,15 @@ namespace Evdevio.ViewModels
             if (!MonkeyCache.FileStore.Barrel.Current.IsExpired(key) && MonkeyCache.FileStore.Barrel.Current.Exists(key))
                 return MonkeyCache.FileStore.Barrel.Current.Get<string>(key);
 
-            risultato = await Policy
+            risultato = (await Policy
             .Handle<System.Net.WebException>()
             .Or<System.Net.Http.HttpRequestException>()
             .Or<TimeoutException>()
             .WaitAndRetryAsync(retryCount: 5, sleepDurationProvider: retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-            .ExecuteAsync(async () =>
+            .ExecuteAndCaptureAsync(async () =>
             {
                 return await ChiediSceltaPostazioneBarbiere2();
-            });
+            })).Result ?? "";
 
             if (!string.IsNullOrEmpty(risultato))
                 MonkeyCache.FileStore.Barrel.Current.Add(key, risultato, TimeSpan.FromDays(7));
@@ -1109,6 +1114,7 @@ namespace Evdevio.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("Prenota | ChiediSceltaPostazioneBarbiere | KO", null);
+                if (error is System.Net.WebException || error is System.Net.Http.HttpRequestException || error is TimeoutException) throw error;
                 return "";
             }
             else

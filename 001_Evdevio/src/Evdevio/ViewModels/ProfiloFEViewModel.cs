@@ -381,7 +381,8 @@ namespace Evdevio.ViewModels
                         { "email", Email }
                     };
                     var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
-                    await (await client.PostAsync(Settings.Indirizzo(string.Format(uri)), content)).Content.ReadAsStringAsync();
+                    var risposta = await client.PostAsync(Settings.Indirizzo(string.Format(uri)), content);
+                    if (!risposta.IsSuccessStatusCode) error = new HttpRequestException(await risposta.Content.ReadAsStringAsync());
                 }
             }
             catch (Exception ex)
@@ -473,12 +474,13 @@ namespace Evdevio.ViewModels
             if (!Barrel.Current.IsExpired(key) && Barrel.Current.Exists(key)) return Barrel.Current.Get<ClienteFatturazione>(key);
 
             //Restituzione del servizio
-            dati = await Policy
+            dati = (await Policy
               .Handle<WebException>()
               .Or<HttpRequestException>()
               .Or<System.TimeoutException>()
               .WaitAndRetryAsync(5, retryAttempt => System.TimeSpan.FromSeconds(System.Math.Pow(2, retryAttempt)))
-              .ExecuteAsync(async () => await ChiediDati2());
+              .ExecuteAndCaptureAsync(async () => await ChiediDati2())).Result;
+            IsWaiting = false;
             if (dati != null)
                 Barrel.Current.Add<ClienteFatturazione>(key, dati, System.TimeSpan.FromDays(30));
 
@@ -503,10 +505,12 @@ namespace Evdevio.ViewModels
                     client.DefaultRequestHeaders.Add("x-functions-key", "<LEGGI_FUNCTIONS_KEY>");
                     var values = new Dictionary<string, string> { { "id", App.ID_Cliente.ToString() } };
                     var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
-                    risultato = await (await client.PostAsync(Settings.Indirizzo(string.Format(uri)), content)).Content.ReadAsStringAsync();
+                    var risposta = await client.PostAsync(Settings.Indirizzo(string.Format(uri)), content);
+                    risultato = await risposta.Content.ReadAsStringAsync();
+                    if (!risposta.IsSuccessStatusCode) error = new HttpRequestException(risultato);
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }

@@ -157,7 +157,7 @@ namespace Evdevio.Views
                 gruppoImporto.Children.Add(etichettaImporto);
 
                 var valoreImporto = CreaEtichetta(NamedSize.Small, "Giallo");
-                valoreImporto.SetBinding(Label.TextProperty, new Binding("Prezzo"));
+                valoreImporto.SetBinding(Label.TextProperty, new Binding("Importo"));
                 gruppoImporto.Children.Add(valoreImporto);
 
                 var euroImporto = CreaEtichetta(NamedSize.Small, "Giallo");

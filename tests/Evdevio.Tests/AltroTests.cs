@@ -38,7 +38,9 @@ namespace Evdevio.Tests
             telefono.ViewModel<BachecaViewModel>().BackCommand.Execute();
             telefono.Attendi();
             Assert.False(telefono.ViewModel<MainPageViewModel>().BachecaNotificaActive);
-            Assert.False(new Telefono(telefono.Cartella).Avvia().ViewModel<MainPageViewModel>().BachecaNotificaActive);
+            var riavviato = new Telefono(telefono.Cartella);
+            riavviato.SenzaReteUnAttimo(); // the notice is read again when the network comes back
+            Assert.False(riavviato.Avvia().ViewModel<MainPageViewModel>().BachecaNotificaActive);
         }
 
         [Fact]

@@ -42,6 +42,7 @@ namespace Evdevio.Tests
             var n = conferma.NPrenotazioniDaCreare;
             Assert.True(n >= 4);
             conferma.NMinutiNotifica = 60;
+            telefono.SenzaReteUnAttimo(); // the series is sent again when the network comes back
             conferma.ConfermaCommand.Execute();
             telefono.Attendi();
 

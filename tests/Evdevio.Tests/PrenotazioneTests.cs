@@ -90,6 +90,21 @@ namespace Evdevio.Tests
             Assert.True(t.ViewModel<PrenotaConfermaViewModel>().IsVisibleSceltiAltroOrario);
         }
 
+        // The server answers the booking with an error and no text: the user is told, and nothing is booked.
+        [Fact]
+        public void UnaPrenotazioneCheIlServerNonPrendeLoDice()
+        {
+            var t = HomeTests.Accedi();
+            FinoAllOra(t, 0);
+            ScegliLaPrima(t);
+
+            Evdevio.Helpers.Settings.IndirizzoServer = t.Server.Indirizzo + "/guasto"; // 404 Not Found
+            Conferma(t);
+
+            Assert.Contains("alert: Conferma prenotazione | " + Evdevio.Resources.AppResources.InvioNonRiuscito + " | OK", t.Schermo);
+            Assert.Equal("0", t.Server.Chiama("ContaPrenotazioniCliente", "{\"id\":\"" + App.ID_Cliente + "\"}"));
+        }
+
         [Fact]
         public void NellOrdineCOQUCHORIlGiornoVienePrimaDellaPostazione()
         {

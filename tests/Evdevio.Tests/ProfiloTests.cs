@@ -27,9 +27,10 @@ namespace Evdevio.Tests
         }
 
         // Then taps "Profilo" on the home page; tab: the tab the user then taps.
-        static Telefono Profilo(out string cellulare, Type tab = null)
+        static Telefono Profilo(out string cellulare, Type tab = null) => Apri(Accedi(out cellulare), tab);
+
+        static Telefono Apri(Telefono telefono, Type tab)
         {
-            var telefono = Accedi(out cellulare);
             App._profiloTapped = App.SceltaFotoInCorso = false; // statics of the app's process, which each test starts anew
             telefono.ViewModel<MainPageViewModel>().Command3.Execute();
             telefono.Attendi();
@@ -77,6 +78,41 @@ namespace Evdevio.Tests
             login.LoginCommand.Execute();
             nuovo.Attendi();
             Assert.IsType<MainPage>(nuovo.Pagina);
+        }
+
+        [Fact]
+        public void IDatiSiSalvanoAncheSeLaReteCadeUnAttimo()
+        {
+            var telefono = Profilo(out _, typeof(ProfiloDati));
+            telefono.SenzaReteUnAttimo();
+
+            Dati(telefono, "654321", 1990);
+
+            Assert.Contains("\"Descrizione\":\"Mario Bianchi\"", Cliente(telefono, "LeggiCliente"));
+            Assert.Equal(1990, int.Parse(Cliente(telefono, "LeggiDataNascitaCliente").Split('|')[2]));
+        }
+
+        // The billing data: read when the network comes back after a moment; a save that the server refuses is not shown as done.
+        [Fact]
+        public void IDatiDiFatturazioneSiLeggonoDopoUnCaloDiReteEUnSalvataggioRifiutatoNonEFatto()
+        {
+            var telefono = Accedi(out _);
+            telefono.Server.Chiama("ScriviDatiFatturazioneCliente", "{\"id\":\"" + App.ID_ClienteNeutro + "\",\"cognome\":\"Verdi\"}");
+            telefono.SenzaReteUnAttimo();
+            var fe = Apri(telefono, typeof(ProfiloFE)).ViewModel<ProfiloFEViewModel>();
+            Assert.Equal("Verdi", fe.Cognome);
+
+            (fe.Nome, fe.Indirizzo, fe.Comune, fe.CAP, fe.Provincia) = ("Mario", "Via Verdi 3", "Milano", "20100", "MI");
+            (fe.CodiceFiscale, fe.Email) = ("RSSMRA85T10A562S", "mario@example.com");
+            var salvati = "toast: " + AppResources.DatiFatturazioneSalvatiCorrettamente;
+            Helpers.Settings.IndirizzoServer = telefono.Server.Indirizzo + "/guasto"; // 404 Not Found
+            fe.SaveCommand.Execute();
+            telefono.Attendi();
+            Assert.DoesNotContain(salvati, telefono.Schermo);
+            Helpers.Settings.IndirizzoServer = telefono.Server.Indirizzo;
+            fe.SaveCommand.Execute();
+            telefono.Attendi();
+            Assert.Contains(salvati, telefono.Schermo);
         }
 
         [Theory]

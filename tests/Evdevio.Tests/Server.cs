@@ -107,7 +107,7 @@ namespace Evdevio.Tests
                     processo.Kill(true);
         }
 
-        static int PortaLibera()
+        internal static int PortaLibera()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -36,7 +36,7 @@ namespace Evdevio.Tests
         public Telefono Avvia()
         {
             Phone.DataFolder = Cartella;
-            Evdevio.Helpers.Settings.IndirizzoServer = Server.Indirizzo;
+            Evdevio.Helpers.Settings.IndirizzoServer = indirizzo ?? Server.Indirizzo;
             Evdevio.Helpers.Settings.IndirizzoStorage = Server.Storage;
             Phone.Screen = (riga, chiede) =>
             {
@@ -47,6 +47,16 @@ namespace Evdevio.Tests
             Activity.Create();
             Phone.RunUntilIdle();
             return this;
+        }
+
+        System.Threading.Timer rete;
+        string indirizzo;
+
+        // The network drops for a second, from now or from the start: what the phone sends meanwhile reaches a port where nothing listens.
+        public void SenzaReteUnAttimo()
+        {
+            Evdevio.Helpers.Settings.IndirizzoServer = indirizzo = "http://127.0.0.1:" + Server.PortaLibera();
+            rete = new System.Threading.Timer(_ => Evdevio.Helpers.Settings.IndirizzoServer = indirizzo = Server.Indirizzo, null, 1000, System.Threading.Timeout.Infinite);
         }
 
         public Page Pagina => Application.Current.CurrentPage;

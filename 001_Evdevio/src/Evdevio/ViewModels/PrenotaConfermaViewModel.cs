@@ -743,11 +743,15 @@ namespace Evdevio.ViewModels
                     }
                     else
                     {
-                        Analytics.TrackEvent("PrenotaConferma | Conferma | GiaPresente");
                         if (risultato.Contains("GiaPresente"))
                         {
+                            Analytics.TrackEvent("PrenotaConferma | Conferma | GiaPresente");
                             await Application.Current.MainPage.DisplayAlert(AppResources.ConfermaPrenotazione, AppResources.ScegliUnAltraFasciaOrariaPerPrenotare, AppResources.AlertOK);
                             IsVisibleSceltiAltroOrario = true;
+                        }
+                        else
+                        {
+                            await Application.Current.MainPage.DisplayAlert(AppResources.ConfermaPrenotazione, AppResources.InvioNonRiuscito, AppResources.AlertOK);
                         }
                     }
                 }

@@ -39,7 +39,7 @@ namespace Evdevio.Tests
             telefono.Attendi();
             Assert.False(telefono.ViewModel<MainPageViewModel>().BachecaNotificaActive);
             var riavviato = new Telefono(telefono.Cartella);
-            riavviato.SenzaReteUnAttimo(); // the notice is read again when the network comes back
+            riavviato.SenzaReteUnAttimo(); // the home's reads are tried again when the network comes back
             Assert.False(riavviato.Avvia().ViewModel<MainPageViewModel>().BachecaNotificaActive);
         }
 

@@ -81,6 +81,7 @@ namespace Evdevio.Tests
         public void LArticoloSuggeritoDopoUnaPrenotazioneSiCompra()
         {
             var telefono = HomeTests.Accedi();
+            telefono.SenzaReteUnAttimo(); // the article is asked again when the network comes back
             var articolo = telefono.Attendi(LeggiInformazioniMancanti.LeggiArticoloSuggerito("2|9"));
             var vm = Vai<ArticoloSuggeritoViewModel>(telefono, "ArticoloSuggerito", new NavigationParameters { { "Scheda", articolo } });
             Esegui<ArticoloSuggeritoViewModel>(telefono, vm.PlusCommand.Execute);

@@ -68,7 +68,9 @@ namespace Evdevio.Tests
         // The result of an async call of the app, whose continuations run on the phone's main thread.
         public T Attendi<T>(System.Threading.Tasks.Task<T> lavoro)
         {
-            Phone.RunUntilIdle();
+            do
+                Phone.RunUntilIdle();
+            while (!lavoro.IsCompleted); // a retry's wait leaves the phone idle before the call ends
             return lavoro.Result;
         }
     }
